@@ -1,0 +1,48 @@
+using System;
+using System.Collections;
+using System.Linq;
+using CALRIDEX.PRIRORIO.Core;
+using CALRIDEX.PRIRORIO.Core.Packet;
+using CALRIDEX.PRIRORIO.Core.ReportEngine;
+using CALRIDEX.PRIRORIO.Core.Utilities;
+using System.Data;
+using CALRIDEX.PRIVELIX.Seedwork.Packet;
+using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
+
+namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.CellControl
+{
+    /// <summary>
+    /// Same request and reply as GetTableStatePO, exposing the ITEM table of the menu service.
+    /// </summary>
+    public class GetSelectMenuDataPO : DefaultSubPackBO, IGetStateEntend
+    {
+        private DataTable dt;
+        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        {
+            Hashtable h = param as Hashtable;
+            if (h == null)
+                throw new ArgumentNullException("param");
+            return PacketHelper.GenPacket("PRIVELIX_MENUS_01", h, 1).ToArray();
+        }
+
+        public override void BizProc(object bizdata, object param)
+        {
+            ReturnValue<DataSet> ret = PacketHelper.ProcessReturnPacket("PRIVELIX_MENUS_01", (byte[])bizdata);
+            if (!ret.Success)
+            {
+                errcode = ret.MessageCode;
+                errmsg = ret.Message;
+                rtnstate = false;
+                return;
+            }
+            // Left null on failure, so callers must check the return state before using the table.
+            dt = ret.Data.Tables["ITEM"];
+        }
+
+        public object GetAddtionState()
+        {
+            return dt;
+        }
+
+    }
+}

@@ -1,0 +1,33 @@
+namespace CALRIDEX.PRIVELIX.Application.Entity.Sjzl
+{
+    /// <summary>
+    /// 科目对应查看助爸汇
+    /// </summary>
+    public class KmdyDetail
+    {
+        /// <summary>
+        /// 显示
+        /// </summary>
+        public string DisplayXtkmDm { get; set; }
+        /// <summary>
+        /// 行社科目代码
+        /// </summary>
+        public string XtkmDm { get; set; }
+        /// <summary>
+        /// 行社科目名称
+        /// </summary>
+        public string XtkmMc { get; set; }
+        /// <summary>
+        /// 企业科目代码
+        /// </summary>
+        public string QykmDm { get; set; }
+        /// <summary>
+        /// 企业科目名称
+        /// </summary>
+        public string QykmMc { get; set; }
+        /// <summary>
+        /// 借贷方向
+        /// </summary>
+        public string Qxdy { get; set; }
+    }
+}

@@ -1,0 +1,148 @@
+using System.Data;
+using CALRIDEX.PRIRORIO.WPF.MVVM;
+using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
+using CALRIDEX.PRIVELIX.Application.Common;
+using CALRIDEX.PRIVELIX.Seedwork.Utility;
+using Microsoft.Practices.Prism.Commands;
+using System.Windows.Input;
+
+using System.IO;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using System.Collections.ObjectModel;
+
+namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
+{
+    public class ZtExcelDzViewModel : ViewModelBase
+    {
+        public DataTable dt_szb;
+
+
+        public DataTable Dt_szb
+        {
+            get
+            {
+                return dt_szb;
+
+            }
+            set
+            {
+                dt_szb = value;
+
+                RaisePropertyChanged("Dt_szb");
+
+            }
+
+        }
+        public ICommand saveCommand;
+        /// <summary>
+        /// The getter stores into impCommand and ImpCommand into saveCommand, so which action a
+        /// button gets depends on which property is read first.
+        /// </summary>
+        public ICommand SaveCommand
+        {
+            get
+            {
+                if (impCommand == null)
+                {
+                    impCommand = new DelegateCommand(SaveDzgx);
+                }
+                return impCommand;
+            }
+        }
+
+        public ICommand impCommand;
+        public ICommand ImpCommand
+        {
+            get
+            {
+                if (saveCommand == null)
+                {
+                    saveCommand = new DelegateCommand(ImpZt);
+                }
+                return saveCommand;
+            }
+        }
+
+
+        public override void Init()
+        {
+            Dt_szb = ZtMgr.GetDRDZXX();
+
+            GetExcelHeader();
+
+        }
+
+        private void SaveDzgx()
+        {
+            ZtMgr.SaveDRDZXX(dt_szb);
+        }
+
+
+        ObservableCollection<string> ztl;
+
+        public ObservableCollection<string> ZTL
+        {
+            get
+            {
+                return ztl;
+            }
+            set
+            {
+                ztl = value;
+                RaisePropertyChanged("ZTL");
+            }
+        }
+
+        private void GetExcelHeader()
+        {
+            ObservableCollection<string> ztls = new ObservableCollection<string>();
+
+            // 读取Excel文档  
+            using (FileStream fs = new FileStream("F:\\DC\\self\\用友T3网络版-凭证-2012.xls", System.IO.FileMode.Open, System.IO.FileAccess.Read))
+            {
+                IWorkbook wk = new HSSFWorkbook(fs);
+                ISheet sheet = wk.GetSheetAt(0);
+                IRow row1 = sheet.GetRow(0);
+                ICell cell1 = row1.GetCell(0);
+
+                // Header texts from the first row of the first sheet become the column choices;
+                // empty cells missing from the row are not listed.
+                foreach (ICell cell in row1.Cells)
+                {
+                    ztls.Add(cell.ToString());
+
+                }
+
+                ZTL = ztls;
+            }
+        }
+
+        public void ImpZt()
+        {
+            DataTable _pzxx = ZtMgr.GetEmptyPZXXN();
+
+
+
+            string strfile = "F:\\DC\\self\\用友T3网络版-凭证-2012.xls";
+
+            // Each sheet row is mapped through the stored JDFX expression into a new voucher row.
+            DataTable dt = new ExcelHelper(strfile).ExportExcelToDataTable();
+
+            var t = DB.ZtDBHelper.QueryForDictionary<string, string>("getDRDZXX", "JZ_PZXX", "TCOLUMN", "FZBDS");
+
+
+            for (int i = 0; i < dt.Rows.Count; i++)
+            {
+
+                // The new row is never added to _pzxx, so nothing is kept after the loop.
+                DataRow _dr = _pzxx.NewRow();
+
+                _dr["JDFX"] = AnalyzeHelper.FormatFzbds(t["JDFX"], dt, i);
+
+            }
+
+        }
+    }
+
+}

@@ -1,0 +1,46 @@
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Controls;
+using CALRIDEX.PRIVELIX.Desktop.Infrastructure;
+using CALRIDEX.PRIVELIX.Desktop.ViewModels;
+using CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc;
+ 
+
+namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
+{
+    /// <summary>
+    /// 凭证查询
+    /// </summary>
+    public partial class PzcxView
+    {
+        //调用Windows的API函数得到屏幕大小
+        [DllImport("user32")]
+        public static extern int GetSystemMetrics(int nIndex);
+
+        #region Ctor
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="vm">凭证查询视图模型</param>
+        public PzcxView(PzcxViewModel vm)
+            : base(vm)
+        {
+            InitializeComponent();
+        }
+        #endregion
+
+        void MVVMUserControl_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            // Both casts assume a ContentControl parent and grandparent; any other parent chain
+            // makes them throw. Below 266 wide the result is negative, which WPF rejects as a
+            // width.
+            this.dg1.Width = (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266;
+
+            this.treeview.Height = (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
+            // Derived from the tree view height, so this must stay after it: at 1280×800 the grid
+            // is 1014 by 705 and the tree 760 high.
+            this.dg1.Height = this.treeview.Height - 55;
+        }
+    }
+
+}

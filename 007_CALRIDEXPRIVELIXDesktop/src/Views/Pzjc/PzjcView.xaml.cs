@@ -1,0 +1,29 @@
+using System.Windows;
+using CALRIDEX.PRIVELIX.Desktop.Infrastructure;
+using CALRIDEX.PRIVELIX.Desktop.ViewModels;
+using CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc;
+
+namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
+{
+    /// <summary>
+    /// 凭证检查
+    /// </summary>
+    public partial class PzjcView
+    {
+        #region Ctor
+
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="vm">凭证检查视图模型</param>
+        public PzjcView(PzjcViewModel vm)
+            : base(vm)
+        {
+            // base(vm) runs before InitializeComponent; with no parameterless constructor
+            // declared, the view is built only through this one.
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}
