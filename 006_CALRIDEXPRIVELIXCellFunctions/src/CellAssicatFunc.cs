@@ -1,5 +1,5 @@
 using System;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application;
 using System.Collections;
 using System.Data;

@@ -1,10 +1,9 @@
-using AForge.Controls;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Logging;
 using CALRIDEX.PRIRORIO.Core.TypeMapper;
-using CALRIDEX.PRIRORIO.Core.Util;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.Sys;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using CALRIDEX.PRIRORIO.Common.Extensions;
 using System.Data;
-using CALRIDEX.PRIVELIX.Application.Entity.Statistics;
 using System.Data.Common;
 using CALRIDEX.PRIRORIO.Core.Utils;
 using CALRIDEX.PRIVELIX.Application.Entity;
@@ -20,26 +19,24 @@ namespace CALRIDEX.PRIVELIX.Application.MapperProfiles
     /// </summary>
     internal class Profiles : Profile
     {
-        protected override void Configure()
+        public Profiles()
         {
             // Copies each public property declared on CustomerInfo itself into a Hashtable keyed
             // by property name. Inherited properties are not copied because of DeclaredOnly.
-            Mapper.CreateMap<CustomerInfo, IDictionary>()
-                .Include<CustomerInfo, Hashtable>()//由于AutoMapper默认不支持映射Hashtable，只能通过此方式映射
-                .ConstructUsing((context) =>
+            CreateMap<CustomerInfo, Hashtable>(MemberList.None)//由于AutoMapper默认不支持映射Hashtable，只能通过此方式映射
+                .ConstructUsing((src, context) =>
                 {
                     var ht = new Hashtable();
-                    context.SourceType.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public).Each(p =>
+                    src.GetType().GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public).Each(p =>
                     {
                         // The value is read by reflection and stored as is. A null property gives
                         // a null entry, not a missing key.
-                        ht.Add(p.Name, p.GetValue(context.SourceValue, null));
+                        ht.Add(p.Name, p.GetValue(src, null));
                     });
                     return ht;
                 });
-            // Throws when the profile loads if any mapping is incomplete, so the fault shows at
-            // startup rather than at the first map call.
-            Mapper.AssertConfigurationIsValid();
+            // The mapper factory asserts the configuration when it loads this profile, so an
+            // incomplete mapping shows at startup rather than at the first map call.
         }
     }
 
@@ -49,11 +46,11 @@ namespace CALRIDEX.PRIVELIX.Application.MapperProfiles
         /// Null, empty or whitespace input maps to null. Any other text must parse, or int.Parse
         /// throws.
         /// </summary>
-        public int? Convert(ResolutionContext context)
+        public int? Convert(object source, int? destination, ResolutionContext context)
         {
-            if (context.SourceValue == null || string.IsNullOrWhiteSpace(context.SourceValue.ToString()))
+            if (source == null || string.IsNullOrWhiteSpace(source.ToString()))
                 return null;
-            return int.Parse(context.SourceValue.ToString());
+            return int.Parse(source.ToString());
         }
     }
 
@@ -63,11 +60,11 @@ namespace CALRIDEX.PRIVELIX.Application.MapperProfiles
         /// Uses DateTime.Parse with the current culture, so the accepted date formats depend on the
         /// machine's settings.
         /// </summary>
-        public DateTime? Convert(ResolutionContext context)
+        public DateTime? Convert(object source, DateTime? destination, ResolutionContext context)
         {
-            if (context.SourceValue == null || string.IsNullOrWhiteSpace(context.SourceValue.ToString()))
+            if (source == null || string.IsNullOrWhiteSpace(source.ToString()))
                 return null;
-            return DateTime.Parse(context.SourceValue.ToString());
+            return DateTime.Parse(source.ToString());
         }
     }
 
@@ -77,31 +74,31 @@ namespace CALRIDEX.PRIVELIX.Application.MapperProfiles
         /// Uses decimal.Parse with the current culture, so the decimal separator depends on the
         /// machine's settings.
         /// </summary>
-        public decimal? Convert(ResolutionContext context)
+        public decimal? Convert(object source, decimal? destination, ResolutionContext context)
         {
-            if (context.SourceValue == null || string.IsNullOrWhiteSpace(context.SourceValue.ToString()))
+            if (source == null || string.IsNullOrWhiteSpace(source.ToString()))
                 return null;
-            return decimal.Parse(context.SourceValue.ToString());
+            return decimal.Parse(source.ToString());
         }
     }
 
     internal static class MapperExtension
     {
-        public static void ReadAsInt(this IMemberConfigurationExpression<IDataReader> memberConfigExp, string fieldName)
+        public static void ReadAsInt<TDestination, TMember>(this IMemberConfigurationExpression<IDataReader, TDestination, TMember> memberConfigExp, string fieldName)
         {
             // These helpers map a reader column by name. A missing column fails at map time, not
             // when the mapping is configured.
             memberConfigExp.MapFrom(r => r.GetNullableInt(fieldName));
         }
-        public static void ReadAsDecimal(this IMemberConfigurationExpression<IDataReader> memberConfigExp, string fieldName)
+        public static void ReadAsDecimal<TDestination, TMember>(this IMemberConfigurationExpression<IDataReader, TDestination, TMember> memberConfigExp, string fieldName)
         {
             memberConfigExp.MapFrom(r => r.GetNullableDecimal(fieldName));
         }
-        public static void ReadAsDateTime(this IMemberConfigurationExpression<IDataReader> memberConfigExp, string fieldName)
+        public static void ReadAsDateTime<TDestination, TMember>(this IMemberConfigurationExpression<IDataReader, TDestination, TMember> memberConfigExp, string fieldName)
         {
             memberConfigExp.MapFrom(r => r.GetNullableDateTime(fieldName));
         }
-        public static void Read(this IMemberConfigurationExpression<IDataReader> memberConfigExp, string fieldName)
+        public static void Read<TDestination, TMember>(this IMemberConfigurationExpression<IDataReader, TDestination, TMember> memberConfigExp, string fieldName)
         {
             memberConfigExp.MapFrom(r => r[fieldName]);
         }

@@ -8,6 +8,7 @@ using CALRIDEX.PRIRORIO.CELL;
 using CALRIDEX.PRIRORIO.CELL.Controls;
 using CALRIDEX.PRIRORIO.CELL.Entities;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
 

@@ -1,5 +1,6 @@
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using System;

@@ -24,7 +24,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet
         /// Builds the single request subpacket, id 1, for the function list; param must be the user
         /// id string.
         /// </summary>
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             var userID = param as string;
 

@@ -1,4 +1,4 @@
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
 using System.Collections.Generic;
 using System.Linq;

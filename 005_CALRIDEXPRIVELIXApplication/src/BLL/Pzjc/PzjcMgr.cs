@@ -2,7 +2,7 @@ using System.Collections;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIVELIX.Application.Common;
 using System.Data;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Pzjc
 {

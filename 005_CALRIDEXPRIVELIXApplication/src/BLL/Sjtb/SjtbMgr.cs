@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Data;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Core.Common;
-using CALRIDEX.PRIVELIX.Application.Interface;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIVELIX.Application.db.Packet;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Sjtb
 {

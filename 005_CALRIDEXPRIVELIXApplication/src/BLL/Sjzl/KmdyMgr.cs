@@ -2,22 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using CALRIDEX.PRIVELIX.Application.db.Packet;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
 using CALRIDEX.PRIVELIX.Application.Common;
 using System.Data;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using System.IO;
-using CALRIDEX.PRIRORIO.CELL.UI;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.CELL.Logger;
 using CALRIDEX.PRIRORIO.Common;
-using CALRIDEX.PRIVELIX.Application.Interface;
-using CALRIDEX.PRIVELIX.Application.DAO.SJZL;
-using CALRIDEX.PRIVELIX.Application.DAO.Common;
-using CALRIDEX.PRIVELIX.Application.Common.Excel;
-using CALRIDEX.PRIVELIX.Application.Common.SJTB;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
 {

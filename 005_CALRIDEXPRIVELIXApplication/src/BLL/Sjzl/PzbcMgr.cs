@@ -1,10 +1,6 @@
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIVELIX.Application.Common;
-using CALRIDEX.PRIVELIX.Application.Common.Cfg;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
-using CALRIDEX.PRIVELIX.Application.Common.Log;
-using CALRIDEX.PRIVELIX.Application.Common.Net;
-using CALRIDEX.PRIVELIX.Application.Common.Packet;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
 using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
 using System;

@@ -80,7 +80,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sys
                 }
                 catch (Exception ex)
                 {
-                    ADP.Core.Logging.LoggerFactory.Create("exception").LogError
+                    CALRIDEX.PRIRORIO.Core.Logging.LoggerFactory.Create("exception").LogError
                         ("{0}{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace);
                     return;
                 }
@@ -129,7 +129,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sys
             }
             catch (Exception ex)
             {
-                ADP.Core.Logging.LoggerFactory.Create("exception").LogError
+                CALRIDEX.PRIRORIO.Core.Logging.LoggerFactory.Create("exception").LogError
                     ("{0}{1}{2}", ex.Message, Environment.NewLine, ex.StackTrace);
                 result = false;
             }

@@ -1,5 +1,5 @@
 using System.Data;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIRORIO.Core;
 using System.Transactions;

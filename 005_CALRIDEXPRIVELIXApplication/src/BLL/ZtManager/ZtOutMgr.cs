@@ -1,6 +1,6 @@
 using CALRIDEX.PRIRORIO.Core.Utility;
 using CALRIDEX.PRIVELIX.Application.DAL;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using System.Data;
 using CALRIDEX.PRIRORIO.Core;
 

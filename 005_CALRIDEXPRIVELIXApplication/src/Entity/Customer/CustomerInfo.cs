@@ -1,4 +1,3 @@
-using CALRIDEX.PRIRORIO.Common.Domain.Validation.Validator;
 namespace CALRIDEX.PRIVELIX.Application.Entity.Customer
 {
     using System;

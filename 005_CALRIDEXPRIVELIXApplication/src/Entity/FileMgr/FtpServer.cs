@@ -1,5 +1,4 @@
 using AutoMapper;
-using CALRIDEX.PRIRORIO.Core.Common;
 using CALRIDEX.PRIRORIO.Core.Domain;
 
 namespace CALRIDEX.PRIVELIX.Application.Entity.FileMgr

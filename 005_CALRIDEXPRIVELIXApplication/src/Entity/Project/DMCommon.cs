@@ -8,7 +8,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Project
     /// Code-list row. Every field is a string, so any flag values here are compared as text, not as
     /// booleans.
     /// </summary>
-    public class DMCommon : Entity
+    public class DMCommon : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         /// <summary>
         /// 代码

@@ -10,7 +10,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Sjzl
     /// <summary>
     /// 补充第三方科目凭证
     /// </summary>
-    public class Bcpz : Entity
+    public class Bcpz : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         public Bcpz() {
             // Set through the field and not the property, so no PropertyChanged and no validation

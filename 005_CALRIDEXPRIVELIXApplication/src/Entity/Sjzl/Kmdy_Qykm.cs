@@ -5,7 +5,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Sjzl
     /// <summary>
     /// 科目对应，引用科目(企业科目)
     /// </summary>
-    public class Kmdy_Qykm:Entity
+    public class Kmdy_Qykm:CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         public Kmdy_Qykm()
         {

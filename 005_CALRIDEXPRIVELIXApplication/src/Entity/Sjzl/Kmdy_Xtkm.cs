@@ -5,7 +5,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Sjzl
     /// <summary>
     /// 科目对应，被引用科目(行社科目)
     /// </summary>
-    public class Kmdy_Xtkm:Entity
+    public class Kmdy_Xtkm:CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         public Kmdy_Xtkm()
         {

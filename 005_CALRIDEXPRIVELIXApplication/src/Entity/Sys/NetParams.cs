@@ -8,7 +8,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Sys
     /// <summary>
     /// 工具-->系统设置-->网络设置  数据保存对象
     /// </summary>
-    public class NetParams : Entity
+    public class NetParams : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         private string server;
 

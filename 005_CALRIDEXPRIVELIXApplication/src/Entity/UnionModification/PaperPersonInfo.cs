@@ -1,5 +1,4 @@
 using CALRIDEX.PRIRORIO.Core.Domain;
-using CALRIDEX.PRIRORIO.WPF.PropertyFaker;
 using System;
 
 namespace CALRIDEX.PRIVELIX.Application.Entity.UnionModification
@@ -7,7 +6,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.UnionModification
     /// <summary>
     /// 制表人存储对象
     /// </summary>
-    public class PaperPersonInfo : Entity
+    public class PaperPersonInfo : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         public string TypeID { get; set; }
 

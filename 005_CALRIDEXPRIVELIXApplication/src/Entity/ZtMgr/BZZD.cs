@@ -8,7 +8,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.ZtMgr
     /// Standard field with its keywords. KeyWordsList is a public field, not a property, so WPF
     /// binding cannot reach it.
     /// </summary>
-    public class BZZD : Entity
+    public class BZZD : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         private bool isSelected;
 

@@ -6,7 +6,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.ZtMgr
     /// One match result between an enterprise field and a standard field. Every setter notifies on
     /// each assignment, with no validation.
     /// </summary>
-    public class ZDDZJG : Entity
+    public class ZDDZJG : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         private string qyzdName;
         public string QyzdName

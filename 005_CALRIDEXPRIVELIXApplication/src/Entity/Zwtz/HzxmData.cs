@@ -8,7 +8,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Zwtz
     /// <summary>
     /// 报表中生成显示的数据
     /// </summary>
-    public class HzxmData : ADP.Core.Domain.Entity
+    public class HzxmData : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         /// <summary>
         /// FZJGData starts as an empty list, so readers can enumerate it without a null check until

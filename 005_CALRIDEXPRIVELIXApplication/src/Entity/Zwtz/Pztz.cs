@@ -6,7 +6,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Zwtz
     /// 本类主要对应表PZTZ
     /// 功能：主要是凭证调整
     /// </summary>
-    public class Pztz : ADP.Core.Domain.Entity
+    public class Pztz : CALRIDEX.PRIRORIO.Core.Domain.Entity
     {
         private bool isSelected;
 

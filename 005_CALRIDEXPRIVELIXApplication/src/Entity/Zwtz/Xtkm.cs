@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CALRIDEX.PRIRORIO.Common.Extensions;
 using CALRIDEX.PRIVELIX.Application.Entity;
-using CALRIDEX.PRIVELIX.Seedwork.Model;
 
 namespace CALRIDEX.PRIVELIX.Application.Entity.Zwtz
 {

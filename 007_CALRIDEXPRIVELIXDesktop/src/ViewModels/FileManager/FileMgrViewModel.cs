@@ -1,7 +1,8 @@
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.FileManager;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Entity.FileMgr;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
 using CALRIDEX.PRIVELIX.Desktop.WinForm;

@@ -2,6 +2,7 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.EventAggregations;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Common;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;

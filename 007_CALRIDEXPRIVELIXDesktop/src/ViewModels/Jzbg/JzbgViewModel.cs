@@ -6,6 +6,7 @@ using System.Windows.Input;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.Common;
 using Microsoft.Practices.Prism.Commands;

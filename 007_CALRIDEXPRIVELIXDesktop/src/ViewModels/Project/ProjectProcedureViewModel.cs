@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using Microsoft.Practices.Prism.Commands;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project

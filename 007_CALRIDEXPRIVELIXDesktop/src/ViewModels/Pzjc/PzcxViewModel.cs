@@ -1,7 +1,4 @@
 using CALRIDEX.PRIRORIO.WPF.MVVM;
-using CALRIDEX.PRIVELIX.Application.BLL.Define;
-using CALRIDEX.PRIVELIX.Application.Define;
-using CALRIDEX.PRIVELIX.Desktop.Models;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
 using CALRIDEX.PRIVELIX.Desktop.Views.Pzjc;
 using CALRIDEX.PRIVELIX.Desktop.Views.Sys;

@@ -18,6 +18,7 @@ using CALRIDEX.PRIVELIX.Seedwork;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.BLL.Pzjc;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;

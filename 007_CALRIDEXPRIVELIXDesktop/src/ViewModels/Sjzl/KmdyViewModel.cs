@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Common;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Core.Extension;
 using System.ComponentModel;
 using System.Data;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
-using CALRIDEX.PRIVELIX.Desktop.Views.SjzlManager;
 using Microsoft.Practices.Prism.Commands;
-using CALRIDEX.PRIVELIX.Desktop.Views.Yjs;
 using System.Collections.ObjectModel;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
 using System.Collections;
@@ -1348,7 +1346,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedKmlb = value;
-                RaisePropertyChanged("selectedKmlb");
+                RaisePropertyChanged("SelectedKmlb");
             }
         }
 
@@ -1367,7 +1365,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedSfdy = value;
-                RaisePropertyChanged("selectedSfdy");
+                RaisePropertyChanged("SelectedSfdy");
             }
         }
 
@@ -1386,7 +1384,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedKmjc = value;
-                RaisePropertyChanged("selectedKmjc");
+                RaisePropertyChanged("SelectedKmjc");
             }
         }
 
@@ -1405,7 +1403,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedXtKmjc = value;
-                RaisePropertyChanged("selectedXtKmjc");
+                RaisePropertyChanged("SelectedXtKmjc");
             }
         }
 
@@ -1424,7 +1422,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedPblz = value;
-                RaisePropertyChanged("selectedPblz");
+                RaisePropertyChanged("SelectedPblz");
             }
         }
 
@@ -1442,7 +1440,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedQykmSfdy = value;
-                RaisePropertyChanged("selectedQykmSfdy");
+                RaisePropertyChanged("SelectedQykmSfdy");
             }
         }
 
@@ -1460,7 +1458,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 selectedKjnd = value;
-                RaisePropertyChanged("selectedKjnd");
+                RaisePropertyChanged("SelectedKjnd");
             }
         }
 
@@ -1477,7 +1475,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 txtQykm = value;
-                RaisePropertyChanged("txtQykm");
+                RaisePropertyChanged("TxtQykm");
             }
         }
 
@@ -1491,7 +1489,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 txtXtkm = value;
-                RaisePropertyChanged("txtXtkm");
+                RaisePropertyChanged("TxtXtkm");
             }
         }
 
@@ -1505,7 +1503,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 xtkmSelectedItem = value;
-                RaisePropertyChanged("xtkmSelectedItem");
+                RaisePropertyChanged("XtkmSelectedItem");
             }
         }
 
@@ -1519,7 +1517,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 qykmSelectedItem = value;
-                RaisePropertyChanged("qykmSelectedItem");
+                RaisePropertyChanged("QykmSelectedItem");
             }
         }
         #endregion

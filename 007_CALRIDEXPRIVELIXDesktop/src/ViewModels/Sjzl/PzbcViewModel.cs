@@ -12,6 +12,7 @@ using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using System.ComponentModel;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using System.Windows;
 using System.Windows.Input;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;

@@ -6,6 +6,7 @@ using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
 using System.Collections;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using System.Data;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
@@ -30,7 +31,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 this.formTitle = value;
-                RaisePropertyChanged("formTitle");
+                RaisePropertyChanged("FormTitle");
             }
         }
 
@@ -89,7 +90,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             set
             {
                 kmdyjgSelectedItem = value;
-                RaisePropertyChanged("kmdyjgSelectedItem");
+                RaisePropertyChanged("KmdyjgSelectedItem");
             }
         }
 

@@ -6,15 +6,8 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Logging;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
-using CALRIDEX.PRIVELIX.Seedwork.Models;
-using CALRIDEX.PRIVELIX.Seedwork.Models.Pms;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
-using CALRIDEX.PRIVELIX.Application.BLL.Pms;
-using CALRIDEX.PRIVELIX.Seedwork.Models.Sys;
-using CALRIDEX.PRIVELIX.Seedwork.Models.Org;
 using MvvmValidation;
-using CALRIDEX.PRIVELIX.Seedwork.Models.Constants;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
 {

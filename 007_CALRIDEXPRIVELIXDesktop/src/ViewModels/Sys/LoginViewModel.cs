@@ -10,6 +10,7 @@ using CALRIDEX.PRIVELIX.Application.BLL.USBKey;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;

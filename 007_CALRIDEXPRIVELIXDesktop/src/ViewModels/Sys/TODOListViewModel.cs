@@ -7,12 +7,9 @@ using System.Data;
 using System.Windows;
 using System.Windows.Input;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Utility;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
-using CALRIDEX.PRIVELIX.Application.BLL.Engineering;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.Common;
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using Microsoft.Practices.Prism.Commands;
 using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 

@@ -1,6 +1,7 @@
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.FGK;
 using CALRIDEX.PRIVELIX.Application.BLL.Yyyj;
 using Microsoft.Practices.Prism.Commands;
@@ -15,7 +16,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CALRIDEX.PRIRORIO.Core.CodeAction;
 using System.IO;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Yyyj

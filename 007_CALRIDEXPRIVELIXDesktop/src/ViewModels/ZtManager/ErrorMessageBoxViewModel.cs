@@ -1,12 +1,9 @@
 using CALRIDEX.PRIRORIO.WPF;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.Entity.ZtMgr;
-using CALRIDEX.PRIVELIX.Application.IService.ZtMgr;
 using CALRIDEX.PRIVELIX.Seedwork;
-using CALRIDEX.PRIVELIX.Seedwork.Domain;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Regions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -20,7 +17,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public string ErrorMsg
         {
             get { return errorMsg; }
-            set { errorMsg = value; RaisePropertyChanged("errorMsg"); }
+            set { errorMsg = value; RaisePropertyChanged("ErrorMsg"); }
         }
         public ErrorMessageBoxViewModel()
         {

@@ -11,6 +11,7 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.DBHelper;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Entity.ZtMgr;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.Common;
@@ -137,7 +138,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public String Title
         {
             get { return this.title; }
-            set { this.title = value; this.RaisePropertyChanged("title"); }
+            set { this.title = value; this.RaisePropertyChanged("Title"); }
         }
         /// <summary>
         /// 格式说明属性
@@ -145,7 +146,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public String GSSM
         {
             get { return this.gssm; }
-            set { this.gssm = value; this.RaisePropertyChanged("gssm"); }
+            set { this.gssm = value; this.RaisePropertyChanged("GSSM"); }
         }
         /// <summary>
         /// Excel列头属性
@@ -153,7 +154,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public String SjlxContent
         {
             get { return this.sjlxContent; }
-            set { this.sjlxContent = value; this.RaisePropertyChanged("sjlxContent"); }
+            set { this.sjlxContent = value; this.RaisePropertyChanged("SjlxContent"); }
         }
         #region 处理Radio按钮单击事件的命令
         /// <summary>
@@ -273,7 +274,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public System.Windows.Visibility KJKMSfxs
         {
             get { return this.kJKMSfxs; }
-            set { this.kJKMSfxs = value; this.RaisePropertyChanged("kJKMSfxs"); }
+            set { this.kJKMSfxs = value; this.RaisePropertyChanged("KJKMSfxs"); }
         }
         /// <summary>
         /// 序时账界面显示
@@ -285,7 +286,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public System.Windows.Visibility XSZSfxs
         {
             get { return this.xSZSfxs; }
-            set { this.xSZSfxs = value; this.RaisePropertyChanged("xSZSfxs"); }
+            set { this.xSZSfxs = value; this.RaisePropertyChanged("XSZSfxs"); }
         }
         /// <summary>
         /// 余额表界面显示
@@ -297,7 +298,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public System.Windows.Visibility YEBSfxs
         {
             get { return this.yEBSfxs; }
-            set { this.yEBSfxs = value; this.RaisePropertyChanged("yEBSfxs"); }
+            set { this.yEBSfxs = value; this.RaisePropertyChanged("YEBSfxs"); }
         }
         #endregion 数据类型三种不同格式界面的显示和隐藏属性
 
@@ -353,7 +354,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public ZDDZJG DyjgSelectedItem
         {
             get { return dyjgSelectedItem; }
-            set { dyjgSelectedItem = value; this.RaisePropertyChanged("dyjgSelectedItem"); }
+            set { dyjgSelectedItem = value; this.RaisePropertyChanged("DyjgSelectedItem"); }
         }
         /// <summary>
         /// 重新对照
@@ -453,7 +454,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public BZZD BzzdSelectedItem
         {
             get { return bzzdSelectedItem; }
-            set { bzzdSelectedItem = value; this.RaisePropertyChanged("bzzdSelectedItem"); }
+            set { bzzdSelectedItem = value; this.RaisePropertyChanged("BzzdSelectedItem"); }
         }
         /// <summary>
         /// 企业字段选中项
@@ -465,7 +466,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         public BZZD QyzdSelectedItem
         {
             get { return qyzdSelectedItem; }
-            set { qyzdSelectedItem = value; this.RaisePropertyChanged("qyzdSelectedItem"); }
+            set { qyzdSelectedItem = value; this.RaisePropertyChanged("QyzdSelectedItem"); }
         }
         /// <summary>
         /// 查询对照结果

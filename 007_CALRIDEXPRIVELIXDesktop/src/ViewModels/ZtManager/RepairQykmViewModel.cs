@@ -6,6 +6,7 @@ using Microsoft.Practices.Prism.Commands;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIRORIO.Core.DBHelper;
 using System.Collections;

@@ -6,10 +6,6 @@ using System.ComponentModel;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows;
-using CALRIDEX.PRIVELIX.Application.DTO.Ztxx;
-using Microsoft.Practices.Prism.UnityExtensions;
-using CALRIDEX.PRIVELIX.Application.DTO.ZtCheck;
-using CALRIDEX.PRIVELIX.Application.BLL.JZCommon;
 using CALRIDEX.PRIVELIX.Application;
 using System.Data;
 using Microsoft.Win32;
@@ -21,7 +17,6 @@ using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
-using CALRIDEX.PRIVELIX.Application.DTO.Qygl;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
 {

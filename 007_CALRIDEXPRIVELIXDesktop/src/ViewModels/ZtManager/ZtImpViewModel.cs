@@ -13,10 +13,10 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Utility;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
-using CALRIDEX.PRIVELIX.Application.BLL.ProjectManager;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
-using CALRIDEX.PRIVELIX.Application.Common.DB;
+using static CALRIDEX.PRIVELIX.Application.Common.DB;
 using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using CALRIDEX.PRIVELIX.Application.Entity.ZtMgr;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
@@ -185,7 +185,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             }
         }
 
-        public bool OnlyRead { get { return onlyRead; } set { onlyRead = value; this.RaisePropertyChanged("onlyRead"); } }
+        public bool OnlyRead { get { return onlyRead; } set { onlyRead = value; this.RaisePropertyChanged("OnlyRead"); } }
 
         /// <summary>
         /// Copies the extracted database into the project folder, then runs the embedded SQL
@@ -644,7 +644,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 dt_excelztnums = value;
-                this.RaisePropertyChanged("dt_excelztnums");
+                this.RaisePropertyChanged("Dt_ExcelZtnums");
             }
         }
 
@@ -1258,7 +1258,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 excelZtnd = value;
-                this.RaisePropertyChanged("excelZtnd");
+                this.RaisePropertyChanged("Excelztnd");
             }
         }
 
@@ -1271,7 +1271,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 excelZtmc = value;
-                this.RaisePropertyChanged("excelZtmc");
+                this.RaisePropertyChanged("Excelztmc");
             }
         }
 
@@ -1285,7 +1285,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 excelFile = value;
-                this.RaisePropertyChanged("excelFile");
+                this.RaisePropertyChanged("ExcelFile");
             }
         }
 
@@ -1299,7 +1299,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 xszExcelFile = value;
-                this.RaisePropertyChanged("xszExcelFile");
+                this.RaisePropertyChanged("XszExcelFile");
             }
         }
 
@@ -1314,7 +1314,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             set
             {
                 yebExcelFile = value;
-                this.RaisePropertyChanged("yebExcelFile");
+                this.RaisePropertyChanged("YebExcelFile");
             }
         }
 

@@ -1,6 +1,4 @@
 using CALRIDEX.PRIRORIO.WPF.MVVM;
-using CALRIDEX.PRIRORIO.WPF.Common;
-using CALRIDEX.PRIRORIO.Core.Util;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Events;
@@ -10,7 +8,6 @@ using Microsoft.Practices.Prism.Commands;
 using System.Linq;
 using System;
 using System.Data;
-using ADP.CELL;
 using CALRIDEX.PRIRORIO.CELL;
 using System.ComponentModel;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using CALRIDEX.PRIVELIX.Application.DTO.Ztxx;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using System.Data;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
@@ -13,11 +12,11 @@ using System.IO;
 using System.Windows.Forms;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIRORIO.Core.Utility;
 using CALRIDEX.PRIVELIX.Application.Common;
+using Utils = CALRIDEX.PRIVELIX.Application.Common.Utils;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIVELIX.Application.DTO.Qygl;
-using CALRIDEX.PRIRORIO.CELL.Common;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
@@ -26,7 +25,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
     /// View model for moving the local ledger set, "&lt;XMBM&gt;ZT.db", by file export and import,
     /// and for sharing it through server upload and download.
     /// </summary>
-    public class ZtShareViewModel : ADP.WPF.MVVM.ViewModelBase
+    public class ZtShareViewModel : CALRIDEX.PRIRORIO.WPF.MVVM.ViewModelBase
     {
 
         #region Fields（字段）

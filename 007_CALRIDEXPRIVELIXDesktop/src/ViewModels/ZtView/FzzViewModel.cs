@@ -4,22 +4,17 @@ using System.Linq;
 using System.Windows.Input;
 using System.Text;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL;
-using CALRIDEX.PRIVELIX.Application.Common.Command;
-using CALRIDEX.PRIVELIX.Desktop.AccessService;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
-using CALRIDEX.PRIVELIX.Desktop.Extensions;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using CALRIDEX.PRIVELIX.Application.Ztsj.DAO;
 using System.Collections.ObjectModel;
 using System.Data;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
 
-using CALRIDEX.PRIVELIX.Desktop.Common;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using CALRIDEX.PRIVELIX.Desktop;
 using CALRIDEX.PRIVELIX.Desktop.Views.ZtView;
 
@@ -341,7 +336,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             SelectKJND = dt_kjnd.DefaultView[0];
             Selkjqja = kjqja.FirstOrDefault<int>();
             Selkjqjb = kjqjb.FirstOrDefault<int>();
-            ZtManager.ZtMgr.GetBcPzxx();
+            Application.BLL.ZtManager.ZtMgr.GetBcPzxx();
         }
 
         private void InitQykm()

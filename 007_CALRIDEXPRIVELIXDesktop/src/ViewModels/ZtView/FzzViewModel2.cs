@@ -10,6 +10,7 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
 
 

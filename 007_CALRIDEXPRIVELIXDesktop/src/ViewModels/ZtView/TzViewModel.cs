@@ -1,6 +1,4 @@
 using CALRIDEX.PRIRORIO.WPF.MVVM;
-using CALRIDEX.PRIRORIO.WPF.Common;
-using CALRIDEX.PRIRORIO.Core.Util;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Events;
 using System.Windows.Input;
@@ -10,13 +8,10 @@ using System.Linq;
 using System.Collections;
 using System;
 using System.Data;
-using ADP.CELL;
 using CALRIDEX.PRIRORIO.CELL;
 using System.Collections.ObjectModel;
 using System.Windows;
-using CALRIDEX.PRIVELIX.Application.BLL.ReportManager;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
-using CALRIDEX.PRIVELIX.Application.BLL.ZtView.Models;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
 {

@@ -5,23 +5,15 @@ using System.Linq;
 using System.Windows.Input;
 using CALRIDEX.PRIVELIX.Application.BLL;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
-using CALRIDEX.PRIVELIX.Application.Common.Command;
-using CALRIDEX.PRIVELIX.Desktop.AccessService;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
-using CALRIDEX.PRIVELIX.Desktop.Models;
 using Microsoft.Practices.Prism.Commands;
-using CALRIDEX.PRIVELIX.Application.Ztsj.DAO;
 using System.Data;
-using CALRIDEX.PRIVELIX.Application.Utilities;
 using System.Windows;
 using System.Collections.ObjectModel;
 
-using CALRIDEX.PRIVELIX.Desktop.Common;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using CALRIDEX.PRIVELIX.Desktop;
-using CALRIDEX.PRIVELIX.Desktop.Extensions;
 using CALRIDEX.PRIVELIX.Desktop.Views.ZtView;
 
 
@@ -311,7 +303,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             // first row is the default year.
             SelectKJND = dt_kjnd.DefaultView[0];
 
-            ZtManager.ZtMgr.GetBcPzxx();
+            Application.BLL.ZtManager.ZtMgr.GetBcPzxx();
         }
 
         private void InitQykm()

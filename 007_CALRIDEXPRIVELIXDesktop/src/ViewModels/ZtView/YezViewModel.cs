@@ -1,7 +1,6 @@
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.MyCommands;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
-using CALRIDEX.PRIVELIX.Seedwork.Utility.Extension;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using System;
@@ -13,6 +12,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Collections;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 using System.Windows.Forms;
 

@@ -11,20 +11,16 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Utility;
-using CALRIDEX.PRIRORIO.Xml;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Entity;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
-using CALRIDEX.PRIVELIX.Application.Entity.ZtView;
-using CALRIDEX.PRIVELIX.Application.Entity.SqxyManage;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
-using CALRIDEX.PRIVELIX.Desktop.Resources;
 using CALRIDEX.PRIVELIX.Desktop.ViewServices;
 using System.Windows.Forms;
 

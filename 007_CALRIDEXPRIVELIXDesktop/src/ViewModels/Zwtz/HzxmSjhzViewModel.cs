@@ -11,14 +11,12 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using CALRIDEX.PRIRORIO.Utility;
-using CALRIDEX.PRIRORIO.Xml;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.Entity.Zwtz;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
-using CALRIDEX.PRIVELIX.Application.Entity.ZtView;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using System.Windows.Controls;
 

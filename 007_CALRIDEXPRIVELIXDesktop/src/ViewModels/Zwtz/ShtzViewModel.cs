@@ -2,6 +2,7 @@ using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
 using CALRIDEX.PRIVELIX.Application.Entity.Zwtz;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;

@@ -13,6 +13,7 @@ using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
 using System.Data;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
 {

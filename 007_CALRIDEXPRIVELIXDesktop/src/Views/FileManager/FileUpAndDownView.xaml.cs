@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager;
-using CALRIDEX.PRIVELIX.Application.Entity.FileManager;
 using System.Collections.Concurrent;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.FileManager

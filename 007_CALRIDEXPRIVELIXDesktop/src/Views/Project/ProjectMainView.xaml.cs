@@ -193,7 +193,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Project
         {
             if (itemData == null)
                 return null;
-            var view = itemData.Content as ADP.WPF.MVVM.IView;
+            var view = itemData.Content as CALRIDEX.PRIRORIO.WPF.MVVM.IView;
             if (view == null)
                 return null;
             var saver = view.ViewModel as ISaver;

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using CALRIDEX.PRIRORIO.WPF.Controls;
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Project;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Project

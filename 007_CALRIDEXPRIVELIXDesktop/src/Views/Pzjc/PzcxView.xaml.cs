@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using CALRIDEX.PRIVELIX.Desktop.Infrastructure;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc;
  

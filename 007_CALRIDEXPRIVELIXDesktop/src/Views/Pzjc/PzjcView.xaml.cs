@@ -1,5 +1,4 @@
 using System.Windows;
-using CALRIDEX.PRIVELIX.Desktop.Infrastructure;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using CALRIDEX.PRIRORIO.WPF.Controls;
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Sys

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CALRIDEX.PRIRORIO.WPF.Controls;
-using CALRIDEX.PRIVELIX.Desktop.Properties;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.YJSCDG;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG

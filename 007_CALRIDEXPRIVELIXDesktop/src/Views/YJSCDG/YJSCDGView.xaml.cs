@@ -17,6 +17,7 @@ using CALRIDEX.PRIVELIX.Application.BLL.Sjtb;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.Common;
+using Utils = CALRIDEX.PRIVELIX.Application.Common.Utils;
 using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.YJSCDG;

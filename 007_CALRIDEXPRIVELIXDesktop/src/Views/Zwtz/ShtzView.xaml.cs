@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIRORIO.WPF.Controls;
-using CALRIDEX.PRIVELIX.Desktop.Views.WindowView;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz;
-using CALRIDEX.PRIRORIO.Core.IoC;
 using CALRIDEX.PRIRORIO.Core;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Zwtz

@@ -4,11 +4,8 @@ using System.Linq;
 using System.Text;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.Core.ReportEngine;
-using CALRIDEX.PRIRORIO.Core.Utilities;
 using System.Data;
 using CALRIDEX.PRIVELIX.Seedwork.Packet;
-using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.CellControl
 {
@@ -19,7 +16,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.CellControl
     public class GetCellDataPO : DefaultSubPackBO, IGetStateEntend
     {
         private Hashtable cellData = new Hashtable();
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             Hashtable h = param as Hashtable;
             if (h == null)

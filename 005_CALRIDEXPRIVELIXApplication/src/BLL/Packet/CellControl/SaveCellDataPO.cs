@@ -3,11 +3,8 @@ using System.Linq;
 using System.Text;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.Core.ReportEngine;
-using CALRIDEX.PRIRORIO.Core.Utilities;
 using System.Data;
 using CALRIDEX.PRIVELIX.Seedwork.Packet;
-using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.CellControl
 {
@@ -17,7 +14,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.CellControl
     /// </summary>
     public class SaveCellDataPO : DefaultSubPackBO
     {
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             List<subPackageType> sub = new List<subPackageType>();
             subPackageType st = new subPackageType()

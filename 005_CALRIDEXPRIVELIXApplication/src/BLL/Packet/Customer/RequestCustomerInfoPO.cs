@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Linq;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Core.Exceptions;
 using CALRIDEX.PRIRORIO.Core.Logging;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.Core.ReportEngine;
-using CALRIDEX.PRIRORIO.Core.Utilities;
 using CALRIDEX.PRIVELIX.Application.Common;
-using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
 using CALRIDEX.PRIVELIX.Seedwork.Packet;
 using System.Data;
 namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Customer
@@ -20,7 +16,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Customer
     public class RequestCustomerInfoPO : DefaultSubPackBO, IGetStateEntend
     {
         DataTable dtCustomerInfo;
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
          
 

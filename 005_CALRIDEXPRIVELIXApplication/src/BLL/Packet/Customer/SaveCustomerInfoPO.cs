@@ -2,17 +2,13 @@ using System;
 using System.Collections;
 using System.Linq;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Core.Exceptions;
 using CALRIDEX.PRIRORIO.Core.Logging;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.Core.ReportEngine;
 using CALRIDEX.PRIRORIO.Core.TypeMapper;
-using CALRIDEX.PRIRORIO.Core.Utilities;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.Customer;
 using CALRIDEX.PRIVELIX.Seedwork.Packet;
 using System.Data;
-using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Customer
 {
@@ -21,7 +17,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Customer
     /// </summary>
     public class SaveCustomerInfoPO : DefaultSubPackBO
     {
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             CustomerInfo customerInfo = param as CustomerInfo;
             if (customerInfo == null)

@@ -3,11 +3,8 @@ using System.Collections;
 using System.Linq;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Packet;
-using CALRIDEX.PRIRORIO.Core.ReportEngine;
-using CALRIDEX.PRIRORIO.Core.Utilities;
 using System.Data;
 using CALRIDEX.PRIVELIX.Seedwork.Packet;
-using CALRIDEX.PRIVELIX.Seedwork.Exceptions;
 
 namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.FGK
 {
@@ -17,7 +14,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.FGK
     public class FGKMXPO : DefaultSubPackBO, IGetStateEntend
     {
         DataTable dtFGmx;
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             Hashtable h = param as Hashtable;
             if (h == null)

@@ -25,7 +25,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Sys
         /// <summary>
         /// Param must be a Hashtable of conditions; it becomes the PRIVELIX_XT_03 request.
         /// </summary>
-        public override ADP.Core.Packet.subPackageType[] BDBox(object param)
+        public override CALRIDEX.PRIRORIO.Core.Packet.subPackageType[] BDBox(object param)
         {
             var condition = param as Hashtable;
 

@@ -1,0 +1,150 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using CALRIDEX.PRIRORIO.Core.Http;
+using CALRIDEX.PRIVELIX.Application.BLL.Customer;
+using CALRIDEX.PRIVELIX.Application.BLL.Sys;
+using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
+using CALRIDEX.PRIVELIX.Application.Common;
+using CALRIDEX.PRIVELIX.Application.Entity.Customer;
+using CALRIDEX.PRIVELIX.Application.Entity.Sys;
+using Xunit;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
+
+// The program keeps its session (AppContext), network settings and data files in static state and
+// fixed files of the base folder, so test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CALRIDEX.Tests
+{
+    /// <summary>
+    /// Network settings, project databases and customer details through the 005 managers. In the
+    /// server collection because they change the shared settings and the current project.
+    /// </summary>
+    [Collection("Server")]
+    public class ApplicationTests
+    {
+        private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
+
+        private static void SetProject(string xmbm)
+        {
+            var todo = new DataTable();
+            todo.Columns.Add("XMBM");
+            todo.Columns.Add("BJZR_KHBM");
+            todo.Rows.Add(xmbm, "KH001");
+            AppContext.CurrentTODO = todo.DefaultView[0];
+        }
+
+        [Fact]
+        public void NetworkSettings_SavedReadBackAndGiveTheSpecifiedProxy()
+        {
+            string file = Path.Combine(Base, "netparam.config");
+            byte[] before = File.Exists(file) ? File.ReadAllBytes(file) : null;
+            NetParams current = NetParamsMgr.NetParams;
+            try
+            {
+                Assert.True(NetParamsMgr.Save(new NetParams
+                {
+                    Server = " http://127.0.0.1:9/privelix/packet ", ProxyEnabled = true, ProxyType = "http代理",
+                    ProxyServer = "http://127.0.0.1/", ProxyPort = "8080", UserName = "u1", Password = "p1", Domain = "d1"
+                }));
+                // Only NetParams' own properties are written: the entity base adds nothing.
+                var written = XDocument.Load(file).Root.Elements().Select(e => e.Name.LocalName);
+                Assert.Subset(new System.Collections.Generic.HashSet<string>(typeof(NetParams).GetProperties().Where(p => p.DeclaringType == typeof(NetParams)).Select(p => p.Name)),
+                    new System.Collections.Generic.HashSet<string>(written));
+
+                NetParamsMgr.Reset();
+                Assert.Equal("http://127.0.0.1:9/privelix/packet", NetParamsMgr.NetParams.Server);
+                WebProxyInfo proxy = NetParamsMgr.WebProxyInfo;
+                Assert.Equal(ProxyType.Specified, proxy.ProxyType);
+                Assert.Equal(new Uri("http://127.0.0.1:8080"), proxy.Address);
+                var credential = (NetworkCredential)proxy.Credentials;
+                Assert.Equal("u1|p1|d1", credential.UserName + "|" + credential.Password + "|" + credential.Domain);
+            }
+            finally
+            {
+                NetParamsMgr.Save(current);
+                if (before == null) File.Delete(file); else File.WriteAllBytes(file, before);
+                NetParamsMgr.NetParams = current;
+            }
+        }
+
+        [Fact]
+        public void ProxySettings_NoneOrBrowser()
+        {
+            Assert.Null(NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = false, ProxyType = "http代理" }));
+            WebProxyInfo browser = NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = true, ProxyType = "使用浏览器代理", ProxyServer = "http://127.0.0.1/" });
+            Assert.Equal(ProxyType.BrowserSetting, browser.ProxyType);
+            Assert.Null(browser.Address);
+            Assert.Null(browser.Credentials);
+        }
+
+        [Fact]
+        public void GenProjectDB_WithoutTemplate_ReportsIt()
+        {
+            string template = Path.Combine(Base, "data\\template\\template.db");
+            File.Move(template, template + ".away");
+            try
+            {
+                SetProject("T" + Guid.NewGuid().ToString("N"));
+                var result = DB.GenProjectDB();
+                Assert.False(result.Success);
+                Assert.Equal("项目模板数据库不存在", result.Message);
+            }
+            finally
+            {
+                File.Move(template + ".away", template);
+            }
+        }
+
+        [Fact]
+        public void ChangeDbPwd_RekeysAnEncryptedLedgerForTheProject()
+        {
+            string xmbm = "T" + Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Base, "data", "projects", xmbm + "ZT.db");
+            SetProject(xmbm);
+            try
+            {
+                // A new file keyed with the older password (SQLCipher keys a file only before it holds data).
+                DB.Encrypt(file);
+                Assert.ThrowsAny<Exception>(() => ZtMgr.GetZtxx());
+
+                DB.ChangeDbPwd(file);
+                DB.ZtDBHelper.ExecuteSQL("CREATE TABLE JZ_ZTXX (ZTBM TEXT, ZTMC TEXT, ND TEXT, CWRJ TEXT, DRSJ TEXT, ZZKMCD TEXT, PZLXCD TEXT, PZHCD TEXT, NDJZBZ TEXT, YYBZ TEXT)");
+                DB.ZtDBHelper.ExecuteSQL("INSERT INTO JZ_ZTXX (ZTBM, ZTMC, ND) VALUES ('001', '示例账套', '2025')");
+                Assert.Equal("示例账套", ZtMgr.GetZtxx().Rows[0]["ZTMC"]);
+                // A file already on the current key is left as it is.
+                SQLiteConnection.ClearAllPools();
+                DB.ChangeDbPwd(file);
+                Assert.Equal(1, ZtMgr.GetZtxx().Rows.Count);
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
+                foreach (string suffix in new[] { "", "-wal", "-shm" })
+                    File.Delete(file + suffix);
+            }
+        }
+
+        [Fact]
+        public void Customer_SavedThenReadThroughTheManager()
+        {
+            Assert.True(UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
+            SetProject("XM2025001");
+            var saved = new CustomerInfo { KHBM = "KH001", KHMC = "示例机械制造有限公司", KYSLRQ = new DateTime(2010, 5, 1), CYRS = 120, ZCZB = 5000000.5m };
+            Assert.True(CustomerMgr.SaveCustomerInfo(saved).Success);
+
+            CustomerInfo read = CustomerMgr.GetCustomerInfo().Data;
+            Assert.Equal(saved.KHMC, read.KHMC);
+            Assert.Equal(saved.KYSLRQ, read.KYSLRQ);
+            Assert.Equal(120u, read.CYRS);
+            Assert.Equal(5000000.5m, read.ZCZB);
+            // A property left empty is sent as an empty field and read back as empty.
+            Assert.Null(read.JZC);
+        }
+    }
+}

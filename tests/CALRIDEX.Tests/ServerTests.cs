@@ -1,0 +1,338 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using CALRIDEX.PRIRORIO.CELL.Entities;
+using CALRIDEX.PRIRORIO.Core;
+using CALRIDEX.PRIRORIO.Core.TypeMapper;
+using CALRIDEX.PRIVELIX.Application.BLL.Customer;
+using CALRIDEX.PRIVELIX.Application.BLL.FGK;
+using CALRIDEX.PRIVELIX.Application.BLL.FileManager;
+using CALRIDEX.PRIVELIX.Application.BLL.HuaBiao;
+using CALRIDEX.PRIVELIX.Application.BLL.Project;
+using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
+using CALRIDEX.PRIVELIX.Application.BLL.Sys;
+using CALRIDEX.PRIVELIX.Application.BLL.UnionModification;
+using CALRIDEX.PRIVELIX.Application.BLL.Yyyj;
+using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
+using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
+using CALRIDEX.PRIVELIX.Application.Entity.Customer;
+using CALRIDEX.PRIVELIX.Application.Entity.Project;
+using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
+using CALRIDEX.PRIVELIX.Application.Entity.Sys;
+using CALRIDEX.PRIVELIX.Application.Entity.UnionModification;
+using CALRIDEX.PRIVELIX.Application.Entity.Zwtz;
+using CALRIDEX.PRIVELIX.Application.MapperProfiles;
+using CALRIDEX.PRIVELIX.Seedwork.Utility;
+using CALRIDEX.Server;
+using Xunit;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
+using Utils = CALRIDEX.PRIVELIX.Application.Common.Utils;
+
+namespace CALRIDEX.Tests
+{
+    /// <summary>
+    /// The business services through the 005 managers, against the server stand-in.
+    /// </summary>
+    [Collection("Server")]
+    public class ServerTests
+    {
+        private readonly ServerFixture fixture;
+
+        public ServerTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private static ReturnValue<User> Login(string name, string password, string authCode = "")
+        {
+            return UserMgr.Login(new User { UserName = name, Password = password, AuthCode = authCode });
+        }
+
+        /// <summary>
+        /// Logs in the seeded user and makes a project of the list current, as the project list does.
+        /// </summary>
+        private static void OpenProject(string xmbm)
+        {
+            Assert.True(Login("zhangsan", "123456").Success);
+            var list = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", AppContext.CurrentUser.UserID }, { "PACKGENO", 1 }, { "PACKGESIZE", 20 } });
+            AppContext.TODOList = list.Data.Tables["ITEM"];
+            AppContext.CurrentTODO = AppContext.TODOList.DefaultView.Cast<DataRowView>().First(r => r["XMBM"].ToString() == xmbm);
+        }
+
+        private string TempFile(string name, string text)
+        {
+            string path = Path.Combine(fixture.DataDir, "client", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void Login_ChecksPasswordAndKey()
+        {
+            var ok = Login("zhangsan", "123456");
+            Assert.True(ok.Success);
+            Assert.Equal("U0001", AppContext.CurrentUser.UserID);
+            Assert.Equal("S001", ok.Data.EnterpriseID);
+
+            var wrong = Login("zhangsan", "wrong");
+            Assert.False(wrong.Success);
+            Assert.Equal("01", wrong.MessageCode);
+
+            Assert.Equal("10", Login("lisi", "123456").MessageCode);
+            Assert.True(Login("lisi", "123456", "0A1B2C").Success);
+        }
+
+        [Fact]
+        public void FunctionList_GivesTheMenuTree()
+        {
+            Login("zhangsan", "123456");
+            DataTable menu = FunctionMgr.GetFunctionList().Data.Tables["ITEM"];
+            var codes = menu.Rows.Cast<DataRow>().Select(r => r["MLBM"].ToString()).ToList();
+            Assert.Contains(menu.Rows.Cast<DataRow>(), r => r["GNBM"].ToString() == "TODOListView" && r["SFZY"].ToString() == "Y");
+            Assert.All(menu.Rows.Cast<DataRow>(), r => Assert.True(r["FMLBM"].ToString() == "CP02009" || r["FMLBM"].ToString() == "XM" || codes.Contains(r["FMLBM"].ToString())));
+        }
+
+        [Fact]
+        public void TodoList_PagesAndRefusesUnseenProjects()
+        {
+            Login("zhangsan", "123456");
+            var first = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", "U0001" }, { "PACKGENO", 1 }, { "PACKGESIZE", 1 } }).Data;
+            var second = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", "U0001" }, { "PACKGENO", 2 }, { "PACKGESIZE", 1 } }).Data;
+            Assert.Equal("2", first.Tables["AttachMsg"].Rows[0]["TOTALCOUNT"]);
+            Assert.Single(first.Tables["ITEM"].Select("KHDZXMBM=''"));
+            Assert.NotEqual(first.Tables["ITEM"].Rows[0]["XMBM"], second.Tables["ITEM"].Rows[0]["XMBM"]);
+
+            var refused = TODOListMgr.GetXMXXByXMBM(new Hashtable { { "USERBM", "U0002" }, { "XMBM", "XM2025001" } });
+            Assert.True(refused.Success);
+            Assert.Null(refused.Data.Tables["ITEM"]);
+            var seen = TODOListMgr.GetXMXXByXMBM(new Hashtable { { "USERBM", "U0002" }, { "XMBM", "XM2025002" } });
+            Assert.Equal("KH002", seen.Data.Tables["ITEM"].Rows[0]["BJZR_KHBM"]);
+        }
+
+        [Fact]
+        public void ChangePassword_ChecksTheOldOne()
+        {
+            Login("lisi", "123456", "0A");
+            Assert.False(UserMgr.ChangePassword("wrong", "654321").Success);
+            Assert.True(UserMgr.ChangePassword("123456", "654321").Success);
+            Assert.False(Login("lisi", "123456", "0A").Success);
+            Assert.True(Login("lisi", "654321", "0A").Success);
+            Assert.True(UserMgr.ChangePassword("654321", "123456").Success);
+        }
+
+        [Fact]
+        public void Upgrade_OffersANewerVersionAndItsPackage()
+        {
+            fixture.Server.Store.Table("versions").Add(new Rec { { "CPBM", "CP02009" }, { "CPMC", "税务鉴证系统" }, { "BBH", "99.1.0" }, { "SM", "修正" }, { "IS_UP", "Y" }, { "LINK", "CP02009-99.1.0" } });
+            UpgradeInfo info = UpgradeMgr.GetNewVersionInfo().Data;
+            Assert.Equal("99.1.0", info.BBH);
+            Assert.Equal("Y", info.IS_UP);
+
+            string zip = Path.Combine(fixture.DataDir, "client", info.BBH + ".zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            Assert.True(UpgradeMgr.Download(zip, info.LINK).Success);
+            Assert.True(MD5Helper.CompareFileMd5(zip, info.MD5));
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            {
+                Assert.Contains(archive.Entries, e => e.FullName == "setup.exe");
+            }
+            Assert.False(UpgradeMgr.Download(zip, "CP02009-0.0.1").Success);
+        }
+
+        [Fact]
+        public void ErrorReport_IsStored()
+        {
+            var sent = ExceptionMgr.SendErrorReport(new ErrorInfo { Message = "测试错误", Detail = "at Test()" }, DateTime.Now);
+            Assert.True(sent.Success, sent.Message);
+            Assert.Contains(fixture.Server.Store.Table("errors"), r => r.V("CWXX") == "测试错误" && r.V("DZGZ") == "at Test()");
+        }
+
+        [Fact]
+        public void TestNetwork_FailsWithoutAServer()
+        {
+            Assert.True(Utils.TestNetwork());
+            string url = "http://127.0.0.1:" + ServerFixture.FreePort() + "/privelix/packet";
+            Assert.False(Utils.TestNetwork(url, null));
+            Assert.Equal("无法连接到远程服务器", Utils.SendPacket<object>("PRIVELIX_XT_00", null, url).Message);
+        }
+
+        [Fact]
+        public void ProjectInfo_SavedThenRead()
+        {
+            OpenProject("XM2025001");
+            var saved = new ProjectInfo { QSRQ_Q = new DateTime(2025, 1, 1), QSRQ_Z = new DateTime(2025, 12, 31), LRZE = 1234.5m, QYSDSJNFS_DM = "1" };
+            Assert.True(ProjectInfoMgr.SaveProjectInfo(saved).Success);
+            ProjectInfo read = ProjectInfoMgr.GetProjectInfo().Data;
+            Assert.Equal(saved.QSRQ_Z, read.QSRQ_Z);
+            Assert.Equal(1234.5m, read.LRZE);
+            Assert.Null(read.YJQYSDS);
+            Assert.Equal("1", read.QYSDSJNFS_DM);
+        }
+
+        [Fact]
+        public void Customer_SavedThenRead()
+        {
+            OpenProject("XM2025002");
+            TypeMapperFactory.SetCurrent(new AutoMapperTypeMapperFactory());
+            var customer = new CustomerInfo { KHBM = "KH002", KHMC = "示例商贸有限公司", DJZCLX_DM = "160", CYRS = 30 };
+            Assert.True(CustomerMgr.SaveCustomerInfo(customer).Success);
+            CustomerInfo read = CustomerMgr.GetCustomerInfo().Data;
+            Assert.Equal(30u, read.CYRS);
+            Assert.Equal("示例商贸有限公司", read.KHMC);
+            DataRow master = TODOListMgr.GetKHXXByKHBM(new Hashtable { { "KHBM", "KH002" } }).Data.Tables["KHXX"].Rows[0];
+            Assert.Equal("股份有限公司", master["DJZCLX_MC"]);
+        }
+
+        [Fact]
+        public void Regulation_FoundByTitleAndOpened()
+        {
+            var found = FGKCXMgr.GetFGKList(new Hashtable { { "USERBM", "U0001" }, { "TJLX", "1" }, { "TJ", "实施条例" }, { "PACKGENO", 1 }, { "PACKGESIZE", 10 } });
+            DataRow row = found.Data.Tables["ITEM"].Rows.Cast<DataRow>().Single();
+            DataRow detail = FGKCXMgr.GetFGMX(new Hashtable { { "USERBM", "U0001" }, { "FGBM", row["FGBM"] } }).Data.Rows[0];
+            Assert.Equal(row["BT"], detail["BT"]);
+            Assert.Equal(new DateTime(2007, 12, 6), Convert.ToDateTime(detail["FWRQ"]));
+            Assert.Null(FGKCXMgr.GetFGKList(new Hashtable { { "TJLX", "3" }, { "TJ", "不存在" } }).Data.Tables["ITEM"]);
+        }
+
+        [Fact]
+        public void References_SavedThenListedPerButton()
+        {
+            OpenProject("XM2025001");
+            var regulations = new DataTable();
+            regulations.Columns.Add("FGBM");
+            regulations.Columns.Add("YYDZ");
+            regulations.Rows.Add("FG0003", "第九条");
+            var files = new DataTable();
+            files.Columns.Add("DZZLBM");
+            Assert.True(YyyjMgr.SaveYyyj("BTN_07", regulations, files, "已核对").Success);
+
+            string xml = YyyjMgr.GetYyyjData(new Hashtable { { "USERBM", "U0001" }, { "XMBM", "XM2025001" }, { "YYBM", "BTN_07" } }).Data;
+            DataRow cited = DataObject.GetObject(xml, "FGS", System.Text.Encoding.UTF8).Tables["ITEM"].Rows[0];
+            Assert.Equal("第九条", cited["YYDZ"]);
+            Assert.Equal("企业所得税税前扣除凭证管理办法", cited["BT"]);
+            Assert.Contains(YyyjMgr.GetYyyjByXmbm("XM2025001").Data.Rows.Cast<DataRow>(), r => r["YYBM"].ToString() == "BTN_07");
+        }
+
+        [Fact]
+        public void Signatures_SavedThenRead()
+        {
+            OpenProject("XM2025001");
+            var person = new PaperPersonInfo { TypeID = "060101", Writer = "张三", WriteDate = "2026-01-05", Checker = "王五", CheckDate = "2026-01-06" };
+            Assert.True(UnionModifyMgr.SavePaperPersons(new List<PaperPersonInfo> { person }).Success);
+            PaperPersonInfo read = UnionModifyMgr.GetPaperPersions().Single(p => p.TypeID == "060101");
+            Assert.Equal("王五", read.Checker);
+            Assert.Contains(UnionModifyMgr.GetPersions(), p => p != null);
+        }
+
+        [Fact]
+        public void AdjustmentsAndOffsets_KeptNumberedAndBalanced()
+        {
+            OpenProject("XM2025002");
+            var lines = new List<Pztz>
+            {
+                new Pztz { Pzfsrq = "2025-12-31", KmDm = "1122", Zy = "调增应收", Kmxz = "J", Je = 100m },
+                new Pztz { Pzfsrq = "2025-12-31", KmDm = "6001", Zy = "调增收入", Kmxz = "D", Je = 100m }
+            };
+            Assert.True(ShtzMgr.SaveShtz(lines, "BTN_01").Success);
+            DataTable voucher = ShtzMgr.GetShtzData(new Hashtable { { "XMBM", "XM2025002" }, { "PZH", "1" } }).Data;
+            Assert.Equal(4, voucher.Rows.Count);
+            lines[0].Je = 50m;
+            Assert.False(ShtzMgr.SaveShtz(lines, "BTN_01").Success);
+
+            var remove = voucher.Rows.Cast<DataRow>().Select(r => new Pztz { Xh = r["XH"].ToString() }).ToList();
+            Assert.True(ShtzMgr.DeleteData(remove).Success);
+            Assert.Null(ShtzMgr.GetShtzData(new Hashtable { { "XMBM", "XM2025002" } }).Data);
+
+            Assert.True(OffsetSummaryMgr.SaveSummaryList(new List<OffsetSummaryInfo> { new OffsetSummaryInfo { Number = "1122", AmountOffsetDebtor = 30, AmountOffsetCreditor = 0, AmountDirection = "J" } }).Success);
+            Assert.Equal(30, OffsetSummaryMgr.GetOffsetSummaries().Single().AmountOffsetDebtor);
+        }
+
+        [Fact]
+        public void SubjectMapping_OfferedToNextYearAndOtherProjects()
+        {
+            OpenProject("XM2025001");
+            var mapping = new Hashtable { { "XTKM_DM", "1001" }, { "QYKM_DM", "101" }, { "QYKM_MC", "现金" }, { "QYKMLB", "1" }, { "KMXZ", "J" }, { "COLOR", "Red" }, { "OPACITY", 1 } };
+            var upload = new Hashtable { { "USERBM", "U0001" }, { "SWSBM", "S001" }, { "XMBM", "XM2025001" }, { "ZTBM", "" }, { "ND", "2024" }, { "KJKMS", new List<Hashtable> { mapping } } };
+            Assert.True(Utils.SendPacket<DataTable>("PRIVELIX_KMDY_02", upload).Success);
+
+            DataTable prior = KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH001" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data;
+            Assert.Equal("Red", prior.Rows[0]["Color"]);
+            Assert.Null(KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH002" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data);
+
+            OpenProject("XM2025002");
+            Assert.Equal("XM2025001", KmdyMgr.GetOtherEnterpriseMapping().Data.Rows[0]["XMBM"]);
+        }
+
+        [Fact]
+        public void FormData_SavedThenQueried()
+        {
+            OpenProject("XM2025001");
+            string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ROOT><USERBM>U0001</USERBM><XMBM>XM2025001</XMBM><SWSBM>S001</SWSBM><BBMBBM>T1</BBMBBM><ISCHANGE>True</ISCHANGE><BBZL_DM>100003</BBZL_DM><BB_DATA><HJ>88</HJ><BZR>张三</BZR></BB_DATA></ROOT>";
+            Assert.True(Utils.SendPacket<DataTable>("PRIVELIX_KJBB_01", xml).Success);
+            var query = new Hashtable { { "USERBM", "U0001" }, { "XMBM", "XM2025001" }, { "BBZL_DM", "100003" } };
+            Hashtable read = Utils.SendPacket<Hashtable>("PRIVELIX_KJBB_02", query).Data;
+            Assert.Equal("T1", read["BBMBBM"]);
+            Assert.Equal("张三", read["BZR"]);
+            Assert.Contains("<HJ>88</HJ>", read["XML"].ToString());
+            Assert.Contains(HbMgr.GetAllTableDataState(), t => t.NumberType == "100005" && t.IsChange);
+            Assert.Equal("10", Utils.SendPacket<Hashtable>("PRIVELIX_KJBB_11", query).MessageCode);
+            query["XMBM"] = "XM2025002";
+            Assert.Equal("10", Utils.SendPacket<Hashtable>("PRIVELIX_KJBB_02", query).MessageCode);
+        }
+
+        [Fact]
+        public void CellData_SavedThenSynced()
+        {
+            OpenProject("XM2025001");
+            var cells = new[] { new FtclCellData { IRow = 3, ICol = 2, CValue = "1500.00", CFlag = "0" } };
+            string stamp = HbMgr.SaveHBData(cells, "A100000").Data.Tables["AttachMsg"].Rows[0]["TBSJ"].ToString();
+            var query = new Hashtable { { "USERBM", "U0001" }, { "XMBM", "XM2025001" }, { "YWLX", "A100000" }, { "SCTBSJ", "" } };
+            DataSet synced = Utils.SendPacket<DataSet>("PRIVELIX_HBDATA_SJTB_01", query).Data;
+            Assert.Equal(stamp, synced.Tables["AttachMsg"].Rows[0]["TBSJ"]);
+            Assert.Equal("1500.00", synced.Tables["ITEM"].Select("IROW='3' AND ICOL='2'")[0]["IVALUE"]);
+            cells[0].IRow = -1;
+            Assert.False(HbMgr.SaveHBData(cells, "A100000").Success);
+        }
+
+        [Fact]
+        public void Files_UploadedListedAndDownloaded()
+        {
+            OpenProject("XM2025001");
+            string local = TempFile("合同.txt", "采购合同 2025");
+            Assert.True(DzzlMgr.UploadDirectory("/合同", null).Success);
+            var up = DzzlMgr.UploadFile("/合同/合同.txt", local);
+            Assert.True(up.Success, up.Message);
+            string md5 = up.Data.Tables["AttachMsg"].Rows[0]["MD5"].ToString();
+
+            DataTable list = DzzlMgr.GetDzzlQd();
+            DataRow folder = list.Select("PATH='/合同'").Single();
+            Assert.Contains(list.Rows.Cast<DataRow>(), r => r["PATH"].ToString() == "/合同/合同.txt" && r["FATHER"].ToString() == folder["ID"].ToString() && r["MD5"].ToString() == md5);
+
+            string copy = Path.Combine(fixture.DataDir, "client", "copy.txt");
+            Assert.True(DzzlMgr.DownloadFile("/合同/合同.txt", copy).Success);
+            Assert.True(MD5Helper.CompareFileMd5(copy, md5));
+
+            Assert.True(Utils.SendPacket<object>("PRIVELIX_DZZL_04", new Hashtable { { "XMBM", "XM2025001" }, { "PATH", "/合同" } }).Success);
+            Assert.False(DzzlMgr.DownloadFile("/合同/合同.txt", copy).Success);
+        }
+
+        [Fact]
+        public void SharedLedger_UploadedFoundAndDownloaded()
+        {
+            OpenProject("XM2025002");
+            Assert.False(ZtMgr.ExistSharedZT().Data);
+            string zip = TempFile("XM2025002ZT.zip", "ledger");
+            var args = new Dictionary<string, string> { { "USERBM", "U0001" }, { "SWSBM", "S001" }, { "XMBM", "XM2025002" }, { "DZZLMC", "XM2025002ZT.zip" } };
+            Assert.True(Utils.UploadFile("PRIVELIX_DZZL_06", zip, args).Success);
+            Assert.True(ZtMgr.ExistSharedZT().Data);
+            string copy = Path.Combine(fixture.DataDir, "client", "shared.zip");
+            Assert.True(Utils.DownloadFile("PRIVELIX_DZZL_05", copy, args).Success);
+            Assert.Equal(MD5Helper.GetMd5Hash(zip), MD5Helper.GetMd5Hash(copy));
+        }
+    }
+}
