@@ -52,7 +52,7 @@ namespace CALRIDEX.Tests
     }
 
     /// <summary>
-    /// The server tests share the session in AppContext and NetParamsMgr, so they run alone.
+    /// The server tests share the logged-in user in AppContext and the server in NetParamsMgr, so they run alone.
     /// </summary>
     [CollectionDefinition("Server", DisableParallelization = true)]
     public class ServerCollection : ICollectionFixture<ServerFixture>

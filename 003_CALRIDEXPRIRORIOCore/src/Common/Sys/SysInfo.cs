@@ -115,7 +115,7 @@ namespace CALRIDEX.PRIRORIO.Common.Sys
 
         /// <summary>
         /// Serial number of the volume holding the system: on Windows the volume serial, elsewhere
-        /// the file-system UUID of the device mounted at "/".
+        /// the serial of the disk mounted at "/", else its file-system UUID.
         /// </summary>
         private static string GetSystemDiskSerial(string systemDirectory)
         {
@@ -140,7 +140,26 @@ namespace CALRIDEX.PRIRORIO.Common.Sys
                     .Where(f => f.Length > 1 && f[1] == "/" && f[0].StartsWith("/dev/"))
                     .Select(f => Path.GetFullPath(f[0]))
                     .LastOrDefault();
-                if (device == null || !Directory.Exists("/dev/disk/by-uuid"))
+                if (device == null)
+                {
+                    return string.Empty;
+                }
+                // The disk's own serial (a partition's disk is the parent of its sysfs entry).
+                string disk = Path.GetFileName(device);
+                if (File.Exists("/sys/class/block/" + disk + "/partition"))
+                {
+                    disk = Path.GetFileName(Path.GetDirectoryName(ReadLink("/sys/class/block/" + disk)));
+                }
+                foreach (string file in new[] { "/sys/block/" + disk + "/serial", "/sys/block/" + disk + "/device/serial" })
+                {
+                    string serial = File.Exists(file) ? File.ReadAllText(file).Trim() : string.Empty;
+                    if (serial.Length > 0)
+                    {
+                        return serial;
+                    }
+                }
+                // Otherwise the file-system UUID.
+                if (!Directory.Exists("/dev/disk/by-uuid"))
                 {
                     return string.Empty;
                 }

@@ -132,6 +132,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
             this.PzzlList.Add("J", "借");
             this.PzzlList.Add("D", "贷");
             this.InitQykmTreeData();
+            this.InitFzflData();
         }
 
         /// <summary>
