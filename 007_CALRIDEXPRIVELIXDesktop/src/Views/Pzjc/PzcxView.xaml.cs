@@ -40,6 +40,16 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
             // is 1014 by 705 and the tree 760 high.
             this.dg1.Height = this.treeview.Height - 55;
         }
+
+        /// <summary>
+        /// 分页：把“载入 PageIndex 页”的命令交给视图模型，查询命令由它载入第一页
+        /// </summary>
+        void PzcxView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as PzcxViewModel;
+            if (vm == null) return;
+            vm.NaviagePageCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => vm.PageChangedCommand.Execute(vm.PageIndex));
+        }
     }
 
 }

@@ -24,5 +24,15 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
         }
 
         #endregion
+
+        /// <summary>
+        /// 分页：把“载入 PageIndex 页”的命令交给视图模型，查询命令由它载入第一页
+        /// </summary>
+        void PzjcView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as PzjcViewModel;
+            if (vm == null) return;
+            vm.NaviagePageCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => vm.PageChangedCommand.Execute(vm.PageIndex));
+        }
     }
 }

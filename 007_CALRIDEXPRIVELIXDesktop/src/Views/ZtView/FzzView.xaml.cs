@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView;
@@ -22,6 +23,19 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         public FzzView(FzzViewModel vm):base(vm)
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Runs the command bound to the sender's Tag when its selection changes (the view model
+        /// loads the chosen category's items, or takes the chosen item's name, in that command).
+        /// </summary>
+        private void RunTagCommand(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = ((FrameworkElement)sender).Tag as ICommand;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView;
@@ -27,6 +28,39 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         {
             dg1.Width = ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 15;
             dg1.Height = ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
+        }
+
+        /// <summary>
+        /// Previous / next page buttons (Tag -1 or 1); the page stays within 1 and the last page of
+        /// TotalRecords.
+        /// </summary>
+        private void Page_Click(object sender, RoutedEventArgs e)
+        {
+            FzzViewModel2 vm = DataContext as FzzViewModel2;
+            if (vm == null)
+            {
+                return;
+            }
+            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
+            if (page < 1 || (page - 1) * vm.PageSize >= vm.TotalRecords)
+            {
+                return;
+            }
+            vm.PageIndex = (uint)page;
+            vm.PageChangedCommand.Execute(vm.PageIndex);
+        }
+
+        /// <summary>
+        /// Runs the command bound to the sender's Tag when its selection changes (the view model
+        /// loads the chosen category's items, or takes the chosen item's name, in that command).
+        /// </summary>
+        private void RunTagCommand(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = ((FrameworkElement)sender).Tag as ICommand;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
         }
     }
 }

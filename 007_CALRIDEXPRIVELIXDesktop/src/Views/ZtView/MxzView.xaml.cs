@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Practices.Prism.Commands;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView;
@@ -29,6 +30,39 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
             dg1.Width = ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266;
             treeview.Height = ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
             dg1.Height = treeview.Height - 25;
+        }
+
+        /// <summary>
+        /// Stands in for a pager control: gives the view model the command that loads the page in
+        /// PageIndex (its query commands call it after resetting to page 1).
+        /// </summary>
+        private void MVVMUserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            MxzViewModel vm = DataContext as MxzViewModel;
+            if (vm != null)
+            {
+                vm.NaviagePageCommand = new DelegateCommand(() => vm.PageChangedCommand.Execute(vm.PageIndex));
+            }
+        }
+
+        /// <summary>
+        /// Previous / next page buttons (Tag -1 or 1); the page stays within 1 and the last page of
+        /// TotalRecords.
+        /// </summary>
+        private void Page_Click(object sender, RoutedEventArgs e)
+        {
+            MxzViewModel vm = DataContext as MxzViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
+            if (page < 1 || (page - 1) * vm.PageSize >= vm.TotalRecords)
+            {
+                return;
+            }
+            vm.PageIndex = (uint)page;
+            vm.PageChangedCommand.Execute(vm.PageIndex);
         }
     }
 }

@@ -38,5 +38,25 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         {
             dg1.Width = this.ActualWidth - 250;
         }
+
+        /// <summary>
+        /// Previous / next page buttons (Tag -1 or 1); the page stays within 1 and the last page of
+        /// TotalRecords.
+        /// </summary>
+        private void Page_Click(object sender, RoutedEventArgs e)
+        {
+            ZzViewModel vm = DataContext as ZzViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
+            if (page < 1 || (page - 1) * vm.PageSize >= vm.TotalRecords)
+            {
+                return;
+            }
+            vm.PageIndex = (uint)page;
+            vm.PageChangedCommand.Execute(vm.PageIndex);
+        }
     }
 }
