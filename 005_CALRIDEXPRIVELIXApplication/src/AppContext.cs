@@ -7,7 +7,7 @@ using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 namespace CALRIDEX.PRIVELIX.Application
 {
     /// <summary>
-    /// 应用程序上下文: the session state shared by the screens (login user, opened project,
+    /// 应用程序上下文: the state shared by the screens (login user, opened project,
     /// report data sources) and the running program's name and version.
     /// </summary>
     public static class AppContext

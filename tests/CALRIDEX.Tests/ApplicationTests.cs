@@ -7,6 +7,7 @@ using System.Net;
 using System.Xml.Linq;
 using CALRIDEX.PRIRORIO.Core.Http;
 using CALRIDEX.PRIVELIX.Application.BLL.Customer;
+using CALRIDEX.PRIVELIX.Application.BLL.FileManager;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.Common;
@@ -15,20 +16,28 @@ using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using Xunit;
 using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 
-// The program keeps its session (AppContext), network settings and data files in static state and
-// fixed files of the base folder, so test classes run one after another.
+// The program keeps its login and current project (AppContext) and its network settings in static
+// fields, and its data files at fixed places of the base folder, so test classes run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// Network settings, project databases and customer details through the 005 managers. In the
-    /// server collection because they change the shared settings and the current project.
+    /// Network settings, project databases, customer details and electronic files through the 005
+    /// managers. In the server collection because they change the shared settings and the current
+    /// project.
     /// </summary>
     [Collection("Server")]
     public class ApplicationTests
     {
         private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
+
+        private readonly ServerFixture fixture;
+
+        public ApplicationTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
 
         private static void SetProject(string xmbm)
         {
@@ -105,7 +114,8 @@ namespace CALRIDEX.Tests
         public void ChangeDbPwd_RekeysAnEncryptedLedgerForTheProject()
         {
             string xmbm = "T" + Guid.NewGuid().ToString("N");
-            string file = Path.Combine(Base, "data", "projects", xmbm + "ZT.db");
+            // The path as DB.ZtDBHelper builds it ('\' is no separator under Mono: then it is one file name).
+            string file = Path.Combine(Base, "data\\projects\\" + xmbm + "ZT.db");
             SetProject(xmbm);
             try
             {
@@ -117,6 +127,13 @@ namespace CALRIDEX.Tests
                 DB.ZtDBHelper.ExecuteSQL("CREATE TABLE JZ_ZTXX (ZTBM TEXT, ZTMC TEXT, ND TEXT, CWRJ TEXT, DRSJ TEXT, ZZKMCD TEXT, PZLXCD TEXT, PZHCD TEXT, NDJZBZ TEXT, YYBZ TEXT)");
                 DB.ZtDBHelper.ExecuteSQL("INSERT INTO JZ_ZTXX (ZTBM, ZTMC, ND) VALUES ('001', '示例账套', '2025')");
                 Assert.Equal("示例账套", ZtMgr.GetZtxx().Rows[0]["ZTMC"]);
+                using (var plain = new SQLiteConnection("Data Source=" + file))
+                {
+                    plain.Open();
+                    var count = plain.CreateCommand();
+                    count.CommandText = "SELECT COUNT(*) FROM sqlite_master";
+                    Assert.Throws<SQLiteException>(() => count.ExecuteScalar());
+                }
                 // A file already on the current key is left as it is.
                 SQLiteConnection.ClearAllPools();
                 DB.ChangeDbPwd(file);
@@ -145,6 +162,52 @@ namespace CALRIDEX.Tests
             Assert.Equal(5000000.5m, read.ZCZB);
             // A property left empty is sent as an empty field and read back as empty.
             Assert.Null(read.JZC);
+        }
+
+        [Fact]
+        public void ElectronicFiles_DifferencesUploadedThenDownloaded()
+        {
+            Assert.True(UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
+            string xmbm = "T" + Guid.NewGuid().ToString("N");
+            SetProject(xmbm);
+            Assert.True(DB.GenProjectDB().Success);
+            string root = Path.Combine(fixture.DataDir, "dzzl-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "a"));
+            File.WriteAllText(Path.Combine(root, "a", "b.txt"), "审计底稿");
+
+            // The local list as the file screen's rescan writes it: relative "/" paths, MD5 "00".
+            DataTable local = DzzlMgr.GetLocalEmptyTable();
+            local.Rows.Add("1", "a", "/a", "0", "", 1, "0", "Y", "00");
+            local.Rows.Add("2", "b.txt", "/a/b.txt", "1", "", 2, "1", "Y", "00");
+            DB.DBHelper.Delete("delLocalDir", null);
+            DzzlMgr.SaveLocalNewZlqd(local);
+            DzzlMgr.SaveLocFileMd5(root.Replace("\\", "/"));
+            DzzlMgr.SaveRemoteDir(DzzlMgr.GetDzzlQd(), 0);
+
+            DataTable up = DzzlMgr.GetCYDirectoryxx(2).Tables[0];
+            Assert.Equal(new[] { "/a", "/a/b.txt" }, up.Rows.Cast<DataRow>().Select(r => r["PATH"].ToString()));
+            Assert.True(DzzlMgr.UploadDirectory("/a", Path.Combine(root, "a")).Success);
+            var file = DzzlMgr.UploadFile("/a/b.txt", Path.Combine(root, "a", "b.txt"));
+            up.Rows[1]["MD5"] = file.Data.Tables["AttachMsg"].Rows[0]["MD5"].ToString();
+            DzzlMgr.SaveRemoteDir(up, 1);
+            Assert.Equal(0, DzzlMgr.GetCYDirectoryxx(2).Tables[0].Rows.Count);
+
+            // Without the local file, the download list offers it again, and the download restores it.
+            local.Rows.RemoveAt(1);
+            DB.DBHelper.Delete("delLocalDir", null);
+            DzzlMgr.SaveLocalNewZlqd(local);
+            DzzlMgr.SaveRemoteDir(DzzlMgr.GetDzzlQd(), 0);
+            DataRow down = DzzlMgr.GetCYDirectoryxx(1).Tables[0].Rows.Cast<DataRow>().Single();
+            string copy = Path.Combine(root, "copy.txt");
+            Assert.True(DzzlMgr.DownloadFile(down["PATH"].ToString(), copy).Success);
+            Assert.Equal("审计底稿", File.ReadAllText(copy));
+
+            DzzlMgr.DelRemoteDir("/a");
+            Assert.Empty(DzzlMgr.GetDzzlQd().Rows);
+            SQLiteConnection.ClearAllPools();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            File.Delete(Path.Combine(Base, "data\\projects\\" + xmbm + ".db"));
         }
     }
 }
