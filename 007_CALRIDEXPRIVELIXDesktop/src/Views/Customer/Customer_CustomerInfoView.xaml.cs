@@ -4,6 +4,7 @@ using System.Windows.Data;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Customer;
 using CALRIDEX.PRIVELIX.Application;
 using CALRIDEX.PRIVELIX.Desktop.ValidationRule;
+using CALRIDEX.PRIRORIO.WPF.Controls;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Customer
 {
@@ -76,6 +77,50 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Customer
             bbinding = this.tbxHWCFMJ.GetBindingExpression(TextBox.TextProperty);
             binding = bbinding.ParentBinding;
             binding.UpdateSourceExceptionFilter = UpdateSourceExceptionFilterCallbacks.DecimalExceptionHandler;
+        }
+
+        /// <summary>
+        /// 当前客户信息视图模型
+        /// </summary>
+        private CustomerInfoViewModel CustomerViewModel
+        {
+            get { return DataContext as CustomerInfoViewModel; }
+        }
+
+        /// <summary>
+        /// The industry chosen in the tree becomes SelectedHY.
+        /// </summary>
+        void tvHY_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            var node = e.NewValue as TreeViewItemModel;
+            if (node != null && CustomerViewModel != null)
+            {
+                CustomerViewModel.SelectedHY = node;
+            }
+        }
+
+        /// <summary>
+        /// The region chosen in the registered-address tree becomes SelectedZCJYXZQH.
+        /// </summary>
+        void tvZCXZQH_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            var node = e.NewValue as TreeViewItemModel;
+            if (node != null && CustomerViewModel != null)
+            {
+                CustomerViewModel.SelectedZCJYXZQH = node;
+            }
+        }
+
+        /// <summary>
+        /// The region chosen in the business-address tree becomes SelectedSCJYXZQH.
+        /// </summary>
+        void tvSCXZQH_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            var node = e.NewValue as TreeViewItemModel;
+            if (node != null && CustomerViewModel != null)
+            {
+                CustomerViewModel.SelectedSCJYXZQH = node;
+            }
         }
     }
 }

@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.FGK;
+using System.Windows.Input;
+using Microsoft.Practices.Prism.Commands;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.FGK
 {
@@ -22,6 +24,56 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.FGK
             : base(vm)
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Double-click runs the view model command held in the control's Tag (MouseDoubleClick also fires when an
+        /// item has handled the click).
+        /// </summary>
+        void RunTagCommand(object sender, MouseButtonEventArgs e)
+        {
+            var command = ((FrameworkElement)sender).Tag as ICommand;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// Stands in for the pager control: it hands the view model its navigation command (load the page in
+        /// PageIndex) and a page size.
+        /// </summary>
+        void FGCXView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as FGCXViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            if (vm.PageSize == 0)
+            {
+                vm.PageSize = 20;
+            }
+            vm.NaviagePageCommand = new DelegateCommand(() => vm.PageChangedCommand.Execute(vm.PageIndex));
+        }
+
+        /// <summary>
+        /// Steps the page by the button's Tag (-1 previous, 1 next) and loads it; no page before the first.
+        /// </summary>
+        void Page_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as FGCXViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
+            if (page < 1)
+            {
+                return;
+            }
+            vm.PageIndex = (uint)page;
+            vm.PageChangedCommand.Execute(vm.PageIndex);
         }
     }
 }

@@ -23,5 +23,32 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.FGK
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// WebBrowser has no bindable HTML, so FGContent is shown here when the view opens and whenever it changes.
+        /// </summary>
+        void FGMXView_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as FGMXViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            System.Action show = () =>
+            {
+                if (!string.IsNullOrEmpty(vm.FGContent))
+                {
+                    wbContent.NavigateToString(vm.FGContent);
+                }
+            };
+            show();
+            vm.PropertyChanged += (s, a) =>
+            {
+                if (a.PropertyName == "FGContent")
+                {
+                    Dispatcher.Invoke(show);
+                }
+            };
+        }
     }
 }

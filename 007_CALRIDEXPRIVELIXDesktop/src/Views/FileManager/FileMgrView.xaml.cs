@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager;
+using System.Windows.Input;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.FileManager
 {
@@ -21,6 +22,19 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.FileManager
             : base(vm)
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Double-click runs the view model command held in the control's Tag (MouseDoubleClick also fires when an
+        /// item has handled the click).
+        /// </summary>
+        void RunTagCommand(object sender, MouseButtonEventArgs e)
+        {
+            var command = ((FrameworkElement)sender).Tag as ICommand;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
         }
     }
 }

@@ -54,5 +54,17 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Sys
         }
 
         #endregion
+
+        /// <summary>
+        /// The password box has no bindable Password, so each change goes to the view model here.
+        /// </summary>
+        void txtPwd_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as LoginViewModel;
+            if (vm != null)
+            {
+                vm.Password = txtPwd.Password;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys;
+using System.Windows.Controls;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Sys
 {
@@ -18,6 +19,18 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Sys
             : base(vm)
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A combo box has no command of its own: a change of proxy type runs the view model's command.
+        /// </summary>
+        void cbbProxyType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var vm = DataContext as NetSettingViewModel;
+            if (vm != null)
+            {
+                vm.ProxyTypeChangedCommand.Execute(null);
+            }
         }
     }
 }

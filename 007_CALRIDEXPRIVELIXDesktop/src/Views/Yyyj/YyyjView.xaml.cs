@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.Yyyj;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using mshtml;
+using System.Windows.Input;
 
 namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
 {
@@ -541,5 +542,78 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
             return false;
         }
 
+        /// <summary>
+        /// Double-click runs the view model command held in the control's Tag (MouseDoubleClick also fires when an
+        /// item has handled the click).
+        /// </summary>
+        void RunTagCommand(object sender, MouseButtonEventArgs e)
+        {
+            var command = ((FrameworkElement)sender).Tag as ICommand;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The view model's tab handler is a plain method, so the main tab control's SelectionChanged is passed to it
+        /// here.
+        /// </summary>
+        void yyyjTab_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var vm = DataContext as YyyjViewModel;
+            if (vm != null)
+            {
+                vm.SelectTabItem(sender, e);
+            }
+        }
+
+        /// <summary>
+        /// The regulation text last loaded into webBrowser (null until the browser is first shown).
+        /// </summary>
+        string shownContent;
+
+        /// <summary>
+        /// WebBrowser has no bindable HTML: the regulation text (FGContent) is loaded into webBrowser here, when it
+        /// changes while the browser is shown, or when the browser is shown after it changed.
+        /// </summary>
+        void webBrowser_Loaded(object sender, RoutedEventArgs e)
+        {
+            var vm = DataContext as YyyjViewModel;
+            if (vm == null)
+            {
+                return;
+            }
+            if (shownContent == null)
+            {
+                shownContent = string.Empty;
+                vm.PropertyChanged += (s, a) =>
+                {
+                    if (a.PropertyName == "FGContent")
+                    {
+                        Dispatcher.Invoke(new Action(() =>
+                        {
+                            if (webBrowser.IsLoaded)
+                            {
+                                ShowContent(vm);
+                            }
+                        }));
+                    }
+                };
+            }
+            ShowContent(vm);
+        }
+
+        /// <summary>
+        /// Loads FGContent into webBrowser when it is set and differs from the text already shown.
+        /// </summary>
+        void ShowContent(YyyjViewModel vm)
+        {
+            if (!string.IsNullOrEmpty(vm.FGContent) && vm.FGContent != shownContent)
+            {
+                shownContent = vm.FGContent;
+                webBrowser.NavigateToString(vm.FGContent);
+            }
+        }
     }
 }
