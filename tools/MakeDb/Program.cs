@@ -21,7 +21,7 @@ namespace MakeDb
         /// <summary>Target file (relative to the output folder) and the scripts it is made from, in order.</summary>
         private static readonly KeyValuePair<string, string[]>[] Files =
         {
-            new KeyValuePair<string, string[]>("data/sys/app.db", new[] { "data/sql/app.sql" }),
+            new KeyValuePair<string, string[]>("data/sys/app.db", new[] { "data/sql/app.sql", "data/sql/app-forms.sql" }),
             new KeyValuePair<string, string[]>("data/template/template.db", new[] { "data/sql/template.sql" }),
             new KeyValuePair<string, string[]>("data/template/templatezt.db", new[]
             {
