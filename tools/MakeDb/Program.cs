@@ -30,7 +30,7 @@ namespace MakeDb
             }),
         };
 
-        /// <summary>Files the program reads as they are.</summary>
+        /// <summary>Files the program reads as text; a line "--Include:&lt;script&gt;" stands for that script's lines.</summary>
         private static readonly string[] Copies = { "data/projects/updateSql.sql" };
 
         private static int Main(string[] args)
@@ -60,7 +60,7 @@ namespace MakeDb
                 {
                     string target = Path.Combine(output, copy);
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.Copy(Path.Combine(source, copy), target, true);
+                    File.WriteAllLines(target, Expand(source, copy), new UTF8Encoding(false));
                     Publish(output, copy);
                 }
                 return 0;
@@ -69,6 +69,22 @@ namespace MakeDb
             {
                 Console.Error.WriteLine("MakeDb: error: " + e);
                 return 1;
+            }
+        }
+
+        private static IEnumerable<string> Expand(string source, string script)
+        {
+            foreach (string line in File.ReadAllLines(Path.Combine(source, script), Encoding.UTF8))
+            {
+                if (line.StartsWith("--Include:"))
+                {
+                    foreach (string included in Expand(source, line.Substring(10)))
+                        yield return included;
+                }
+                else
+                {
+                    yield return line;
+                }
             }
         }
 
