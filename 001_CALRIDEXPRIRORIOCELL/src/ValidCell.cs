@@ -27,7 +27,6 @@ namespace CALRIDEX.PRIRORIO.CELL
         /// </summary>
         private const string ExtFunctionsType = "CALRIDEX.PRIVELIX.CellFunctions.CellAssicatFunc, CALRIDEX.PRIVELIX.CellFunctions";
 
-        private readonly List<IEDPExtFunction> extFunctions = new List<IEDPExtFunction>();
         private bool formulasLoaded;
         private string reportName;
         private string baseline;
@@ -448,9 +447,7 @@ namespace CALRIDEX.PRIRORIO.CELL
                 }
                 IEDPExtFunction fn = new IEDPExtFunction(m.Name, "Double", m.Name);
                 fn.AddParameter("opnd", "String", true);
-                fn.Handler = Delegate.CreateDelegate(typeof(Func<object[], object>), m);
-                extFunctions.Add(fn);
-                AddExtFunction(fn.ToString(), (Func<object[], object>)fn.Handler);
+                AddExtFunction(fn.ToString(), (Func<object[], object>)Delegate.CreateDelegate(typeof(Func<object[], object>), m));
             }
         }
 

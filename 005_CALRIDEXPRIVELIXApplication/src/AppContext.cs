@@ -129,7 +129,7 @@ namespace CALRIDEX.PRIVELIX.Application
 
         private static string Text(DataRowView row, string column)
         {
-            if (row.Row.Table == null || !row.Row.Table.Columns.Contains(column) || row[column] == DBNull.Value)
+            if (!row.Row.Table.Columns.Contains(column) || row[column] == DBNull.Value)
             {
                 return null;
             }

@@ -34,37 +34,29 @@ namespace AForge.Video.DirectShow
     {
         public FilterInfoCollection(Guid category)
         {
-            Category = category;
         }
-
-        public Guid Category { get; private set; }
     }
 
     /// <summary>A capture device opened by moniker. No device can be present, so Start reports the device as missing.</summary>
     public class VideoCaptureDevice
     {
+        private readonly string source;
+
         public VideoCaptureDevice(string deviceMoniker)
         {
-            Source = deviceMoniker;
+            source = deviceMoniker;
         }
 
         public event NewFrameEventHandler NewFrame;
 
         public event VideoSourceErrorEventHandler VideoSourceError;
 
-        public string Source { get; private set; }
-
-        public bool IsRunning
-        {
-            get { return false; }
-        }
-
         public void Start()
         {
             var handler = VideoSourceError;
             if (handler != null)
             {
-                handler(this, new VideoSourceErrorEventArgs("Video capture device not found: " + Source));
+                handler(this, new VideoSourceErrorEventArgs("Video capture device not found: " + source));
             }
         }
 

@@ -23,7 +23,6 @@ namespace AxCELL50Lib
         private int curCol;
         private int curRow;
         private bool whiteCells;
-        private int localeId;
         private Control editor;
         private int editCol = -1;
         private int editRow = -1;
@@ -77,7 +76,6 @@ namespace AxCELL50Lib
 
         public void LocalizeControl(int lcid)
         {
-            localeId = lcid;
         }
 
         #endregion
@@ -241,15 +239,6 @@ namespace AxCELL50Lib
             return c == null || c.Note == null ? "" : c.Note;
         }
 
-        public void SetCellNote(int col, int row, int sheetIndex, string note)
-        {
-            SheetCell c = sheet.Cell(col, row);
-            if (c != null)
-            {
-                c.Note = note;
-            }
-        }
-
         public string GetFormula(int col, int row, int sheetIndex)
         {
             SheetCell c = sheet.Cell(col, row);
@@ -305,16 +294,6 @@ namespace AxCELL50Lib
             return list.Split(new[] { '|', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        /// <summary>
-        /// Chooses an item of a drop-down cell as the user would, raising DropCellSelected.
-        /// </summary>
-        public void SelectDropItem(int col, int row, string item)
-        {
-            SetCellString(col, row, 0, item);
-            Changed = true;
-            RaiseDropCellSelected(col, row);
-        }
-
         protected void RaiseDropCellSelected(int col, int row)
         {
             if (DropCellSelected != null)
@@ -338,12 +317,6 @@ namespace AxCELL50Lib
             return row >= 0 && row < sheet.Rows.Count ? sheet.Rows[row].Height : 0;
         }
 
-        /// <summary>Inserts a row before the given one, copying its layout, formulas and notes.</summary>
-        public void InsertRow(int row, int sheetIndex)
-        {
-            InsertRowCopy(row, row < sheet.Rows.Count ? row : sheet.Rows.Count - 1);
-        }
-
         /// <summary>
         /// Inserts an empty row before the given one with the layout, formulas and notes of
         /// templateRow (counted before the insertion).
@@ -361,7 +334,7 @@ namespace AxCELL50Lib
                 nr.Height = src.Height;
                 for (int i = 0; i < nr.Cells.Count; i++)
                 {
-                    nr.Cells[i] = src.Cells[i].Clone(false);
+                    nr.Cells[i] = src.Cells[i].CopyLayout();
                 }
             }
             sheet.Rows.Insert(row, nr);
@@ -450,24 +423,13 @@ namespace AxCELL50Lib
 
         /// <summary>
         /// Registers an extension function from its declaration text, whose name is the word
-        /// before the first '('. Returns the name, or null when none can be read.
+        /// before the first '(' (e.g. "Double SUM(Double a)").
         /// </summary>
-        public string AddExtFunction(string declaration, Func<object[], object> call)
+        public void AddExtFunction(string declaration, Func<object[], object> call)
         {
-            int p = declaration.IndexOf('(');
-            if (p <= 0)
-            {
-                return null;
-            }
-            string head = declaration.Substring(0, p).TrimEnd();
-            int s = head.LastIndexOfAny(new[] { ' ', '\t', '\n', '"' });
-            string name = head.Substring(s + 1);
-            if (name.Length == 0)
-            {
-                return null;
-            }
+            string head = declaration.Substring(0, declaration.IndexOf('(')).TrimEnd();
+            string name = head.Substring(head.LastIndexOfAny(new[] { ' ', '\t', '\n', '"' }) + 1);
             extFunctions[name] = call;
-            return name;
         }
 
         /// <summary>
@@ -566,7 +528,7 @@ namespace AxCELL50Lib
         /// Runs the right-click sequence for a cell: MouseRClick, MenuStart, then the menu built
         /// from AddPopMenu; returns the items offered.
         /// </summary>
-        public List<KeyValuePair<int, string>> RightClickCell(int col, int row)
+        private List<KeyValuePair<int, string>> RightClickCell(int col, int row)
         {
             MoveToCell(col, row);
             if (MouseRClick != null)
@@ -582,7 +544,7 @@ namespace AxCELL50Lib
         }
 
         /// <summary>Chooses a pop-up menu item.</summary>
-        public void ChooseMenuItem(int id)
+        private void ChooseMenuItem(int id)
         {
             if (MenuCommand != null)
             {
@@ -591,7 +553,7 @@ namespace AxCELL50Lib
         }
 
         /// <summary>Runs the left-click sequence for a cell.</summary>
-        public void LeftClickCell(int col, int row)
+        private void LeftClickCell(int col, int row)
         {
             MoveToCell(col, row);
             if (MouseLClick != null)
@@ -664,9 +626,9 @@ namespace AxCELL50Lib
             string text = ed.Text;
             Controls.Remove(ed);
             ed.Dispose();
-            if (InputCell(col, row, text) && sheet.Cell(col, row).DropList != null && DropCellSelected != null)
+            if (InputCell(col, row, text) && sheet.Cell(col, row).DropList != null)
             {
-                DropCellSelected(this, new _DCell2000Events_DropCellSelectedEvent(col, row));
+                RaiseDropCellSelected(col, row);
             }
             Focus();
         }

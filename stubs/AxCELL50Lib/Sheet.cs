@@ -33,14 +33,12 @@ namespace AxCELL50Lib
         public int TextColor = -1;
         public int FontStyle;
 
-        public SheetCell Clone(bool withValue)
+        /// <summary>A copy of the cell without its value.</summary>
+        public SheetCell CopyLayout()
         {
             SheetCell c = (SheetCell)MemberwiseClone();
-            if (!withValue)
-            {
-                c.Text = null;
-                c.Number = null;
-            }
+            c.Text = null;
+            c.Number = null;
             return c;
         }
 
@@ -95,10 +93,6 @@ namespace AxCELL50Lib
         public int ColCount
         {
             get { return ColWidths.Count; }
-        }
-
-        public Sheet()
-        {
         }
 
         public Sheet(int cols, int rows)
@@ -202,15 +196,6 @@ namespace AxCELL50Lib
                 c.FontStyle = Int(e, "style", 0);
             }
             return s;
-        }
-
-        public byte[] ToBytes()
-        {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                Write(ms);
-                return ms.ToArray();
-            }
         }
 
         public void Write(Stream stream)

@@ -5,20 +5,16 @@ using System.Data;
 namespace IBatisNet.Common
 {
     /// <summary>
-    /// A named database: the provider and the connection string from the sqlMapConfig file.
+    /// The database: the connection string from the sqlMapConfig file.
     /// </summary>
     public interface IDataSource
     {
-        string Name { get; set; }
         string ConnectionString { get; set; }
     }
 
     public class DataSource : IDataSource
     {
-        public string Name { get; set; }
         public string ConnectionString { get; set; }
-        /// <summary>Provider name from the config; only SQLite providers are served.</summary>
-        public string ProviderName { get; set; }
     }
 
     /// <summary>
@@ -26,15 +22,9 @@ namespace IBatisNet.Common
     /// </summary>
     public interface IDalSession
     {
-        IDataSource DataSource { get; }
         IDbConnection Connection { get; }
-        IDbTransaction Transaction { get; }
-        bool IsTransactionStart { get; }
         void OpenConnection();
         void CloseConnection();
-        void BeginTransaction();
-        void CommitTransaction();
-        void RollBackTransaction();
         IDbCommand CreateCommand(CommandType commandType);
         IDbDataAdapter CreateDataAdapter(IDbCommand command);
     }

@@ -1,8 +1,7 @@
 // Stand-in for iBATIS.NET's statement SQL: the text of a statement with #name# parameters,
-// $name$ text substitution and the dynamic elements (<dynamic>, <isNotEmpty>, <isEmpty>,
-// <isNotNull>, <isNull>, <isEqual>, <isNotEqual>, <isGreaterThan>, <isGreaterEqual>,
-// <isLessThan>, <isLessEqual>, <isParameterPresent>, <isNotParameterPresent>,
-// <isPropertyAvailable>, <isNotPropertyAvailable>, <iterate>, <include>), rendered per call.
+// $name$ text substitution and the dynamic elements the statement files use (<dynamic>,
+// <isNotEmpty>, <isEmpty>, <isEqual>, <isNotEqual>, <isPropertyAvailable>, <iterate> over the
+// parameter list, <include>), rendered per call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,8 +32,7 @@ namespace IBatisNet.DataMapper.Configuration.Sql
 
     internal class TagNode : SqlNode
     {
-        public string Name, Prepend, Property, CompareValue, CompareProperty, Open, Close, Conjunction;
-        public bool RemoveFirstPrepend;
+        public string Name, Prepend, Property, CompareValue, Conjunction;
         public List<SqlNode> Children;
     }
 
@@ -43,9 +41,7 @@ namespace IBatisNet.DataMapper.Configuration.Sql
     {
         private static readonly HashSet<string> tags = new HashSet<string>
         {
-            "dynamic", "isNotEmpty", "isEmpty", "isNotNull", "isNull", "isEqual", "isNotEqual",
-            "isGreaterThan", "isGreaterEqual", "isLessThan", "isLessEqual", "isParameterPresent",
-            "isNotParameterPresent", "isPropertyAvailable", "isNotPropertyAvailable", "iterate"
+            "dynamic", "isNotEmpty", "isEmpty", "isEqual", "isNotEqual", "isPropertyAvailable", "iterate"
         };
 
         private readonly IDictionary<string, XmlElement> fragments;
@@ -95,11 +91,7 @@ namespace IBatisNet.DataMapper.Configuration.Sql
                     Prepend = NullIfEmpty(element.GetAttribute("prepend")),
                     Property = NullIfEmpty(element.GetAttribute("property")),
                     CompareValue = element.HasAttribute("compareValue") ? element.GetAttribute("compareValue") : null,
-                    CompareProperty = NullIfEmpty(element.GetAttribute("compareProperty")),
-                    Open = element.GetAttribute("open"),
-                    Close = element.GetAttribute("close"),
                     Conjunction = element.GetAttribute("conjunction"),
-                    RemoveFirstPrepend = string.Equals(element.GetAttribute("removeFirstPrepend"), "true", StringComparison.OrdinalIgnoreCase),
                     Children = ParseChildren(element, statementId)
                 });
             }
@@ -125,21 +117,16 @@ namespace IBatisNet.DataMapper.Configuration.Sql
         {
             var context = new RenderContext(parameterObject);
             string sql = context.RenderChildren(this.nodes, false).Trim();
-            return new RequestScope(mappedStatement, parameterObject, sql, context.Parameters);
+            return new RequestScope(sql, context.Parameters);
         }
     }
 
-    /// <summary>State of one rendering: the parameter object, the values bound so far and the open iterations.</summary>
+    /// <summary>State of one rendering: the parameter object, the values bound so far and the item of an open iteration.</summary>
     internal class RenderContext
     {
-        private class Iteration
-        {
-            public string Property;
-            public object Item;
-        }
-
         private readonly object parameterObject;
-        private readonly List<Iteration> iterations = new List<Iteration>();
+        private object iterationItem;
+        private bool iterating;
         public readonly List<KeyValuePair<string, object>> Parameters = new List<KeyValuePair<string, object>>();
 
         public RenderContext(object parameterObject)
@@ -149,8 +136,8 @@ namespace IBatisNet.DataMapper.Configuration.Sql
 
         /// <summary>
         /// Renders nodes in order. A tag whose body comes out empty adds nothing; otherwise its
-        /// prepend goes before its body, except for the first such tag when removeFirstPrepend is
-        /// set (as inside &lt;dynamic&gt;, whose own prepend takes its place).
+        /// prepend goes before its body, except for the first such tag inside &lt;dynamic&gt;,
+        /// whose own prepend takes its place.
         /// </summary>
         public string RenderChildren(List<SqlNode> nodes, bool removeFirstPrepend)
         {
@@ -186,72 +173,47 @@ namespace IBatisNet.DataMapper.Configuration.Sql
                 case "iterate":
                     return RenderIterate(tag);
                 default:
-                    return Test(tag) ? RenderChildren(tag.Children, tag.RemoveFirstPrepend) : null;
+                    return Test(tag) ? RenderChildren(tag.Children, false) : null;
             }
         }
 
+        /// <summary>The children once per item of the parameter list, joined by the conjunction.</summary>
         private string RenderIterate(TagNode tag)
         {
-            object list = tag.Property == null ? this.parameterObject : Resolve(tag.Property, false);
-            var items = list as IEnumerable;
-            if (list == null || list is string || list is IDictionary)
+            var items = this.parameterObject as IEnumerable;
+            if (items == null || items is string || items is IDictionary)
                 return null;
             var parts = new List<string>();
+            this.iterating = true;
             foreach (object item in items)
             {
-                this.iterations.Add(new Iteration { Property = tag.Property, Item = item });
-                try
-                {
-                    string part = RenderChildren(tag.Children, tag.RemoveFirstPrepend);
-                    if (!string.IsNullOrWhiteSpace(part))
-                        parts.Add(part.Trim());
-                }
-                finally
-                {
-                    this.iterations.RemoveAt(this.iterations.Count - 1);
-                }
+                this.iterationItem = item;
+                string part = RenderChildren(tag.Children, false);
+                if (!string.IsNullOrWhiteSpace(part))
+                    parts.Add(part.Trim());
             }
+            this.iterating = false;
             if (parts.Count == 0)
                 return null;
-            return tag.Open + string.Join(" " + tag.Conjunction + " ", parts) + tag.Close;
+            return string.Join(" " + tag.Conjunction + " ", parts);
         }
 
         private bool Test(TagNode tag)
         {
-            if (tag.Name == "isParameterPresent")
-                return this.parameterObject != null;
-            if (tag.Name == "isNotParameterPresent")
-                return this.parameterObject == null;
-            if (tag.Name == "isPropertyAvailable" || tag.Name == "isNotPropertyAvailable")
-            {
-                bool available = ObjectProbe.HasProperty(this.parameterObject, tag.Property);
-                return tag.Name == "isPropertyAvailable" ? available : !available;
-            }
+            if (tag.Name == "isPropertyAvailable")
+                return ObjectProbe.HasProperty(this.parameterObject, tag.Property);
 
             object value = tag.Property == null ? this.parameterObject : Resolve(tag.Property, false);
-            bool isNull = value == null || value is DBNull;
             switch (tag.Name)
             {
-                case "isNull": return isNull;
-                case "isNotNull": return !isNull;
                 case "isEmpty": return IsEmpty(value);
                 case "isNotEmpty": return !IsEmpty(value);
             }
 
-            object other = tag.CompareProperty != null ? Resolve(tag.CompareProperty, false) : tag.CompareValue;
-            if (isNull || other == null || other is DBNull)
-                return tag.Name == "isNotEqual" && !(isNull && (other == null || other is DBNull));
-            int cmp = Compare(value, other);
-            switch (tag.Name)
-            {
-                case "isEqual": return cmp == 0;
-                case "isNotEqual": return cmp != 0;
-                case "isGreaterThan": return cmp > 0;
-                case "isGreaterEqual": return cmp >= 0;
-                case "isLessThan": return cmp < 0;
-                case "isLessEqual": return cmp <= 0;
-            }
-            throw new ConfigurationException("Unsupported element <" + tag.Name + ">.");
+            // isEqual / isNotEqual against compareValue; a null value equals nothing.
+            bool isNull = value == null || value is DBNull;
+            bool equal = !isNull && tag.CompareValue != null && Compare(value, tag.CompareValue) == 0;
+            return tag.Name == "isEqual" ? equal : !equal;
         }
 
         private static bool IsEmpty(object value)
@@ -276,8 +238,7 @@ namespace IBatisNet.DataMapper.Configuration.Sql
         }
 
         /// <summary>
-        /// Replaces #name# by a bound parameter and $name$ by the value's text. "##" and "$$" stand
-        /// for the characters themselves. A name may carry a type after ':' or ',', which is ignored.
+        /// Replaces #name# by a bound parameter and $name$ by the value's text.
         /// </summary>
         public string Expand(string text)
         {
@@ -300,14 +261,6 @@ namespace IBatisNet.DataMapper.Configuration.Sql
                 }
                 string name = text.Substring(i + 1, end - i - 1);
                 i = end + 1;
-                if (name.Length == 0)
-                {
-                    sb.Append(c);
-                    continue;
-                }
-                int cut = name.IndexOfAny(new[] { ':', ',' });
-                if (cut >= 0)
-                    name = name.Substring(0, cut);
                 object value = Resolve(name.Trim(), true);
                 if (c == '$')
                     sb.Append(value is DBNull ? "" : Convert.ToString(value, CultureInfo.InvariantCulture));
@@ -333,24 +286,17 @@ namespace IBatisNet.DataMapper.Configuration.Sql
         }
 
         /// <summary>
-        /// The value a name stands for. Inside &lt;iterate&gt;, "[]" (or "property[]") is the current
-        /// item, followed by an optional ".path" into it. Elsewhere the name is a path into the
-        /// parameter object.
+        /// The value a name stands for. Inside &lt;iterate&gt;, "[]" is the current item and
+        /// "[].name" a member of it. Elsewhere the name is a member of the parameter object.
         /// </summary>
         private object Resolve(string name, bool strict)
         {
-            int brackets = name.IndexOf("[]", StringComparison.Ordinal);
-            if (brackets >= 0)
+            if (name.StartsWith("[]", StringComparison.Ordinal))
             {
-                string property = brackets == 0 ? null : name.Substring(0, brackets);
-                Iteration iteration = null;
-                for (int k = this.iterations.Count - 1; k >= 0 && iteration == null; k--)
-                    if (property == null || this.iterations[k].Property == property)
-                        iteration = this.iterations[k];
-                if (iteration == null)
-                    throw new DataMapperException("'" + name + "' is used outside an <iterate> over '" + property + "'.");
-                string rest = name.Substring(brackets + 2).TrimStart('.');
-                return rest.Length == 0 ? iteration.Item : ObjectProbe.GetValue(iteration.Item, rest, strict);
+                if (!this.iterating)
+                    throw new DataMapperException("'" + name + "' is used outside an <iterate>.");
+                string rest = name.Substring(2).TrimStart('.');
+                return rest.Length == 0 ? this.iterationItem : ObjectProbe.GetValue(this.iterationItem, rest, strict);
             }
             return ObjectProbe.GetValue(this.parameterObject, name, strict);
         }

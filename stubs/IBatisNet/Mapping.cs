@@ -25,35 +25,14 @@ namespace IBatisNet.DataMapper
         }
 
         /// <summary>
-        /// The value of a dotted path ("a.b", "list[2].c") in obj. A Hashtable key that is missing
-        /// gives null (looked up exactly, then ignoring case). A missing property of an entity is an
-        /// error when strict, else null.
+        /// The value named name in obj. A Hashtable key that is missing gives null (looked up
+        /// exactly, then ignoring case). A missing property of an entity is an error when strict,
+        /// else null. A plain value stands for itself.
         /// </summary>
-        public static object GetValue(object obj, string path, bool strict = true)
+        public static object GetValue(object obj, string name, bool strict = true)
         {
-            object current = obj;
-            foreach (string segment in path.Split('.'))
-            {
-                if (current == null || current is DBNull)
-                    return null;
-                string name = segment;
-                int index = -1;
-                int open = segment.IndexOf('[');
-                if (open >= 0 && segment.EndsWith("]"))
-                {
-                    name = segment.Substring(0, open);
-                    index = int.Parse(segment.Substring(open + 1, segment.Length - open - 2), CultureInfo.InvariantCulture);
-                }
-                if (name.Length > 0)
-                    current = GetMember(current, name, strict);
-                if (index >= 0 && current != null)
-                    current = ((IList)current)[index];
-            }
-            return current;
-        }
-
-        private static object GetMember(object obj, string name, bool strict)
-        {
+            if (obj == null || obj is DBNull)
+                return null;
             if (IsSimple(obj.GetType()))
                 return obj;
             var dictionary = obj as IDictionary;
@@ -96,23 +75,6 @@ namespace IBatisNet.DataMapper
             return FindProperty(obj.GetType(), name) != null;
         }
 
-        /// <summary>Puts a value into a Hashtable key or an entity property; plain values are left alone.</summary>
-        public static void SetValue(object obj, string name, object value)
-        {
-            if (obj == null || string.IsNullOrEmpty(name) || IsSimple(obj.GetType()))
-                return;
-            var dictionary = obj as IDictionary;
-            if (dictionary != null)
-            {
-                dictionary[name] = value;
-                return;
-            }
-            PropertyInfo property = FindProperty(obj.GetType(), name);
-            if (property == null || !property.CanWrite)
-                throw new DataMapperException("There is no writable property named '" + name + "' in class '" + obj.GetType().FullName + "'.");
-            property.SetValue(obj, ResultMapper.ConvertValue(value, property.PropertyType), null);
-        }
-
         internal static PropertyInfo FindProperty(Type type, string name)
         {
             const BindingFlags flags = BindingFlags.Public | BindingFlags.Instance;
@@ -127,22 +89,14 @@ namespace IBatisNet.DataMapper
     {
         private static readonly Dictionary<string, Type> aliases = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
         {
-            { "Hashtable", typeof(Hashtable) }, { "map", typeof(Hashtable) }, { "hashmap", typeof(Hashtable) },
-            { "ArrayList", typeof(ArrayList) }, { "list", typeof(ArrayList) },
-            { "string", typeof(string) }, { "object", typeof(object) }, { "char", typeof(char) },
-            { "bool", typeof(bool) }, { "boolean", typeof(bool) }, { "byte", typeof(byte) },
-            { "short", typeof(short) }, { "int16", typeof(short) }, { "int", typeof(int) },
-            { "int32", typeof(int) }, { "integer", typeof(int) }, { "long", typeof(long) },
-            { "int64", typeof(long) }, { "float", typeof(float) }, { "single", typeof(float) },
-            { "double", typeof(double) }, { "decimal", typeof(decimal) }, { "date", typeof(DateTime) },
-            { "datetime", typeof(DateTime) }, { "guid", typeof(Guid) }, { "byte[]", typeof(byte[]) }
+            { "Hashtable", typeof(Hashtable) }, { "string", typeof(string) }, { "int", typeof(int) }, { "decimal", typeof(decimal) }
         };
 
         private static readonly ConcurrentDictionary<Type, Dictionary<string, PropertyInfo>> columnProperties =
             new ConcurrentDictionary<Type, Dictionary<string, PropertyInfo>>();
 
         /// <summary>
-        /// A resultClass: a short alias (Hashtable, int, string, ...), an alias from the statement
+        /// A resultClass: a short alias (Hashtable, string, int, decimal), an alias from the statement
         /// files' &lt;typeAlias&gt;, or "Namespace.Type, Assembly". Null for none.
         /// </summary>
         public static Type ResolveType(string name, IDictionary<string, string> fileAliases)

@@ -13,9 +13,8 @@ using IBatisNet.DataMapper.MappedStatements;
 
 namespace IBatisNet.DataMapper
 {
-    public interface ISqlMapSession : IDalSession, IDisposable
+    public interface ISqlMapSession : IDalSession
     {
-        ISqlMapper SqlMapper { get; }
     }
 
     public interface ISqlMapper
@@ -54,11 +53,6 @@ namespace IBatisNet.DataMapper
         {
             this.mapper = mapper;
         }
-
-        public ISqlMapper SqlMapper { get { return this.mapper; } }
-        public IDataSource DataSource { get { return this.mapper.DataSource; } }
-        public IDbTransaction Transaction { get { return this.transaction; } }
-        public bool IsTransactionStart { get { return this.transaction != null; } }
 
         public IDbConnection Connection
         {
@@ -131,11 +125,6 @@ namespace IBatisNet.DataMapper
         public IDbDataAdapter CreateDataAdapter(IDbCommand command)
         {
             return new SQLiteDataAdapter((SQLiteCommand)command);
-        }
-
-        public void Dispose()
-        {
-            CloseConnection();
         }
     }
 
@@ -239,38 +228,12 @@ namespace IBatisNet.DataMapper
 
         public object Insert(string statementName, object parameterObject)
         {
+            // The row id of the inserted row.
             return Run(statementName, parameterObject, (ms, session, command) =>
             {
-                var selectKey = ms.Statement.SelectKey;
-                object key = null;
-                if (selectKey != null && selectKey.IsBefore)
-                {
-                    key = ReadKey(selectKey, session, parameterObject);
-                    ObjectProbe.SetValue(parameterObject, selectKey.Property, key);
-                    // The key may be bound by the insert itself, so the command is made again.
-                    var scope = ms.Statement.Sql.GetRequestScope(ms, parameterObject, session);
-                    ms.PreparedCommand.Create(scope, session, ms.Statement, parameterObject);
-                    using (scope.IDbCommand)
-                        scope.IDbCommand.ExecuteNonQuery();
-                }
-                else
-                    command.ExecuteNonQuery();
-                if (selectKey == null)
-                    return ((SQLiteConnection)session.Connection).LastInsertRowId;
-                if (!selectKey.IsBefore)
-                {
-                    key = ReadKey(selectKey, session, parameterObject);
-                    ObjectProbe.SetValue(parameterObject, selectKey.Property, key);
-                }
-                return key;
+                command.ExecuteNonQuery();
+                return (object)((SQLiteConnection)session.Connection).LastInsertRowId;
             });
-        }
-
-        private static object ReadKey(Configuration.Statements.SelectKey selectKey, ISqlMapSession session, object parameterObject)
-        {
-            var scope = selectKey.Sql.GetRequestScope(null, parameterObject, session);
-            using (var command = Commands.PreparedCommand.Build(scope, session))
-                return ResultMapper.ConvertValue(command.ExecuteScalar(), selectKey.ResultType);
         }
 
         public int Update(string statementName, object parameterObject)

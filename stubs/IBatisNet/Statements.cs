@@ -14,7 +14,6 @@ namespace IBatisNet.DataMapper.Configuration.Statements
 {
     public interface IStatement
     {
-        string Id { get; }
         ISql Sql { get; }
     }
 
@@ -25,46 +24,15 @@ namespace IBatisNet.DataMapper.Configuration.Statements
 
         private readonly Lazy<Type> resultType;
 
-        internal Statement(string kind, string id, string parameterClass, string resultClass, IDictionary<string, string> aliases)
+        internal Statement(string resultClass, IDictionary<string, string> aliases)
         {
-            Kind = kind;
-            Id = id;
-            ParameterClass = parameterClass;
-            ResultClass = resultClass;
             // Resolved on first use, when the assembly that holds the class is loaded.
             this.resultType = new Lazy<Type>(() => ResultMapper.ResolveType(resultClass, aliases));
         }
 
-        public string Kind { get; private set; }
-        public string Id { get; private set; }
-        public string ParameterClass { get; private set; }
-        public string ResultClass { get; private set; }
         /// <summary>The resultClass type, or null when the statement names none.</summary>
         public Type ResultType { get { return this.resultType.Value; } }
         public ISql Sql { get; internal set; }
-        internal SelectKey SelectKey { get; set; }
-    }
-
-    /// <summary>
-    /// The &lt;selectKey&gt; of an insert: its query runs after the insert (type="post", the default)
-    /// or before it (type="pre"), and its value goes into the parameter's property and is returned.
-    /// </summary>
-    internal class SelectKey
-    {
-        private readonly Lazy<Type> resultType;
-
-        public SelectKey(string property, string type, string resultClass, IDictionary<string, string> aliases, ISql sql)
-        {
-            Property = property;
-            IsBefore = string.Equals(type, "pre", StringComparison.OrdinalIgnoreCase);
-            Sql = sql;
-            this.resultType = new Lazy<Type>(() => ResultMapper.ResolveType(resultClass, aliases));
-        }
-
-        public string Property { get; private set; }
-        public bool IsBefore { get; private set; }
-        public ISql Sql { get; private set; }
-        public Type ResultType { get { return this.resultType.Value; } }
     }
 }
 
@@ -72,7 +40,6 @@ namespace IBatisNet.DataMapper.MappedStatements
 {
     public interface IMappedStatement
     {
-        string Id { get; }
         IStatement Statement { get; }
         IPreparedCommand PreparedCommand { get; }
     }
@@ -86,7 +53,6 @@ namespace IBatisNet.DataMapper.MappedStatements
             Statement = statement;
         }
 
-        public string Id { get { return Statement.Id; } }
         public Statement Statement { get; private set; }
         IStatement IMappedStatement.Statement { get { return Statement; } }
         public IPreparedCommand PreparedCommand { get { return preparedCommand; } }
@@ -105,11 +71,6 @@ namespace IBatisNet.DataMapper.Commands
     {
         public void Create(RequestScope request, ISqlMapSession session, IStatement statement, object parameterObject)
         {
-            request.IDbCommand = Build(request, session);
-        }
-
-        internal static IDbCommand Build(RequestScope request, ISqlMapSession session)
-        {
             IDbCommand command = session.CreateCommand(CommandType.Text);
             command.CommandText = request.PreparedSql;
             foreach (var parameter in request.Parameters)
@@ -119,7 +80,7 @@ namespace IBatisNet.DataMapper.Commands
                 p.Value = parameter.Value;
                 command.Parameters.Add(p);
             }
-            return command;
+            request.IDbCommand = command;
         }
     }
 }
@@ -129,16 +90,12 @@ namespace IBatisNet.DataMapper.Scope
     /// <summary>One execution of a statement: the SQL as rendered for the parameter object, its bound values and the command.</summary>
     public class RequestScope
     {
-        internal RequestScope(IMappedStatement mappedStatement, object parameterObject, string preparedSql, IList<KeyValuePair<string, object>> parameters)
+        internal RequestScope(string preparedSql, IList<KeyValuePair<string, object>> parameters)
         {
-            MappedStatement = mappedStatement;
-            ParameterObject = parameterObject;
             PreparedSql = preparedSql;
             Parameters = parameters;
         }
 
-        public IMappedStatement MappedStatement { get; private set; }
-        public object ParameterObject { get; private set; }
         public string PreparedSql { get; private set; }
         public IList<KeyValuePair<string, object>> Parameters { get; private set; }
         public IDbCommand IDbCommand { get; set; }

@@ -118,7 +118,7 @@ namespace MvvmValidation
         {
             lock (syncRoot)
             {
-                return new ValidationResult(Errors(ruleResults));
+                return new ValidationResult(ruleResults.SelectMany(p => p.Value.Errors.SelectMany(e => p.Key.Targets.Select(t => new ValidationError(e, t)))).ToList());
             }
         }
 
@@ -135,7 +135,7 @@ namespace MvvmValidation
             }
             foreach (object target in targets)
             {
-                OnResultChanged(target, new ValidationResult());
+                OnResultChanged(target);
             }
         }
 
@@ -153,14 +153,7 @@ namespace MvvmValidation
 
         private void Run(List<Rule> toRun)
         {
-            Dictionary<object, string> before = new Dictionary<object, string>();
-            lock (syncRoot)
-            {
-                foreach (object target in toRun.SelectMany(r => r.Targets).Distinct())
-                {
-                    before[target] = new ValidationResult(Errors(ruleResults))[target].ToString();
-                }
-            }
+            Dictionary<object, string> before = toRun.SelectMany(r => r.Targets).Distinct().ToDictionary(t => t, t => GetResult(t).ToString());
             foreach (Rule rule in toRun)
             {
                 RuleResult result = rule.Validate() ?? RuleResult.Valid();
@@ -171,25 +164,19 @@ namespace MvvmValidation
             }
             foreach (KeyValuePair<object, string> pair in before)
             {
-                ValidationResult now = GetResult(pair.Key);
-                if (now.ToString() != pair.Value)
+                if (GetResult(pair.Key).ToString() != pair.Value)
                 {
-                    OnResultChanged(pair.Key, now);
+                    OnResultChanged(pair.Key);
                 }
             }
         }
 
-        private static IEnumerable<ValidationError> Errors(Dictionary<Rule, RuleResult> results)
-        {
-            return results.SelectMany(p => p.Value.Errors.SelectMany(e => p.Key.Targets.Select(t => new ValidationError(e, t)))).ToList();
-        }
-
-        private void OnResultChanged(object target, ValidationResult result)
+        private void OnResultChanged(object target)
         {
             EventHandler<ValidationResultChangedEventArgs> handler = ResultChanged;
             if (handler != null)
             {
-                handler(this, new ValidationResultChangedEventArgs(target, result));
+                handler(this, new ValidationResultChangedEventArgs(target));
             }
         }
 

@@ -18,11 +18,6 @@ namespace MvvmValidation
         public string ErrorText { get; private set; }
 
         public object Target { get; private set; }
-
-        public override string ToString()
-        {
-            return ErrorText;
-        }
     }
 
     /// <summary>
@@ -31,10 +26,6 @@ namespace MvvmValidation
     public class ValidationResult
     {
         private readonly List<ValidationError> errorList = new List<ValidationError>();
-
-        public ValidationResult()
-        {
-        }
 
         internal ValidationResult(IEnumerable<ValidationError> errors)
         {
@@ -47,14 +38,6 @@ namespace MvvmValidation
         public bool IsValid
         {
             get { return errorList.Count == 0; }
-        }
-
-        /// <summary>
-        /// All errors with their targets.
-        /// </summary>
-        public IList<ValidationError> ErrorList
-        {
-            get { return errorList.AsReadOnly(); }
         }
 
         /// <summary>
@@ -79,18 +62,15 @@ namespace MvvmValidation
     /// </summary>
     public class ValidationResultChangedEventArgs : System.EventArgs
     {
-        public ValidationResultChangedEventArgs(object target, ValidationResult newResult)
+        public ValidationResultChangedEventArgs(object target)
         {
             Target = target;
-            NewResult = newResult;
         }
 
         /// <summary>
         /// The target whose result changed: the property name.
         /// </summary>
         public object Target { get; private set; }
-
-        public ValidationResult NewResult { get; private set; }
     }
 
     /// <summary>

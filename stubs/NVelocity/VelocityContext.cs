@@ -7,10 +7,6 @@ namespace NVelocity.Context
     public interface IContext
     {
         object Get(string key);
-
-        object Put(string key, object value);
-
-        bool ContainsKey(object key);
     }
 }
 
@@ -21,31 +17,14 @@ namespace NVelocity
     {
         private readonly Hashtable values;
 
-        public VelocityContext()
-            : this(new Hashtable())
-        {
-        }
-
         public VelocityContext(Hashtable values)
         {
-            this.values = values ?? new Hashtable();
+            this.values = values;
         }
 
         public object Get(string key)
         {
             return values[key];
-        }
-
-        public object Put(string key, object value)
-        {
-            object old = values[key];
-            values[key] = value;
-            return old;
-        }
-
-        public bool ContainsKey(object key)
-        {
-            return values.ContainsKey(key);
         }
     }
 }

@@ -18,33 +18,19 @@ namespace NVelocity.App
 {
     public class VelocityEngine
     {
-        private string counterName = "velocityCount";
+        private const string CounterName = "velocityCount";
         private int counterInitialValue = 1;
 
-        public void Init()
-        {
-        }
-
-        /// <summary>Reads the foreach counter settings; the encodings do not apply to text readers and writers.</summary>
+        /// <summary>Reads the foreach counter's initial value; the encodings do not apply to text readers and writers.</summary>
         public void Init(ExtendedProperties properties)
         {
-            if (properties == null)
-            {
-                return;
-            }
-            counterName = properties.GetString("directive.foreach.counter.name", counterName);
             counterInitialValue = int.Parse(properties.GetString("directive.foreach.counter.initial.value", counterInitialValue.ToString()));
         }
 
         /// <summary>Renders the template read from reader into writer. A template error throws ParseErrorException.</summary>
         public bool Evaluate(IContext context, TextWriter writer, string logTag, TextReader reader)
         {
-            return Evaluate(context, writer, logTag, reader.ReadToEnd());
-        }
-
-        public bool Evaluate(IContext context, TextWriter writer, string logTag, string template)
-        {
-            var parser = new Parser(template);
+            var parser = new Parser(reader.ReadToEnd());
             List<Node> nodes = parser.ParseBlock(false);
             var scopes = new List<KeyValuePair<string, object>>();
             Render(nodes, context, scopes, writer);
@@ -76,7 +62,7 @@ namespace NVelocity.App
                     foreach (object item in items)
                     {
                         scopes.Add(new KeyValuePair<string, object>(node.Variable, item));
-                        scopes.Add(new KeyValuePair<string, object>(counterName, counter++));
+                        scopes.Add(new KeyValuePair<string, object>(CounterName, counter++));
                         Render(node.Body, context, scopes, writer);
                         scopes.RemoveRange(scopes.Count - 2, 2);
                     }

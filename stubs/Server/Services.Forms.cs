@@ -151,22 +151,18 @@ namespace CALRIDEX.Server
                 store.Table("hbdata").Add(cell);
             }
             store.Save("hbdata");
-            Touch(xmbm, "HB:" + ywlx);
-            return Ok(new XElement("AttachMsg", new XElement("TBSJ", store.Where("stamps", "XMBM", xmbm, "YWLX", "HB:" + ywlx).First().V("TBSJ"))));
+            return Ok(Stamp(Touch(xmbm, "HB:" + ywlx)));
         }
 
         private XElement Cells(XElement request)
         {
-            string xmbm = F(request, "XMBM");
             string ywlx = F(request, "YWLX");
-            Rec stamp = store.Where("stamps", "XMBM", xmbm, "YWLX", "HB:" + ywlx).FirstOrDefault();
-            string sctbsj = F(request, "SCTBSJ");
-            if (stamp == null || (sctbsj.Length > 0 && string.CompareOrdinal(stamp.V("TBSJ"), sctbsj) <= 0))
+            string stamp = ChangedSince(request, "HB:" + ywlx);
+            if (stamp == null)
             {
-                return Ok(new XElement("AttachMsg", new XElement("TBSJ", string.Empty)));
+                return Ok(Stamp(string.Empty));
             }
-            return Ok(new XElement("AttachMsg", new XElement("TBSJ", stamp.V("TBSJ"))),
-                Items(store.Where("hbdata", "XMBM", xmbm, "YWLX", ywlx), "REPORTCODE", "IROW", "ICOL", "IVALUE", "FLAG"));
+            return Ok(Stamp(stamp), Items(store.Where("hbdata", "XMBM", F(request, "XMBM"), "YWLX", ywlx), "REPORTCODE", "IROW", "ICOL", "IVALUE", "FLAG"));
         }
 
         /// <summary>
@@ -238,13 +234,17 @@ namespace CALRIDEX.Server
         /// </summary>
         private string ProjectFile(string xmbm, string path)
         {
-            string[] parts = path.Replace('\\', '/').Split('/').Where(p => p.Length > 0 && p != "." && p != "..").ToArray();
-            return Path.Combine(new[] { store.DataDir, "files", xmbm }.Concat(parts).ToArray());
+            return Path.Combine(new[] { store.DataDir, "files", xmbm }.Concat(Parts(path)).ToArray());
         }
 
         private static string Normal(string path)
         {
-            return "/" + string.Join("/", path.Replace('\\', '/').Split('/').Where(p => p.Length > 0 && p != "." && p != ".."));
+            return "/" + string.Join("/", Parts(path));
+        }
+
+        private static IEnumerable<string> Parts(string path)
+        {
+            return path.Replace('\\', '/').Split('/').Where(p => p.Length > 0 && p != "." && p != "..");
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace CALRIDEX.Server
                 string father = parent.Length == 0 ? "0" : Entry(xmbm, parent, false).V("ID");
                 entry = new Rec
                 {
-                    { "ID", store.NextNumber("files", "ID") }, { "XMBM", xmbm }, { "DIR", parent.Length == 0 ? "/" : parent }, { "PATH", path },
+                    { "ID", store.NextNumber("files", "ID") }, { "XMBM", xmbm }, { "DIR", path.Substring(cut + 1) }, { "PATH", path },
                     { "TYPE", isFile ? "1" : "0" }, { "FATHER", father }, { "JC", path.Count(c => c == '/').ToString() }, { "QYBZ", "Y" }, { "MD5", string.Empty }
                 };
                 store.Table("files").Add(entry);
@@ -274,7 +274,7 @@ namespace CALRIDEX.Server
         /// Form upload: the shared ledger zip (PRIVELIX_DZZL_06), otherwise a project file or, with
         /// no file part, a folder, at requestJson's XMBM and PATH.
         /// </summary>
-        public XElement Upload(string serviceName, Rec args, List<FormFile> files)
+        public XElement Upload(string serviceName, Rec args, List<byte[]> files)
         {
             string xmbm = args.V("XMBM");
             if (xmbm.Length == 0)
@@ -288,7 +288,7 @@ namespace CALRIDEX.Server
                     return Fail("01", "没有上传的文件！");
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(SharedLedger(xmbm)));
-                File.WriteAllBytes(SharedLedger(xmbm), files[0].Bytes);
+                File.WriteAllBytes(SharedLedger(xmbm), files[0]);
                 return Ok(new XElement("AttachMsg", new XElement("MD5", Md5(SharedLedger(xmbm)))));
             }
             string path = args.V("PATH");
@@ -301,7 +301,7 @@ namespace CALRIDEX.Server
             {
                 string target = ProjectFile(xmbm, path);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.WriteAllBytes(target, files[0].Bytes);
+                File.WriteAllBytes(target, files[0]);
                 entry["MD5"] = Md5(target);
             }
             store.Save("files");

@@ -41,13 +41,35 @@ namespace CALRIDEX.Server
         }
 
         /// <summary>
-        /// Records that a kind of synchronised data of a project changed now.
+        /// Records that a kind of synchronised data of a project changed now; answers the new stamp.
         /// </summary>
-        private void Touch(string xmbm, string ywlx)
+        private string Touch(string xmbm, string ywlx)
         {
+            string stamp = store.NewStamp();
             store.Delete("stamps", "XMBM", xmbm, "YWLX", ywlx);
-            store.Table("stamps").Add(new Rec { { "XMBM", xmbm }, { "YWLX", ywlx }, { "TBSJ", store.NewStamp() } });
+            store.Table("stamps").Add(new Rec { { "XMBM", xmbm }, { "YWLX", ywlx }, { "TBSJ", stamp } });
             store.Save("stamps");
+            return stamp;
+        }
+
+        /// <summary>
+        /// The stamp of a kind of the request's project when it changed after the client's last
+        /// stamp SCTBSJ (or the client has none), else null.
+        /// </summary>
+        private string ChangedSince(XElement request, string ywlx)
+        {
+            Rec stamp = store.Where("stamps", "XMBM", F(request, "XMBM"), "YWLX", ywlx).FirstOrDefault();
+            string sctbsj = F(request, "SCTBSJ");
+            if (stamp == null || (sctbsj.Length > 0 && string.CompareOrdinal(stamp.V("TBSJ"), sctbsj) <= 0))
+            {
+                return null;
+            }
+            return stamp.V("TBSJ");
+        }
+
+        private static XElement Stamp(string tbsj)
+        {
+            return new XElement("AttachMsg", new XElement("TBSJ", tbsj));
         }
 
         /// <summary>
@@ -265,11 +287,10 @@ namespace CALRIDEX.Server
             {
                 return Fail("01", "未知的同步类型：" + ywlx);
             }
-            Rec stamp = store.Where("stamps", "XMBM", xmbm, "YWLX", ywlx).FirstOrDefault();
-            string sctbsj = F(request, "SCTBSJ");
-            if (stamp == null || (sctbsj.Length > 0 && string.CompareOrdinal(stamp.V("TBSJ"), sctbsj) <= 0))
+            string stamp = ChangedSince(request, ywlx);
+            if (stamp == null)
             {
-                return Ok(new XElement("AttachMsg", new XElement("TBSJ", string.Empty)));
+                return Ok(Stamp(string.Empty));
             }
             var rows = store.Where(table, "XMBM", xmbm)
                 .Where(r => ywlx != "KJKMS" || F(request, "ND").Length == 0 || r.V("ND") == F(request, "ND"))
@@ -282,7 +303,7 @@ namespace CALRIDEX.Server
                     }
                     return r;
                 });
-            return Ok(new XElement("AttachMsg", new XElement("TBSJ", stamp.V("TBSJ"))), Items(rows));
+            return Ok(Stamp(stamp), Items(rows));
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace CALRIDEX.Server
             var files = store.Where("yyyjzl", "XMBM", xmbm, "YYBM", yybm).Select(link =>
             {
                 Rec file = store.Where("files", "XMBM", xmbm, "ID", link.V("DZZLBM")).FirstOrDefault();
-                return new Rec { { "DZZLBM", link.V("DZZLBM") }, { "DZZLMC", file == null ? string.Empty : file.V("PATH").Split('/').Last() } };
+                return new Rec { { "DZZLBM", link.V("DZZLBM") }, { "DZZLMC", file == null ? string.Empty : file.V("DIR") } };
             }).ToList();
             Rec head = store.Where("yyyj", "XMBM", xmbm, "YYBM", yybm).FirstOrDefault() ?? new Rec();
             return Ok(

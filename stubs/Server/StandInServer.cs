@@ -87,7 +87,7 @@ namespace CALRIDEX.Server
             if (path.EndsWith("/upload", StringComparison.OrdinalIgnoreCase) || path.EndsWith("/download", StringComparison.OrdinalIgnoreCase))
             {
                 var fields = new Dictionary<string, string>();
-                var files = new List<FormFile>();
+                var files = new List<byte[]>();
                 ReadForm(request, body, fields, files);
                 string name;
                 fields.TryGetValue("serviceName", out name);
@@ -197,14 +197,10 @@ namespace CALRIDEX.Server
         }
 
         /// <summary>
-        /// Fields and files of a multipart form, or fields of a URL-encoded form or query string.
+        /// Fields and file contents of a multipart form, or fields of a URL-encoded form.
         /// </summary>
-        private static void ReadForm(HttpListenerRequest request, byte[] body, Dictionary<string, string> fields, List<FormFile> files)
+        private static void ReadForm(HttpListenerRequest request, byte[] body, Dictionary<string, string> fields, List<byte[]> files)
         {
-            foreach (string key in request.QueryString.AllKeys.Where(k => k != null))
-            {
-                fields[key] = request.QueryString[key];
-            }
             string contentType = request.ContentType ?? string.Empty;
             int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
             if (b < 0)
@@ -212,7 +208,7 @@ namespace CALRIDEX.Server
                 foreach (string pair in Encoding.UTF8.GetString(body).Split('&').Where(p => p.Length > 0))
                 {
                     string[] kv = pair.Split(new[] { '=' }, 2);
-                    fields[Unescape(kv[0])] = kv.Length > 1 ? Unescape(kv[1]) : string.Empty;
+                    fields[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : string.Empty;
                 }
                 return;
             }
@@ -235,10 +231,9 @@ namespace CALRIDEX.Server
                 }
                 byte[] bytes = Encoding.GetEncoding(28591).GetBytes(value);
                 string name = HeaderParam(headers, "name");
-                string fileName = HeaderParam(headers, "filename");
-                if (fileName != null)
+                if (HeaderParam(headers, "filename") != null)
                 {
-                    files.Add(new FormFile { Name = name, FileName = Path.GetFileName(fileName.Replace('\\', '/')), Bytes = bytes });
+                    files.Add(bytes);
                 }
                 else if (name != null)
                 {
@@ -258,22 +253,5 @@ namespace CALRIDEX.Server
             }
             return null;
         }
-
-        private static string Unescape(string text)
-        {
-            return Uri.UnescapeDataString(text.Replace('+', ' '));
-        }
-    }
-
-    /// <summary>
-    /// A file part of a multipart form.
-    /// </summary>
-    public class FormFile
-    {
-        public string Name { get; set; }
-
-        public string FileName { get; set; }
-
-        public byte[] Bytes { get; set; }
     }
 }

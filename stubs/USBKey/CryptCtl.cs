@@ -16,7 +16,7 @@ namespace USBKeyCtl
     public class CryptCtl
     {
         /// <summary>Error code of every call: no key is present.</summary>
-        public const int NO_KEY = 1;
+        private const int NO_KEY = 1;
 
         private const string NO_KEY_MESSAGE = "未检测到安全盘，请插入安全盘";
 

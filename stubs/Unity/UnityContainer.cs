@@ -2,24 +2,18 @@
 // ContainerControlledLifetimeManager, ResolverOverride) as this program calls it. The container work
 // is handed on to the Unity 5 package, which serves the same container under the namespace "Unity".
 using System;
-using System.Linq;
 
 namespace Microsoft.Practices.Unity
 {
     /// <summary>
     /// Dependency injection container: type registrations and resolution.
     /// </summary>
-    public interface IUnityContainer : IDisposable
+    public interface IUnityContainer
     {
         /// <summary>
         /// Maps <paramref name="from"/> to <paramref name="to"/>; a null lifetime manager builds a new object on each resolve.
         /// </summary>
         IUnityContainer RegisterType(Type from, Type to, LifetimeManager lifetimeManager);
-
-        /// <summary>
-        /// Maps <paramref name="from"/> to <paramref name="to"/> under a registration name (null is the default registration).
-        /// </summary>
-        IUnityContainer RegisterType(Type from, Type to, string name, LifetimeManager lifetimeManager);
 
         /// <summary>
         /// Resolves the default registration of <typeparamref name="T"/>.
@@ -36,24 +30,16 @@ namespace Microsoft.Practices.Unity
 
         public IUnityContainer RegisterType(Type from, Type to, LifetimeManager lifetimeManager)
         {
-            return RegisterType(from, to, null, lifetimeManager);
-        }
-
-        public IUnityContainer RegisterType(Type from, Type to, string name, LifetimeManager lifetimeManager)
-        {
-            inner.RegisterType(from, to, name, lifetimeManager == null ? null : lifetimeManager.CreateInner());
+            inner.RegisterType(from, to, null, lifetimeManager == null ? null : lifetimeManager.CreateInner());
             return this;
         }
 
+        /// <summary>
+        /// No override type is defined here, so the overrides given are always none.
+        /// </summary>
         public T Resolve<T>(params ResolverOverride[] overrides)
         {
-            global::Unity.Resolution.ResolverOverride[] innerOverrides = (overrides ?? new ResolverOverride[0]).Select(o => o.CreateInner()).ToArray();
-            return (T)inner.Resolve(typeof(T), null, innerOverrides);
-        }
-
-        public void Dispose()
-        {
-            inner.Dispose();
+            return (T)inner.Resolve(typeof(T), null);
         }
     }
 
@@ -66,7 +52,7 @@ namespace Microsoft.Practices.Unity
     }
 
     /// <summary>
-    /// One object per container, made on first resolve and kept until the container is disposed.
+    /// One object per container, made on first resolve.
     /// </summary>
     public class ContainerControlledLifetimeManager : LifetimeManager
     {
@@ -81,6 +67,5 @@ namespace Microsoft.Practices.Unity
     /// </summary>
     public abstract class ResolverOverride
     {
-        internal abstract global::Unity.Resolution.ResolverOverride CreateInner();
     }
 }

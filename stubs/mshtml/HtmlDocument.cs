@@ -44,7 +44,7 @@ namespace mshtml
     {
         string htmlText { get; }
 
-        string text { get; set; }
+        string text { get; }
 
         void collapse(bool Start);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
@@ -14,24 +15,17 @@ using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.Customer;
 using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using Xunit;
-using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
-
-// The program keeps its login and current project (AppContext) and its network settings in static
-// fields, and its data files at fixed places of the base folder, so test classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using static CALRIDEX.Tests.LedgerData;
 
 namespace CALRIDEX.Tests
 {
     /// <summary>
     /// Network settings, project databases, customer details and electronic files through the 005
-    /// managers. In the server collection because they change the shared settings and the current
-    /// project.
+    /// managers, against the server stand-in.
     /// </summary>
     [Collection("Server")]
     public class ApplicationTests
     {
-        private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
-
         private readonly ServerFixture fixture;
 
         public ApplicationTests(ServerFixture fixture)
@@ -39,17 +33,8 @@ namespace CALRIDEX.Tests
             this.fixture = fixture;
         }
 
-        private static void SetProject(string xmbm)
-        {
-            var todo = new DataTable();
-            todo.Columns.Add("XMBM");
-            todo.Columns.Add("BJZR_KHBM");
-            todo.Rows.Add(xmbm, "KH001");
-            AppContext.CurrentTODO = todo.DefaultView[0];
-        }
-
         [Fact]
-        public void NetworkSettings_SavedReadBackAndGiveTheSpecifiedProxy()
+        public void NetworkSettings_SavedReadBackAndGiveTheirProxy()
         {
             string file = Path.Combine(Base, "netparam.config");
             byte[] before = File.Exists(file) ? File.ReadAllBytes(file) : null;
@@ -80,11 +65,8 @@ namespace CALRIDEX.Tests
                 if (before == null) File.Delete(file); else File.WriteAllBytes(file, before);
                 NetParamsMgr.NetParams = current;
             }
-        }
 
-        [Fact]
-        public void ProxySettings_NoneOrBrowser()
-        {
+            // No proxy when it is off; the browser's proxy when chosen.
             Assert.Null(NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = false, ProxyType = "http代理" }));
             WebProxyInfo browser = NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = true, ProxyType = "使用浏览器代理", ProxyServer = "http://127.0.0.1/" });
             Assert.Equal(ProxyType.BrowserSetting, browser.ProxyType);
@@ -99,7 +81,7 @@ namespace CALRIDEX.Tests
             File.Move(template, template + ".away");
             try
             {
-                SetProject("T" + Guid.NewGuid().ToString("N"));
+                SetTodo("XMBM,BJZR_KHBM", "T" + Guid.NewGuid().ToString("N"), "KH001");
                 var result = DB.GenProjectDB();
                 Assert.False(result.Success);
                 Assert.Equal("项目模板数据库不存在", result.Message);
@@ -115,8 +97,8 @@ namespace CALRIDEX.Tests
         {
             string xmbm = "T" + Guid.NewGuid().ToString("N");
             // The path as DB.ZtDBHelper builds it ('\' is no separator under Mono: then it is one file name).
-            string file = Path.Combine(Base, "data\\projects\\" + xmbm + "ZT.db");
-            SetProject(xmbm);
+            string file = ProjectFile(xmbm + "ZT.db");
+            SetTodo("XMBM,BJZR_KHBM", xmbm, "KH001");
             try
             {
                 // A new file keyed with the older password (SQLCipher keys a file only before it holds data).
@@ -141,35 +123,35 @@ namespace CALRIDEX.Tests
             }
             finally
             {
-                SQLiteConnection.ClearAllPools();
-                foreach (string suffix in new[] { "", "-wal", "-shm" })
-                    File.Delete(file + suffix);
+                Close(xmbm);
             }
         }
 
         [Fact]
         public void Customer_SavedThenReadThroughTheManager()
         {
-            Assert.True(UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
-            SetProject("XM2025001");
-            var saved = new CustomerInfo { KHBM = "KH001", KHMC = "示例机械制造有限公司", KYSLRQ = new DateTime(2010, 5, 1), CYRS = 120, ZCZB = 5000000.5m };
+            ServerFixture.LogIn();
+            SetTodo("XMBM,BJZR_KHBM", "XM2025002", "KH002");
+            var saved = new CustomerInfo { KHBM = "KH002", KHMC = "示例商贸有限公司", DJZCLX_DM = "160", KYSLRQ = new DateTime(2010, 5, 1), CYRS = 30, ZCZB = 5000000.5m };
             Assert.True(CustomerMgr.SaveCustomerInfo(saved).Success);
 
             CustomerInfo read = CustomerMgr.GetCustomerInfo().Data;
             Assert.Equal(saved.KHMC, read.KHMC);
             Assert.Equal(saved.KYSLRQ, read.KYSLRQ);
-            Assert.Equal(120u, read.CYRS);
+            Assert.Equal(30u, read.CYRS);
             Assert.Equal(5000000.5m, read.ZCZB);
             // A property left empty is sent as an empty field and read back as empty.
             Assert.Null(read.JZC);
+            DataRow master = TODOListMgr.GetKHXXByKHBM(new Hashtable { { "KHBM", "KH002" } }).Data.Tables["KHXX"].Rows[0];
+            Assert.Equal("股份有限公司", master["DJZCLX_MC"]);
         }
 
         [Fact]
         public void ElectronicFiles_DifferencesUploadedThenDownloaded()
         {
-            Assert.True(UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
+            ServerFixture.LogIn();
             string xmbm = "T" + Guid.NewGuid().ToString("N");
-            SetProject(xmbm);
+            SetTodo("XMBM,BJZR_KHBM", xmbm, "KH001");
             Assert.True(DB.GenProjectDB().Success);
             string root = Path.Combine(fixture.DataDir, "dzzl-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "a"));
@@ -204,10 +186,7 @@ namespace CALRIDEX.Tests
 
             DzzlMgr.DelRemoteDir("/a");
             Assert.Empty(DzzlMgr.GetDzzlQd().Rows);
-            SQLiteConnection.ClearAllPools();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            File.Delete(Path.Combine(Base, "data\\projects\\" + xmbm + ".db"));
+            Close(xmbm);
         }
     }
 }

@@ -14,10 +14,10 @@ using Xunit;
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// The report control as HuaBiaoView drives it: InitForm with a form definition, the
-    /// template and saved cells loaded in OnOpenForm, then the toolbar. Needs a display (Xvfb).
+    /// The report control's toolbar rules as HuaBiaoView drives it: InitForm with a form definition,
+    /// the template and saved cells loaded in OnOpenForm, then the toolbar (the forms' open, save
+    /// and recalculation are in FormTests). Needs a display (Xvfb).
     /// </summary>
-    [Collection("AppContext")]
     public class CellControlTests
     {
         // Row 0 labels, row 1 a dynamic row (name, amount), row 2 the total.
@@ -37,9 +37,9 @@ namespace CALRIDEX.Tests
             Formula(1, 0, "$MX.ITEM.XM", "FIX1"), Formula(1, 1, "$MX.ITEM.JE", null), Formula(2, 1, "$MX.HJ", null)
         };
 
-        private static CellControl Open(FtclCellData[] saved, DeclarationForm form = null, FtbUsModalReportFormula[] formulas = null)
+        private static CellControl Open(FtclCellData[] saved, DeclarationForm form = null)
         {
-            CellControl control = new CellControl(new FormulaDb(formulas ?? Formulas));
+            CellControl control = new CellControl(new FormulaDb(Formulas));
             control.OnOpenForm += (s, e) =>
             {
                 e.cell.ReadFromBuffer(Encoding.UTF8.GetBytes(Template));
@@ -65,24 +65,6 @@ namespace CALRIDEX.Tests
         private static ToolStripItem Button(CellControl control, string name)
         {
             return control.Controls.OfType<ToolStrip>().Single().Items[name];
-        }
-
-        [Fact]
-        public void OpenedTemplateShowsSavedValuesAtTheirCells()
-        {
-            CellControl control = Open(new[] { Data(1, 0, "Cash"), Data(1, 1, "1234.5"), Data(2, 1, "1234.5") });
-            ValidCell cell = control.GetCell().cell;
-
-            Assert.Equal("Item", cell.GetCellString(0, 0, 0));
-            Assert.Equal("Cash", control.GetCellValueString(1, 0));
-            Assert.Equal(1234.5, control.GetCellValue(1, 1));
-            Assert.Equal(2, cell.GetCellDataType(1, 2, 0));
-            Assert.Equal("Detail", cell.ReportName);
-            bool isChange;
-            FtclCellData[] save = cell.GetCurrentReporSaveData(out isChange);
-            Assert.False(isChange);
-            Assert.Equal(new[] { "$MX.ITEM.XM=Cash", "$MX.ITEM.JE=1234.5", "$MX.HJ=1234.5" },
-                save.Select(d => d.Velocity + "=" + d.CValue));
         }
 
         [Fact]
@@ -123,21 +105,7 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void SaveAndExtractButtonsRaiseTheirEventsWithTheGrid()
-        {
-            CellControl control = Open(null);
-            var raised = new List<string>();
-            control.OnBaoCunShuJu += (s, e) => raised.Add("save:" + (e.cell == control.GetCell().cell));
-            control.OnTiQuShuJu += (s, e) => raised.Add("extract:" + (e.cell == control.GetCell().cell));
-
-            Button(control, "btnSave").PerformClick();
-            Button(control, "btnTiQu").PerformClick();
-
-            Assert.Equal(new[] { "save:True", "extract:True" }, raised);
-        }
-
-        [Fact]
-        public void ButtonsAreShownOrHiddenByTheFormFlags()
+        public void ButtonsAreShownByTheFormFlagsAndRaiseTheirEventsWithTheGrid()
         {
             DeclarationForm bare = DeclarationService.CreateDeclarationFormInstance(null);
             bare.BbzlDm = "100005";
@@ -152,39 +120,16 @@ namespace CALRIDEX.Tests
             CellControl full = Open(null);
             Assert.Equal(new[] { true, true, true, true, false, true },
                 new[] { "btnAdd", "btnDel", "btnSave", "btnTiQu", "btnCp", "btnShuXin" }.Select(n => Button(full, n).Available));
+
+            var raised = new List<string>();
+            full.OnBaoCunShuJu += (s, e) => raised.Add("save:" + (e.cell == full.GetCell().cell));
+            full.OnTiQuShuJu += (s, e) => raised.Add("extract:" + (e.cell == full.GetCell().cell));
+            Button(full, "btnSave").PerformClick();
+            Button(full, "btnTiQu").PerformClick();
+            Assert.Equal(new[] { "save:True", "extract:True" }, raised);
+
             full.SetReadOnly();
             Assert.False(Button(full, "btnSave").Available);
-        }
-
-        [Fact]
-        public void FormulaCallingACellFunctionShowsItsFigureAfterRecalculation()
-        {
-            DataTable sources = new DataTable();
-            sources.Columns.Add("xtkm_dm", typeof(string));
-            sources.Columns.Add("WSS", typeof(decimal));
-            sources.Rows.Add("1001", 100m);
-            sources.Rows.Add("100101", 50m);
-            sources.Rows.Add("1002", 7m);
-            CALRIDEX.PRIVELIX.Application.AppContext.FormulaDataSources = sources;
-            try
-            {
-                FtbUsModalReportFormula single = Formula(1, 1, "$MX.JE", null);
-                single.CFormula = "GetWss(\"1001\")";
-                FtbUsModalReportFormula sum = Formula(2, 1, "$MX.HJ", null);
-                sum.CFormula = "GetWss(\"1001\")+GetWss(\"1002\")";
-                CellControl control = Open(null, null, new[] { single, sum });
-                ValidCell cell = control.GetCell().cell;
-
-                control.EnableFormulaCalc(true);
-
-                Assert.Equal(150.0, control.GetCellValue(1, 1));
-                Assert.Equal("", control.GetCellValueString(2, 1));
-                Assert.Equal("GetWss(\"1001\")+GetWss(\"1002\")", cell.GetFormula(1, 2, 0));
-            }
-            finally
-            {
-                CALRIDEX.PRIVELIX.Application.AppContext.FormulaDataSources = null;
-            }
         }
 
         /// <summary>

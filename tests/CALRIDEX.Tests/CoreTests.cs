@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.Core.Logging;

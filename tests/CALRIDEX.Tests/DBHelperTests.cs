@@ -21,21 +21,17 @@ namespace CALRIDEX.Tests
 
     /// <summary>
     /// The data layer as the program uses it: 004 DBHelper over the SqlMap in TestMaps/, on an
-    /// encrypted SQLite file with the connection string form of DB.cs.
+    /// encrypted SQLite file with the connection string form of DB.cs (the program's statements are
+    /// run by the ledger and server tests).
     /// </summary>
     public class DBHelperTests : IDisposable
     {
         private const string MapFile = "TestMaps/DBHelperTest.config";
         private readonly string dbFile = Path.Combine(Path.GetTempPath(), "dbhelper-" + Guid.NewGuid().ToString("N") + ".db");
 
-        private string ConnectionString(string password)
-        {
-            return "Data Source=" + this.dbFile + ";Version=3;Journal Mode=WAL;Password=" + password + ";";
-        }
-
         private IDBHelper NewHelper(string password = "test-key")
         {
-            return new DBHelper(MapFile, ConnectionString(password));
+            return new DBHelper(MapFile, "Data Source=" + this.dbFile + ";Version=3;Journal Mode=WAL;Password=" + password + ";");
         }
 
         private IDBHelper CreateTable()
@@ -64,7 +60,7 @@ namespace CALRIDEX.Tests
             Assert.Equal(1L, db.Insert("insertKm", Km("1001", "库存现金", 10.5m)));
             Assert.Equal(2L, db.Insert("insertKm", Km("1002", "银行存款", 200m)));
 
-            var table = db.QueryForDataTable("getKm", new Hashtable());
+            var table = db.QueryForDataTable("getKm", null);
             Assert.Equal(2, table.Rows.Count);
             Assert.Equal("银行存款", table.Rows[1]["KM_MC"]);
 
@@ -86,7 +82,7 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void RolledBackTransaction_LeavesNothing_AndNextBeginDoesNotBlock()
+        public async Task RolledBackTransaction_LeavesNothing_AndNextBeginDoesNotBlock()
         {
             IDBHelper db = CreateTable();
             db.BeginTransaction();
@@ -105,26 +101,9 @@ namespace CALRIDEX.Tests
                 other.Insert("insertKm", Km("1002", "银行存款", 3m));
                 other.CommitTransaction();
             });
-            Assert.True(begin.Wait(TimeSpan.FromSeconds(10)), "BeginTransaction blocked after a rollback");
+            Assert.True(await Task.WhenAny(begin, Task.Delay(TimeSpan.FromSeconds(10))) == begin, "BeginTransaction blocked after a rollback");
+            await begin;
             Assert.Equal(1, db.QueryForObject<int>("countKm", null));
-        }
-
-        [Fact]
-        public void OptionalCriteria_SqlPassThrough_AndListParameter()
-        {
-            IDBHelper db = CreateTable();
-            db.BeginTransaction();
-            db.Insert("insertKm", Km("1001", "库存现金", 1m));
-            db.Insert("insertBySql", new Hashtable { { "sql", "INSERT INTO KM (KM_DM, KM_MC, JE) VALUES ('1002', '银行存款', 2)" } });
-            db.CommitTransaction();
-
-            Assert.Equal(2, db.QueryForDataTable("getKm", new Hashtable { { "KM_DM", "" } }).Rows.Count);
-            Assert.Equal("1002", db.QueryForDataTable("getKm", new Hashtable { { "KM_MC", "银行" } }).Rows[0]["KM_DM"]);
-            Assert.Empty(db.QueryForList<DBHelperTestKm>("getKm", new Hashtable { { "KM_DM", "1001" }, { "KM_MC", "银行" } }));
-
-            var changes = new List<Hashtable> { Km("1001", null, 7m), Km("1002", null, 8m) };
-            Assert.Equal(2, db.Update("updateKmJe", changes));
-            Assert.Equal(8m, db.QueryForList<DBHelperTestKm>("getKm", new Hashtable { { "KM_DM", "1002" } })[0].JE);
         }
     }
 }

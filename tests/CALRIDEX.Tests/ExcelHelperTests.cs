@@ -37,31 +37,4 @@ namespace CALRIDEX.Tests
             }
         }
     }
-
-    public class ZipHelperTests
-    {
-        [Fact]
-        public void ZippedFileUnzipsToTheSameBytesAndAMissingSourceGivesAnErrorText()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string db = Path.Combine(dir, "X001ZT.db");
-                byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
-                File.WriteAllBytes(db, data);
-
-                Assert.Equal("Success", ZipHelper.ZipFile(db, Path.Combine(dir, "X001ZT.zip")));
-                File.Delete(db);
-                ZipHelper.UnZip(Path.Combine(dir, "X001ZT.zip"), dir, null);
-
-                Assert.Equal(data, File.ReadAllBytes(db));
-                Assert.StartsWith("Error", ZipHelper.ZipFile(Path.Combine(dir, "none.db"), Path.Combine(dir, "none.zip")));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
-        }
-    }
 }

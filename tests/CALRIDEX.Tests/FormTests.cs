@@ -8,10 +8,8 @@ using CALRIDEX.PRIRORIO.CELL.Controls;
 using CALRIDEX.PRIRORIO.CELL.Entities;
 using CALRIDEX.PRIVELIX.Application.BLL.HuaBiao;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
-using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
-using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using CALRIDEX.PRIVELIX.CellFunctions;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using Xunit;
@@ -32,14 +30,11 @@ namespace CALRIDEX.Tests
 
         public FormTests(ServerFixture fixture)
         {
-            Assert.True(UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
+            ServerFixture.LogIn();
             LedgerData.OpenAndImport(Xmbm);
             // The to-do row as the project list gives it (the cell functions read these columns).
-            var todo = new DataTable();
-            foreach (string column in new[] { "XMBM", "QSRQ_Q", "QSRQ_Z", "BJZR_SYDKJDM", "BJZR_MC", "XMLXFL", "XMFZR" })
-                todo.Columns.Add(column);
-            todo.Rows.Add(Xmbm, LedgerData.Nd + "-01-01", LedgerData.Nd + "-12-31", "01", "示例机械制造有限公司", "01", "张三");
-            AppContext.CurrentTODO = todo.DefaultView[0];
+            LedgerData.SetTodo("XMBM,QSRQ_Q,QSRQ_Z,BJZR_SYDKJDM,BJZR_MC,XMLXFL,XMFZR",
+                Xmbm, LedgerData.Nd + "-01-01", LedgerData.Nd + "-12-31", "01", "示例机械制造有限公司", "01", "张三");
         }
 
         public void Dispose()

@@ -11,7 +11,7 @@ using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Desktop.AppCode;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 using Xunit;
-using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
+using static CALRIDEX.Tests.LedgerData;
 
 namespace CALRIDEX.Tests
 {
@@ -20,44 +20,20 @@ namespace CALRIDEX.Tests
     /// opening a project, importing a ledger from a backup zip and from Excel, the level repair and the
     /// data check, through the managers and statements in the order the view models call them.
     /// </summary>
-    [Collection("AppContext")]
     public class LedgerImportTests : IDisposable
     {
-        private const string Nd = "2023";
-        private static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
         private readonly List<string> projects = new List<string>();
 
         public void Dispose()
         {
-            AppContext.CurrentTODO = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             foreach (string xmbm in this.projects)
-                foreach (string file in new[] { xmbm + ".db", xmbm + "ZT.db" })
-                    foreach (string suffix in new[] { "", "-wal", "-shm" })
-                        File.Delete(ProjectFile(file) + suffix);
+                Close(xmbm);
         }
 
-        private static string ProjectFile(string name)
-        {
-            return Path.Combine(Base, "data\\projects\\" + name);
-        }
-
-        /// <summary>Opens a project as TODOListViewModel.OpenProject does: current row, then both files from the templates.</summary>
         private string OpenProject()
         {
-            string xmbm = "T" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string xmbm = Open();
             this.projects.Add(xmbm);
-            var todo = new DataTable();
-            todo.Columns.Add("XMBM");
-            todo.Columns.Add("QSRQ_Q");
-            todo.Columns.Add("BJZR_SYDKJDM");
-            todo.Rows.Add(xmbm, Nd + "-01-01", "01");
-            AppContext.CurrentTODO = todo.DefaultView[0];
-            var result = DB.GenProjectDB();
-            Assert.True(result.Success, result.Message);
-            result = DB.GenProjectZTDB();
-            Assert.True(result.Success, result.Message);
             return xmbm;
         }
 
@@ -70,58 +46,9 @@ namespace CALRIDEX.Tests
             return lines;
         }
 
-        private static DataTable Table(string columns, params object[][] rows)
-        {
-            var table = new DataTable();
-            foreach (string column in columns.Split(','))
-                table.Columns.Add(column);
-            foreach (object[] row in rows)
-                table.Rows.Add(row);
-            return table;
-        }
-
         private static decimal Amount(DataTable table, string filter, string column)
         {
             return Convert.ToDecimal(table.Select(filter)[0][column]);
-        }
-
-        /// <summary>Accounts, vouchers and opening balances of a small ledger, through the fixed-column Excel savers of ZtMgr.</summary>
-        private static void FillLedger()
-        {
-            Assert.False(ZtMgr.InsertZTXXEX(new Hashtable { { "ZTBM", "001" }, { "ZTMC", "测试账套" }, { "ND", Nd }, { "CWRJ", "" }, { "DRSJ", Nd + "-12-31" }, { "YYBZ", 'Y' } }));
-            ZtMgr.SaveExcelKMXX(Table("科目编码,科目名称,会计年度,科目性质",
-                new object[] { "1001", "库存现金", Nd, "借" }, new object[] { "1002", "银行存款", Nd, "借" },
-                new object[] { "100201", "工行", Nd, "借" }, new object[] { "2202", "应付账款", "", "贷" }), Nd);
-            ZtMgr.SaveExcelPZXX(Table("日期,凭证字,凭证号,摘要,科目编码,金额,借贷方向",
-                new object[] { Nd + "-01-05", "记", "1", "付货款", "2202", "500", "借" },
-                new object[] { Nd + "-01-05", "0", "0", "付货款", "100201", "500", "贷" },
-                new object[] { Nd + "-02-10", "记", "2", "提现", "1001", "100", "借" },
-                new object[] { Nd + "-02-10", "记", "2", "提现", "100201", "100", "贷" }), Nd);
-            foreach (object[] row in new[] { new object[] { "1001", "J", 1000m }, new object[] { "1002", "J", 2000m }, new object[] { "100201", "J", 2000m }, new object[] { "2202", "D", 3000m } })
-                DB.ZtDBHelper.Insert("InsertKMYE", new Hashtable { { "ND", Nd }, { "PZQJ", 1 }, { "KM_DM", row[0] }, { "QCJDBZ", row[1] }, { "QCJE", row[2] }, { "QMJDBZ", row[1] }, { "QMJE", row[2] } });
-        }
-
-        /// <summary>Account levels as ZtImpViewModel.CmpDataFun and ExcelZddzViewModel.Jgqykm derive them.</summary>
-        private static void DeriveLevels(string nd)
-        {
-            DataTable cd = ZtMgr.GetQYKMCD();
-            for (int i = 0; i < cd.Rows.Count; i++)
-            {
-                var ht = new Hashtable { { "JC", i + 1 }, { "CD", cd.Rows[i]["CD"] } };
-                ZtMgr.UpdateKMJC(ht);
-                if (i > 0)
-                {
-                    ht.Add("LT", cd.Rows[i - 1]["CD"]);
-                    ZtMgr.UpdateSJKMDME(ht);
-                }
-            }
-            for (int i = cd.Rows.Count - 1; i > 0; i--)
-                ZtMgr.UpdateQYKMMJBZ(new Hashtable { { "JC", i + 1 }, { "CD", cd.Rows[i]["CD"] }, { "LT", cd.Rows[i - 1]["CD"] } });
-            ZtMgr.UpdateQYKMMJBZ1();
-            ZtMgr.UpdateQYKMQC();
-            ZtMgr.UpdateDM_QYKM();
-            ZtMgr.InsertDM_QYKM_ROOT(nd);
-            ZtMgr.UpdateJZ_PZRQ();
         }
 
         private static int Num(DataTable count)
@@ -144,12 +71,8 @@ namespace CALRIDEX.Tests
             Assert.Contains(DMMgr.GetHYDMList(), d => d.DM == "C" && d.FDM == "000000");
             Assert.Empty(ZtMgr.GetZtxx(1).Rows);
             Assert.Equal(2, DataCheck.GetCheckXm().Rows.Count);
-        }
 
-        [Fact]
-        public void DBUpdaterBringsALedgerWithoutVersionTableToTheScriptVersion()
-        {
-            OpenProject();
+            // A ledger of an older kind, without the version table, is brought to the script version.
             foreach (string table in new[] { "XT_VERSION", "JZ_SJJC", "DM_XTKM", "DM_KMLB", "JZ_XTKM_QYKM" })
                 DB.ZtDBHelper.ExecuteSQL("DROP TABLE " + table);
 
@@ -162,9 +85,8 @@ namespace CALRIDEX.Tests
         public void ALedgerFromABackupZipShowsItsSubjectsBalancesAndVouchers()
         {
             // The backup: a ledger file of an older kind, without the system chart and the check items.
-            OpenProject();
-            FillLedger();
-            DeriveLevels(Nd);
+            this.projects.Add(OpenAndImport());
+            Assert.False(ZtMgr.InsertZTXXEX(new Hashtable { { "ZTBM", "001" }, { "ZTMC", "测试账套" }, { "ND", Nd }, { "CWRJ", "" }, { "DRSJ", Nd + "-12-31" }, { "YYBZ", 'Y' } }));
             foreach (string table in new[] { "DM_XTKM", "DM_KMLB", "JZ_SJJC", "XT_VERSION" })
                 DB.ZtDBHelper.ExecuteSQL("DROP TABLE " + table);
             // Connections of the helpers stay open until their commands are finalized, so the last pages may
@@ -173,6 +95,7 @@ namespace CALRIDEX.Tests
             string source = ProjectFile(this.projects[0] + "ZT.db");
             string work = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
+            Assert.StartsWith("Error", ZipHelper.ZipFile(Path.Combine(work, "none.db"), Path.Combine(work, "none.zip")));
             File.Copy(source, Path.Combine(work, "XM.DB"));
             string zip = Path.Combine(work, "backup.zip");
             Assert.Equal("Success", ZipHelper.ZipFile(Path.Combine(work, "XM.DB"), zip));
@@ -201,21 +124,21 @@ namespace CALRIDEX.Tests
 
             DataTable ztxx = ZtMgr.GetZtxx(1);
             Assert.Equal(new[] { "测试账套", Nd, "False" }, new[] { ztxx.Rows[0]["ZTMC"], ztxx.Rows[0]["ND"], ztxx.Rows[0]["IsCheck"] }.Select(v => v.ToString()));
-            Assert.Equal(4, Num(ZtMgr.GetQykmNum(1)));
-            Assert.Equal(4, Num(ZtMgr.GetPzxxNum(1)));
+            Assert.Equal(6, Num(ZtMgr.GetQykmNum(1)));
+            Assert.Equal(8, Num(ZtMgr.GetPzxxNum(1)));
             Assert.True(ZtMgr.QykmSfdr(Nd) && ZtMgr.PzxxSfdr(Nd) && ZtMgr.KmyebSfdr(Nd));
             Assert.Equal("1.0.1", DBUpdater.GetDBVersion());
 
             DataTable qykm = ZtMgr.GetQykmData(Nd);
             Assert.Equal("1002", qykm.Select("KM_DM='100201'")[0]["SJ_KM_DM"]);
             DataTable kmye = DB.ZtDBHelper.QueryForDataTable("getNDKMYE", new Hashtable { { "ND", Nd } });
-            // February: the cash withdrawal reaches the bank's parent account through its sub-account.
-            Assert.Equal(100m, Amount(kmye, "PZQJ=2 AND KM_DM='1001'", "JFJE"));
-            Assert.Equal(1000m, Amount(kmye, "PZQJ=2 AND KM_DM='1001'", "QCJE"));
-            Assert.Equal(1100m, Amount(kmye, "PZQJ=2 AND KM_DM='1001'", "QMJE"));
-            Assert.Equal(100m, Amount(kmye, "PZQJ=2 AND KM_DM='1002'", "DFJE"));
+            // February: the receipt reaches the bank's parent account through its sub-account.
+            Assert.Equal(1000m, Amount(kmye, "PZQJ=2 AND KM_DM='1002'", "JFJE"));
+            Assert.Equal(9500m, Amount(kmye, "PZQJ=2 AND KM_DM='1002'", "QCJE"));
+            Assert.Equal(10500m, Amount(kmye, "PZQJ=2 AND KM_DM='1002'", "QMJE"));
+            Assert.Equal(1000m, Amount(kmye, "PZQJ=2 AND KM_DM='1122'", "DFJE"));
             DataTable pzxx = DB.ZtDBHelper.QueryForDataTable("getPZXX");
-            Assert.Equal(new[] { Nd + "-01-05", Nd + "-01-05", Nd + "-02-10", Nd + "-02-10" }, pzxx.Rows.Cast<DataRow>().Select(r => r["PZFSRQ"].ToString()).OrderBy(s => s));
+            Assert.Equal(new[] { Nd + "-01-05", Nd + "-01-05", Nd + "-02-10", Nd + "-02-10", Nd + "-02-18", Nd + "-02-18", Nd + "-03-03", Nd + "-03-03" }, pzxx.Rows.Cast<DataRow>().Select(r => r["PZFSRQ"].ToString()).OrderBy(s => s));
         }
         /// <summary>
         /// The field mapping of ExcelZddzViewModel.autoMappedFields: an Excel column maps to the
@@ -280,7 +203,7 @@ namespace CALRIDEX.Tests
                 new object[] { "1001", "库存现金", "借" }, new object[] { "1002", "银行存款", "借" },
                 new object[] { "100201", "工行", "借" }, new object[] { "2202", "应付账款", "贷" }),
                 "InsertDMQYKMEX", ht => { ht["ND"] = Nd; ht["KMXZ"] = ht["KMXZ"].ToString().Contains("借") ? "J" : "D"; });
-            DeriveLevels(Nd);
+            DeriveLevels();
             ImportExcel("XUSHIZHANG_HANJIEDAIFANGJINE", Table("凭证日期,凭证字,凭证号,摘要,科目编码,科目名称,借方,贷方",
                 new object[] { Nd + "0105", "记", "1", "付货款", "2202", "应付账款", "500", "" },
                 new object[] { Nd + "0105", "记", "1", "付货款", "100201", "工行", "", "500" }),

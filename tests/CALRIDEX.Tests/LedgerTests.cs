@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using CALRIDEX.PRIVELIX.Application.BLL.Pzjc;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjtb;
 using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
@@ -14,7 +12,6 @@ using CALRIDEX.PRIVELIX.Application.BLL.ZtView;
 using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
-using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using CALRIDEX.PRIVELIX.Application.Entity.Zwtz;
 using CALRIDEX.PRIVELIX.CellFunctions;
 using Xunit;
@@ -23,145 +20,9 @@ using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// A small ledger imported as the Excel import does it, with opening balances and the monthly
-    /// balances the import derives (ZtMgr.JgKMYE). Year 2024, standard chart "01".
-    /// Vouchers: 01-05 记-1 提现 1001 借 500 / 100201 贷 500; 02-10 记-1 销售 1122 借 2000 / 6001 贷 2000;
-    /// 02-18 记-2 收款 100201 借 1000 / 1122 贷 1000; 03-03 记-1 付款 2202 借 1000 / 100201 贷 1000.
-    /// Openings: 1001 1000 借, 1002 and 100201 10000 借, 2202 5000 贷.
-    /// </summary>
-    internal static class LedgerData
-    {
-        public const string Nd = "2024";
-        public static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
-
-        public static string ProjectFile(string name)
-        {
-            return Path.Combine(Base, "data\\projects\\" + name);
-        }
-
-        /// <summary>
-        /// Makes a project current (a new one, or the given one for the logged-in user), with its
-        /// files from the templates, and imports the ledger into it.
-        /// </summary>
-        public static string OpenAndImport(string xmbm = null)
-        {
-            // The program runs with a Chinese culture: the cell functions read the year from the
-            // first four characters of the project's start date text.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
-            if (xmbm == null)
-            {
-                xmbm = "L" + Guid.NewGuid().ToString("N").Substring(0, 10);
-                AppContext.CurrentUser = new User { UserID = "U0001", EnterpriseID = "SWS01", RealName = "张三" };
-            }
-            Close(xmbm);
-            var todo = new DataTable();
-            todo.Columns.Add("XMBM");
-            todo.Columns.Add("QSRQ_Q");
-            todo.Columns.Add("BJZR_SYDKJDM");
-            todo.Rows.Add(xmbm, Nd + "-01-01", "01");
-            AppContext.CurrentTODO = todo.DefaultView[0];
-            Assert.True(DB.GenProjectDB().Success);
-            Assert.True(DB.GenProjectZTDB().Success);
-
-            ZtMgr.SaveExcelKMXX(Table("科目编码,科目名称,会计年度,科目性质",
-                new object[] { "1001", "现金", Nd, "借" }, new object[] { "1002", "银行存款", Nd, "借" },
-                new object[] { "100201", "工行", Nd, "借" }, new object[] { "1122", "应收款项", Nd, "借" },
-                new object[] { "2202", "应付账款", Nd, "贷" }, new object[] { "6001", "主营业务收入", Nd, "贷" }), Nd);
-            ZtMgr.SaveExcelPZXX(Table("日期,凭证字,凭证号,摘要,科目编码,金额,借贷方向",
-                new object[] { Nd + "-01-05", "记", "1", "提现", "1001", "500", "借" },
-                new object[] { Nd + "-01-05", "记", "1", "提现", "100201", "500", "贷" },
-                new object[] { Nd + "-02-10", "记", "1", "销售", "1122", "2000", "借" },
-                new object[] { Nd + "-02-10", "记", "1", "销售", "6001", "2000", "贷" },
-                new object[] { Nd + "-02-18", "记", "2", "收款", "100201", "1000", "借" },
-                new object[] { Nd + "-02-18", "记", "2", "收款", "1122", "1000", "贷" },
-                new object[] { Nd + "-03-03", "记", "1", "付款", "2202", "1000", "借" },
-                new object[] { Nd + "-03-03", "记", "1", "付款", "100201", "1000", "贷" }), Nd);
-            // Period 1 as the backup file brings it (credit balances negative), periods 2-12 derived.
-            foreach (object[] r in new[]
-            {
-                new object[] { "1001", "J", 1000m, 500m, 0m, 1500m }, new object[] { "1002", "J", 10000m, 0m, 500m, 9500m },
-                new object[] { "100201", "J", 10000m, 0m, 500m, 9500m }, new object[] { "1122", "J", 0m, 0m, 0m, 0m },
-                new object[] { "2202", "D", -5000m, 0m, 0m, -5000m }, new object[] { "6001", "D", 0m, 0m, 0m, 0m }
-            })
-            {
-                DB.ZtDBHelper.Insert("InsertKMYE", new Hashtable { { "ND", Nd }, { "PZQJ", 1 }, { "KM_DM", r[0] }, { "QCJDBZ", r[1] }, { "QCJE", r[2] },
-                    { "JFJE", r[3] }, { "DFJE", r[4] }, { "QMJDBZ", r[1] }, { "QMJE", r[5] }, { "BNLJJF", r[3] }, { "BNLJDF", r[4] } });
-            }
-            DataTable cd = ZtMgr.GetQYKMCD();
-            for (int i = 0; i < cd.Rows.Count; i++)
-            {
-                var ht = new Hashtable { { "JC", i + 1 }, { "CD", cd.Rows[i]["CD"] } };
-                ZtMgr.UpdateKMJC(ht);
-                if (i > 0)
-                {
-                    ht.Add("LT", cd.Rows[i - 1]["CD"]);
-                    ZtMgr.UpdateSJKMDME(ht);
-                }
-            }
-            for (int i = cd.Rows.Count - 1; i > 0; i--)
-                ZtMgr.UpdateQYKMMJBZ(new Hashtable { { "JC", i + 1 }, { "CD", cd.Rows[i]["CD"] }, { "LT", cd.Rows[i - 1]["CD"] } });
-            ZtMgr.UpdateQYKMMJBZ1();
-            ZtMgr.UpdateQYKMQC();
-            ZtMgr.UpdateDM_QYKM();
-            ZtMgr.InsertDM_QYKM_ROOT(Nd);
-            ZtMgr.JgKMYE(Nd, "000");
-            return xmbm;
-        }
-
-        public static void Close(string xmbm)
-        {
-            AppContext.CurrentTODO = null;
-            AppContext.FormulaDataSources = null;
-            System.Data.SQLite.SQLiteConnection.ClearAllPools();
-            foreach (string file in new[] { xmbm + ".db", xmbm + "ZT.db" })
-                foreach (string suffix in new[] { "", "-wal", "-shm" })
-                    File.Delete(ProjectFile(file) + suffix);
-        }
-
-        public static DataTable Table(string columns, params object[][] rows)
-        {
-            var table = new DataTable();
-            foreach (string column in columns.Split(','))
-                table.Columns.Add(column);
-            foreach (object[] row in rows)
-                table.Rows.Add(row);
-            return table;
-        }
-
-        /// <summary>The keys the ledger views send: subject, year, period range.</summary>
-        public static Hashtable Query(string kmdm, int from, int to)
-        {
-            var hs = new Hashtable { { "kjnd", Nd }, { "kjqjq", from }, { "kjqjz", to } };
-            if (kmdm != null)
-                hs.Add("kmdm", kmdm);
-            return hs;
-        }
-
-        /// <summary>The journal's keys as XszViewModel.CxClick sends them, no filter given.</summary>
-        public static Hashtable Journal(int from, int to)
-        {
-            var hs = Query(null, from, to);
-            foreach (string key in new[] { "pzrqs", "pzrqe", "pzjes", "pzjee", "tdr", "zy" })
-                hs.Add(key, string.Empty);
-            return hs;
-        }
-
-        public static Hashtable MappingKeys()
-        {
-            return new Hashtable { { "XMBM", AppContext.CurrentTODO["XMBM"] }, { "ND", Nd }, { "SWSBM", "SWS01" }, { "KJZD_DM", "01" }, { "USERBM", "U0001" } };
-        }
-
-        public static string MappedTo(string qykm)
-        {
-            return KmdyMgr.GetQykm(new Hashtable { { "ND", Nd }, { "KJZD_DM", "01" } }).Select("KM_DM='" + qykm + "'")[0]["XTKM_DM"].ToString();
-        }
-    }
-
-    /// <summary>
     /// Ledger views, subject mapping, adjustments' figures and cell functions on an imported ledger,
     /// through the managers as the view models call them.
     /// </summary>
-    [Collection("AppContext")]
     public class LedgerTests : IDisposable
     {
         private readonly string xmbm = LedgerData.OpenAndImport();
@@ -404,8 +265,9 @@ namespace CALRIDEX.Tests
         }
     }
     /// <summary>
-    /// The ledger jobs whose data the server keeps: supplementary vouchers, adjustments and voucher
-    /// check samples, saved through the managers and synchronised into the imported ledger.
+    /// The ledger jobs whose data the server keeps: supplementary vouchers, adjustments, subject
+    /// mappings and voucher check samples, saved through the managers and synchronised into the
+    /// imported ledger.
     /// </summary>
     [Collection("Server")]
     public class LedgerServerTests : IDisposable
@@ -415,7 +277,7 @@ namespace CALRIDEX.Tests
 
         public LedgerServerTests(ServerFixture fixture)
         {
-            Assert.True(CALRIDEX.PRIVELIX.Application.BLL.Sys.UserMgr.Login(new User { UserName = "zhangsan", Password = "123456", AuthCode = "" }).Success);
+            ServerFixture.LogIn();
             LedgerData.OpenAndImport(Xmbm);
         }
 
@@ -485,6 +347,20 @@ namespace CALRIDEX.Tests
             }
             SjtbMgr.Tbsj("PZTZS");
             Assert.Equal(9500, ending());
+        }
+
+        [Fact]
+        public void ASubjectMappingUploadedIsOfferedToNextYearAndOtherProjects()
+        {
+            KmdyMgr.BaoCunDuiZhaoGuanXi(LedgerData.Table("XTKM_DM,QYKM_DM,QYKM_MC,QYKMLB,KMXZ,Color,Opacity", new object[] { "1001", "1001", "现金", "1", "J", "Red", "1" }), Nd);
+            Assert.True(KmdyMgr.UploadData(Nd).Success);
+
+            DataTable prior = KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH001" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data;
+            Assert.Equal("Red", prior.Rows[0]["Color"]);
+            Assert.Null(KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH002" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data);
+
+            LedgerData.SetTodo("XMBM", "XM2025002");
+            Assert.Equal(Xmbm, KmdyMgr.GetOtherEnterpriseMapping().Data.Rows[0]["XMBM"]);
         }
 
         [Fact]

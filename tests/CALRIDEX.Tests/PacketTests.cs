@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -17,8 +16,9 @@ using Xunit;
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// Envelope build and parse (OrgPackSrv, PacketHelper) with the steps of packet.config; service
-    /// PRIVELIX_XT_06 is the program's GetKHXXPO (Hashtable in, DataSet out).
+    /// Envelope build and parse (OrgPackSrv, PacketHelper) with the steps of packet.config, and the
+    /// failures a reply or the transport can bring (the successful round trips are in ServerTests);
+    /// service PRIVELIX_XT_06 is the program's GetKHXXPO (Hashtable in, DataSet out).
     /// </summary>
     public class PacketTests
     {
@@ -45,28 +45,15 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void ReplyIsDecodedAndHandedToTheUnboxClass()
+        public void ReplyWithABusinessOrEnvelopeCodeOtherThanSuccessFails()
         {
-            ReturnValue result = OrgPackSrv.ProceByReturnTirPack(Reply("00000000", "<ROOT><RtnCode>00</RtnCode><RtnMsg>成功</RtnMsg><ITEM><KHBM>K001</KHBM></ITEM></ROOT>"));
-
-            Assert.True(result.Success);
-            Assert.Equal("K001", ((DataSet)result.Data).Tables["ITEM"].Rows[0]["KHBM"]);
-        }
-
-        [Fact]
-        public void ReplyWithBusinessRtnCodeOtherThan00Fails()
-        {
-            ReturnValue result = OrgPackSrv.ProceByReturnTirPack(Reply("00000000", "<ROOT><RtnCode>99</RtnCode><RtnMsg>客户不存在</RtnMsg></ROOT>"));
+            ReturnValue result = OrgPackSrv.ProceByReturnTirPack(Reply("00000000", new Hashtable { { "RtnCode", "99" }, { "RtnMsg", "客户不存在" } }));
 
             Assert.False(result.Success);
             Assert.Equal("99", result.MessageCode);
             Assert.Equal("客户不存在", result.Message);
-        }
 
-        [Fact]
-        public void ReplyWithEnvelopeReturnCodeOtherThanZerosFails()
-        {
-            ReturnValue result = OrgPackSrv.ProceByReturnTirPack(Reply("10000001", "<ROOT><RtnCode>00</RtnCode><RtnMsg></RtnMsg></ROOT>", "服务不可用"));
+            result = OrgPackSrv.ProceByReturnTirPack(Reply("10000001", new Hashtable { { "RtnCode", "00" }, { "RtnMsg", "" } }, "服务不可用"));
 
             Assert.False(result.Success);
             Assert.Equal("10000001", result.MessageCode);
@@ -74,36 +61,13 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public async Task SendPacketPostsTheEnvelopeAndReturnsTheTypedResult()
-        {
-            using (HttpListener listener = Listen(out string url))
-            {
-                Task server = Task.Run(() =>
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    MemoryStream body = new MemoryStream();
-                    context.Request.InputStream.CopyTo(body);
-                    tiripPackageType request = Read(body.ToArray());
-                    string xml = Encoding.UTF8.GetString((byte[])Decode(request.contentControl, request.businessContent[0].content));
-                    string khbm = DataObject.GetObject(xml).Tables["ROOT"].Rows[0]["KHBM"].ToString();
-                    byte[] reply = Reply("00000000", "<ROOT><RtnCode>00</RtnCode><RtnMsg></RtnMsg><ITEM><KHBM>" + khbm + "</KHBM></ITEM></ROOT>");
-                    context.Response.OutputStream.Write(reply, 0, reply.Length);
-                    context.Response.Close();
-                });
-
-                ReturnValue<DataSet> result = PacketHelper.SendPacket<DataSet>(url, null, ServiceId, new Hashtable { { "KHBM", "K042" } });
-
-                await server;
-                Assert.True(result.Success, result.Message);
-                Assert.Equal("K042", result.Data.Tables["ITEM"].Rows[0]["KHBM"]);
-            }
-        }
-
-        [Fact]
         public async Task TransportFailuresBecomeFailedResults()
         {
-            using (HttpListener listener = Listen(out string url))
+            string url = "http://127.0.0.1:" + ServerFixture.FreePort() + "/";
+            using (HttpListener listener = new HttpListener())
             {
+                listener.Prefixes.Add(url);
+                listener.Start();
                 Task server = Task.Run(() =>
                 {
                     HttpListenerContext context = listener.GetContext();
@@ -119,7 +83,7 @@ namespace CALRIDEX.Tests
                 Assert.Equal("远程服务器返回错误: (404) 未找到", notFound.Message);
             }
 
-            ReturnValue<DataSet> refused = PacketHelper.SendPacket<DataSet>("http://127.0.0.1:" + FreePort() + "/", null, ServiceId, new Hashtable());
+            ReturnValue<DataSet> refused = PacketHelper.SendPacket<DataSet>("http://127.0.0.1:" + ServerFixture.FreePort() + "/", null, ServiceId, new Hashtable());
 
             Assert.False(refused.Success);
             Assert.Equal("ConnectFailure", refused.MessageCode);
@@ -130,61 +94,28 @@ namespace CALRIDEX.Tests
             return (tiripPackageType)new XmlSerializer(typeof(tiripPackageType)).Deserialize(new MemoryStream(data));
         }
 
-        private static IParsEncode Step(controlType control)
-        {
-            string[] parts = control.implclass.Split(':');
-            return (IParsEncode)Activator.CreateInstance(Assembly.Load(parts[0]).GetType(parts[1], true));
-        }
-
+        /// <summary>Undoes the envelope's steps in reverse, as the receiving end does.</summary>
         private static object Decode(controlType[] steps, object content)
         {
             foreach (controlType step in steps.Reverse())
             {
-                content = Step(step).Decode(content);
+                string[] parts = step.implclass.Split(':');
+                content = ((IParsEncode)Activator.CreateInstance(Assembly.Load(parts[0]).GetType(parts[1], true))).Decode(content);
             }
             return content;
         }
 
         /// <summary>
-        /// A reply envelope as the platform sends it: business XML run through the service's steps in order.
+        /// A reply envelope as the platform sends it: the business fields under ROOT, run through the
+        /// service's steps as a request's are, with the given return state.
         /// </summary>
-        private static byte[] Reply(string returnCode, string businessXml, string returnMessage = "")
+        private static byte[] Reply(string returnCode, Hashtable business, string returnMessage = "")
         {
-            controlType[] steps = Read(OrgPackSrv.BuiTirPack(ServiceId, new Hashtable()).Data).contentControl;
-            object content = Encoding.UTF8.GetBytes(businessXml);
-            foreach (controlType step in steps)
-            {
-                content = Step(step).Encode(content);
-            }
-            tiripPackageType reply = new tiripPackageType
-            {
-                version = "1.0",
-                identity = new identityType { serviceId = ServiceId },
-                contentControl = steps,
-                returnState = new returnStateType { returnCode = returnCode, returnMessage = returnMessage },
-                businessContent = new[] { new subPackageType { id = 1, content = (string)content } }
-            };
+            tiripPackageType reply = Read(OrgPackSrv.BuiTirPack(ServiceId, business).Data);
+            reply.returnState = new returnStateType { returnCode = returnCode, returnMessage = returnMessage };
             MemoryStream ms = new MemoryStream();
             new XmlSerializer(typeof(tiripPackageType)).Serialize(ms, reply);
             return ms.ToArray();
-        }
-
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private static HttpListener Listen(out string url)
-        {
-            url = "http://127.0.0.1:" + FreePort() + "/";
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            return listener;
         }
     }
 }

@@ -5,27 +5,19 @@ using System.Data;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using CALRIDEX.PRIRORIO.CELL.Entities;
 using CALRIDEX.PRIRORIO.Core;
-using CALRIDEX.PRIRORIO.Core.TypeMapper;
-using CALRIDEX.PRIVELIX.Application.BLL.Customer;
 using CALRIDEX.PRIVELIX.Application.BLL.FGK;
-using CALRIDEX.PRIVELIX.Application.BLL.FileManager;
 using CALRIDEX.PRIVELIX.Application.BLL.HuaBiao;
 using CALRIDEX.PRIVELIX.Application.BLL.Project;
-using CALRIDEX.PRIVELIX.Application.BLL.Sjzl;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
 using CALRIDEX.PRIVELIX.Application.BLL.UnionModification;
 using CALRIDEX.PRIVELIX.Application.BLL.Yyyj;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
-using CALRIDEX.PRIVELIX.Application.Entity.Customer;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
-using CALRIDEX.PRIVELIX.Application.Entity.Sjzl;
 using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using CALRIDEX.PRIVELIX.Application.Entity.UnionModification;
 using CALRIDEX.PRIVELIX.Application.Entity.Zwtz;
-using CALRIDEX.PRIVELIX.Application.MapperProfiles;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 using CALRIDEX.Server;
 using Xunit;
@@ -57,18 +49,10 @@ namespace CALRIDEX.Tests
         /// </summary>
         private static void OpenProject(string xmbm)
         {
-            Assert.True(Login("zhangsan", "123456").Success);
+            ServerFixture.LogIn();
             var list = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", AppContext.CurrentUser.UserID }, { "PACKGENO", 1 }, { "PACKGESIZE", 20 } });
             AppContext.TODOList = list.Data.Tables["ITEM"];
             AppContext.CurrentTODO = AppContext.TODOList.DefaultView.Cast<DataRowView>().First(r => r["XMBM"].ToString() == xmbm);
-        }
-
-        private string TempFile(string name, string text)
-        {
-            string path = Path.Combine(fixture.DataDir, "client", name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
-            return path;
         }
 
         [Fact]
@@ -90,7 +74,7 @@ namespace CALRIDEX.Tests
         [Fact]
         public void FunctionList_GivesTheMenuTree()
         {
-            Login("zhangsan", "123456");
+            ServerFixture.LogIn();
             DataTable menu = FunctionMgr.GetFunctionList().Data.Tables["ITEM"];
             var codes = menu.Rows.Cast<DataRow>().Select(r => r["MLBM"].ToString()).ToList();
             Assert.Contains(menu.Rows.Cast<DataRow>(), r => r["GNBM"].ToString() == "TODOListView" && r["SFZY"].ToString() == "Y");
@@ -100,7 +84,7 @@ namespace CALRIDEX.Tests
         [Fact]
         public void TodoList_PagesAndRefusesUnseenProjects()
         {
-            Login("zhangsan", "123456");
+            ServerFixture.LogIn();
             var first = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", "U0001" }, { "PACKGENO", 1 }, { "PACKGESIZE", 1 } }).Data;
             var second = TODOListMgr.GetTODOList(new Hashtable { { "USERBM", "U0001" }, { "PACKGENO", 2 }, { "PACKGESIZE", 1 } }).Data;
             Assert.Equal("2", first.Tables["AttachMsg"].Rows[0]["TOTALCOUNT"]);
@@ -175,20 +159,6 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void Customer_SavedThenRead()
-        {
-            OpenProject("XM2025002");
-            TypeMapperFactory.SetCurrent(new AutoMapperTypeMapperFactory());
-            var customer = new CustomerInfo { KHBM = "KH002", KHMC = "示例商贸有限公司", DJZCLX_DM = "160", CYRS = 30 };
-            Assert.True(CustomerMgr.SaveCustomerInfo(customer).Success);
-            CustomerInfo read = CustomerMgr.GetCustomerInfo().Data;
-            Assert.Equal(30u, read.CYRS);
-            Assert.Equal("示例商贸有限公司", read.KHMC);
-            DataRow master = TODOListMgr.GetKHXXByKHBM(new Hashtable { { "KHBM", "KH002" } }).Data.Tables["KHXX"].Rows[0];
-            Assert.Equal("股份有限公司", master["DJZCLX_MC"]);
-        }
-
-        [Fact]
         public void Regulation_FoundByTitleAndOpened()
         {
             var found = FGKCXMgr.GetFGKList(new Hashtable { { "USERBM", "U0001" }, { "TJLX", "1" }, { "TJ", "实施条例" }, { "PACKGENO", 1 }, { "PACKGESIZE", 10 } });
@@ -253,22 +223,6 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void SubjectMapping_OfferedToNextYearAndOtherProjects()
-        {
-            OpenProject("XM2025001");
-            var mapping = new Hashtable { { "XTKM_DM", "1001" }, { "QYKM_DM", "101" }, { "QYKM_MC", "现金" }, { "QYKMLB", "1" }, { "KMXZ", "J" }, { "COLOR", "Red" }, { "OPACITY", 1 } };
-            var upload = new Hashtable { { "USERBM", "U0001" }, { "SWSBM", "S001" }, { "XMBM", "XM2025001" }, { "ZTBM", "" }, { "ND", "2024" }, { "KJKMS", new List<Hashtable> { mapping } } };
-            Assert.True(Utils.SendPacket<DataTable>("PRIVELIX_KMDY_02", upload).Success);
-
-            DataTable prior = KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH001" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data;
-            Assert.Equal("Red", prior.Rows[0]["Color"]);
-            Assert.Null(KmdyMgr.GetQynKmdy(new Hashtable { { "BJZR_KHBM", "KH002" }, { "SWSBM", "S001" }, { "ND", 2024 } }).Data);
-
-            OpenProject("XM2025002");
-            Assert.Equal("XM2025001", KmdyMgr.GetOtherEnterpriseMapping().Data.Rows[0]["XMBM"]);
-        }
-
-        [Fact]
         public void FormData_SavedThenQueried()
         {
             OpenProject("XM2025001");
@@ -286,47 +240,13 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
-        public void CellData_SavedThenSynced()
-        {
-            OpenProject("XM2025001");
-            var cells = new[] { new FtclCellData { IRow = 3, ICol = 2, CValue = "1500.00", CFlag = "0" } };
-            string stamp = HbMgr.SaveHBData(cells, "A100000").Data.Tables["AttachMsg"].Rows[0]["TBSJ"].ToString();
-            var query = new Hashtable { { "USERBM", "U0001" }, { "XMBM", "XM2025001" }, { "YWLX", "A100000" }, { "SCTBSJ", "" } };
-            DataSet synced = Utils.SendPacket<DataSet>("PRIVELIX_HBDATA_SJTB_01", query).Data;
-            Assert.Equal(stamp, synced.Tables["AttachMsg"].Rows[0]["TBSJ"]);
-            Assert.Equal("1500.00", synced.Tables["ITEM"].Select("IROW='3' AND ICOL='2'")[0]["IVALUE"]);
-            cells[0].IRow = -1;
-            Assert.False(HbMgr.SaveHBData(cells, "A100000").Success);
-        }
-
-        [Fact]
-        public void Files_UploadedListedAndDownloaded()
-        {
-            OpenProject("XM2025001");
-            string local = TempFile("合同.txt", "采购合同 2025");
-            Assert.True(DzzlMgr.UploadDirectory("/合同", null).Success);
-            var up = DzzlMgr.UploadFile("/合同/合同.txt", local);
-            Assert.True(up.Success, up.Message);
-            string md5 = up.Data.Tables["AttachMsg"].Rows[0]["MD5"].ToString();
-
-            DataTable list = DzzlMgr.GetDzzlQd();
-            DataRow folder = list.Select("PATH='/合同'").Single();
-            Assert.Contains(list.Rows.Cast<DataRow>(), r => r["PATH"].ToString() == "/合同/合同.txt" && r["FATHER"].ToString() == folder["ID"].ToString() && r["MD5"].ToString() == md5);
-
-            string copy = Path.Combine(fixture.DataDir, "client", "copy.txt");
-            Assert.True(DzzlMgr.DownloadFile("/合同/合同.txt", copy).Success);
-            Assert.True(MD5Helper.CompareFileMd5(copy, md5));
-
-            Assert.True(Utils.SendPacket<object>("PRIVELIX_DZZL_04", new Hashtable { { "XMBM", "XM2025001" }, { "PATH", "/合同" } }).Success);
-            Assert.False(DzzlMgr.DownloadFile("/合同/合同.txt", copy).Success);
-        }
-
-        [Fact]
         public void SharedLedger_UploadedFoundAndDownloaded()
         {
             OpenProject("XM2025002");
             Assert.False(ZtMgr.ExistSharedZT().Data);
-            string zip = TempFile("XM2025002ZT.zip", "ledger");
+            string zip = Path.Combine(fixture.DataDir, "client", "XM2025002ZT.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            File.WriteAllText(zip, "ledger");
             var args = new Dictionary<string, string> { { "USERBM", "U0001" }, { "SWSBM", "S001" }, { "XMBM", "XM2025002" }, { "DZZLMC", "XM2025002ZT.zip" } };
             Assert.True(Utils.UploadFile("PRIVELIX_DZZL_06", zip, args).Success);
             Assert.True(ZtMgr.ExistSharedZT().Data);

@@ -27,7 +27,7 @@ namespace CALRIDEX.PRIRORIO.Core.Http
         public HttpWebRequester(string url, HttpWebRequesterSetting setting, WebProxyInfo proxy)
         {
             _url = url;
-            _setting = setting ?? new HttpWebRequesterSetting();
+            _setting = setting;
             _proxy = proxy;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -10,8 +9,6 @@ namespace CALRIDEX.PRIRORIO.Core.Logging
     /// </summary>
     public class FileLoggerFactory : ILoggerFactory
     {
-        private readonly Dictionary<string, ILogger> _loggers = new Dictionary<string, ILogger>(StringComparer.OrdinalIgnoreCase);
-
         /// <summary>
         /// 建立 log 物件
         /// </summary>
@@ -19,17 +16,7 @@ namespace CALRIDEX.PRIRORIO.Core.Logging
         /// <returns>log物件</returns>
         public ILogger Create(string logName)
         {
-            lock (_loggers)
-            {
-                ILogger logger;
-                if (!_loggers.TryGetValue(logName, out logger))
-                {
-                    string path = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"), logName + ".log");
-                    logger = new FileLogger(path);
-                    _loggers.Add(logName, logger);
-                }
-                return logger;
-            }
+            return new FileLogger(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs"), logName + ".log"));
         }
     }
 

@@ -13,16 +13,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewServices
         /// </summary>
         /// <param name="dt">全部数据</param>
         /// <param name="pageIndex">页码，从1开始</param>
-        /// <param name="pageSize">每页行数；不大于0时返回全部数据</param>
+        /// <param name="pageSize">每页行数</param>
         public static DataTable GetPagedTable(DataTable dt, int pageIndex, int pageSize)
         {
             if (dt == null)
             {
                 return null;
-            }
-            if (pageSize <= 0)
-            {
-                return dt.Copy();
             }
             if (pageIndex < 1)
             {

@@ -15,14 +15,12 @@ namespace CALRIDEX.PRIRORIO.WPF.Controls
         /// </summary>
         /// <param name="id">代码</param>
         /// <param name="name">名称</param>
-        /// <param name="data">附带数据</param>
-        /// <param name="parent">父节点 (null for a root)</param>
+        /// <param name="data">附带数据（不保存）</param>
+        /// <param name="parent">父节点（不保存；树经 Children 遍历）</param>
         public TreeViewItemModel(string id, string name, object data, TreeViewItemModel parent)
         {
             ID = id;
             Name = name;
-            Data = data;
-            Parent = parent;
             Children = new List<TreeViewItemModel>();
         }
 
@@ -35,16 +33,6 @@ namespace CALRIDEX.PRIRORIO.WPF.Controls
         /// 名称
         /// </summary>
         public string Name { get; set; }
-
-        /// <summary>
-        /// 附带数据
-        /// </summary>
-        public object Data { get; set; }
-
-        /// <summary>
-        /// 父节点
-        /// </summary>
-        public TreeViewItemModel Parent { get; set; }
 
         /// <summary>
         /// 子节点 (empty for a leaf)

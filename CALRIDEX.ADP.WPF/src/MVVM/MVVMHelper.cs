@@ -38,23 +38,23 @@ namespace CALRIDEX.PRIRORIO.WPF.MVVM
                 window = CreateHostWindow((FrameworkElement)view);
             }
             InitView(view, option, window);
-            SetOwner(window, option.ParentWindow);
+            if (option.ParentWindow != null && option.ParentWindow != window && PresentationSource.FromVisual(option.ParentWindow) != null)
+            {
+                window.Owner = option.ParentWindow;
+            }
 
+            ShowWindow(window, option.IsModalWindow);
             if (option.IsModalWindow)
             {
-                window.ShowDialog();
                 option.WindowResult = view.ViewModel == null ? null : view.ViewModel.Result;
-            }
-            else
-            {
-                window.Show();
             }
         }
 
         /// <summary>
-        /// Shows a window made before (by GetView); a modal one blocks until it is closed.
+        /// Shows a window made before (by GetView), centred on its owner (or on the screen) unless
+        /// the view chose a place itself; a modal one blocks until it is closed.
         /// </summary>
-        public static void ShowWindow(MVVMWindow window, bool isModal)
+        public static void ShowWindow(Window window, bool isModal)
         {
             if (window.WindowStartupLocation == WindowStartupLocation.Manual)
             {
@@ -179,22 +179,6 @@ namespace CALRIDEX.PRIRORIO.WPF.MVVM
                 host.Closing += (sender, e) => viewModel.OnClosing(e);
             }
             return host;
-        }
-
-        /// <summary>
-        /// Sets the owner when it is a shown window, and centres the window on it (or on the
-        /// screen) unless the view chose a place itself.
-        /// </summary>
-        private static void SetOwner(Window window, Window owner)
-        {
-            if (owner != null && owner != window && PresentationSource.FromVisual(owner) != null)
-            {
-                window.Owner = owner;
-            }
-            if (window.WindowStartupLocation == WindowStartupLocation.Manual)
-            {
-                window.WindowStartupLocation = window.Owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-            }
         }
 
         /// <summary>

@@ -73,17 +73,6 @@ namespace Microsoft.Practices.Prism.Events
         }
 
         /// <summary>
-        /// Removes a subscriber added before.
-        /// </summary>
-        public void Unsubscribe(Action<TPayload> action)
-        {
-            lock (subscribers)
-            {
-                subscribers.Remove(action);
-            }
-        }
-
-        /// <summary>
         /// Calls every subscriber with the payload.
         /// </summary>
         public void Publish(TPayload payload)

@@ -4,15 +4,14 @@
 //     <section name="unity" type="Microsoft.Practices.Unity.Configuration.UnityConfigurationSection, Microsoft.Practices.Unity" />
 //   </configSections>
 //   <unity xmlns="http://schemas.microsoft.com/practices/2010/unity">
-//     <alias alias="ILoggerFactory" type="Namespace.ILoggerFactory, Assembly" />
 //     <container>
-//       <register type="ILoggerFactory" mapTo="Namespace.FileLoggerFactory, Assembly">
+//       <register type="Namespace.ILoggerFactory, Assembly" mapTo="Namespace.FileLoggerFactory, Assembly">
 //         <lifetime type="singleton" />
 //       </register>
 //     </container>
 //   </unity>
-// type and mapTo are an alias or an assembly-qualified type name; lifetime "singleton" (or
-// "ContainerControlledLifetimeManager") keeps one object per container, none builds one per resolve.
+// type and mapTo are assembly-qualified type names; lifetime "singleton" keeps one object per
+// container, none builds one per resolve.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -26,7 +25,7 @@ namespace Microsoft.Practices.Unity.Configuration
     public class UnityConfigurationSection : IConfigurationSectionHandler
     {
         /// <summary>
-        /// Registrations of the unnamed container, in file order.
+        /// Registrations of the container, in file order.
         /// </summary>
         public IList<Registration> Registrations { get; private set; }
 
@@ -34,70 +33,32 @@ namespace Microsoft.Practices.Unity.Configuration
         {
             UnityConfigurationSection result = new UnityConfigurationSection();
             result.Registrations = new List<Registration>();
-            Dictionary<string, string> aliases = new Dictionary<string, string>();
-            foreach (XmlNode node in section.ChildNodes)
+            foreach (XmlNode register in section.SelectNodes("*[local-name()='container']/*[local-name()='register']"))
             {
-                if (node.NodeType == XmlNodeType.Element && node.LocalName == "alias")
+                Registration registration = new Registration();
+                registration.From = FindType(register, "type");
+                registration.To = FindType(register, "mapTo");
+                foreach (XmlNode lifetime in register.SelectNodes("*[local-name()='lifetime']"))
                 {
-                    aliases[Attribute(node, "alias", true)] = Attribute(node, "type", true);
-                }
-            }
-            foreach (XmlNode container in section.ChildNodes)
-            {
-                if (container.NodeType != XmlNodeType.Element || container.LocalName != "container" || !string.IsNullOrEmpty(Attribute(container, "name", false)))
-                {
-                    continue;
-                }
-                foreach (XmlNode register in container.ChildNodes)
-                {
-                    if (register.NodeType != XmlNodeType.Element || register.LocalName != "register")
+                    string kind = lifetime.Attributes["type"] == null ? null : lifetime.Attributes["type"].Value;
+                    if (kind != "singleton")
                     {
-                        continue;
+                        throw new ConfigurationErrorsException("Unknown lifetime type: " + kind, lifetime);
                     }
-                    Registration registration = new Registration();
-                    registration.From = FindType(Attribute(register, "type", true), aliases, register);
-                    string mapTo = Attribute(register, "mapTo", false);
-                    registration.To = string.IsNullOrEmpty(mapTo) ? registration.From : FindType(mapTo, aliases, register);
-                    registration.Name = Attribute(register, "name", false);
-                    foreach (XmlNode lifetime in register.ChildNodes)
-                    {
-                        if (lifetime.NodeType == XmlNodeType.Element && lifetime.LocalName == "lifetime")
-                        {
-                            string kind = Attribute(lifetime, "type", true);
-                            if (kind != "singleton" && kind != "ContainerControlledLifetimeManager")
-                            {
-                                throw new ConfigurationErrorsException("Unknown lifetime type: " + kind, lifetime);
-                            }
-                            registration.Singleton = true;
-                        }
-                    }
-                    result.Registrations.Add(registration);
+                    registration.Singleton = true;
                 }
+                result.Registrations.Add(registration);
             }
             return result;
         }
 
-        private static string Attribute(XmlNode node, string name, bool required)
+        private static Type FindType(XmlNode register, string attribute)
         {
-            XmlAttribute attribute = node.Attributes[name];
-            if (attribute == null && required)
-            {
-                throw new ConfigurationErrorsException(string.Format("<{0}> needs the attribute {1}.", node.LocalName, name), node);
-            }
-            return attribute == null ? null : attribute.Value;
-        }
-
-        private static Type FindType(string name, Dictionary<string, string> aliases, XmlNode node)
-        {
-            string typeName;
-            if (!aliases.TryGetValue(name, out typeName))
-            {
-                typeName = name;
-            }
-            Type type = Type.GetType(typeName, false);
+            string typeName = register.Attributes[attribute] == null ? null : register.Attributes[attribute].Value;
+            Type type = typeName == null ? null : Type.GetType(typeName, false);
             if (type == null)
             {
-                throw new ConfigurationErrorsException("Type not found: " + typeName, node);
+                throw new ConfigurationErrorsException("<register> needs a known type in " + attribute + ": " + typeName, register);
             }
             return type;
         }
@@ -111,8 +72,6 @@ namespace Microsoft.Practices.Unity.Configuration
 
             public Type To { get; set; }
 
-            public string Name { get; set; }
-
             public bool Singleton { get; set; }
         }
     }
@@ -123,7 +82,7 @@ namespace Microsoft.Practices.Unity.Configuration
     public static class UnityContainerExtensions
     {
         /// <summary>
-        /// Registers every type of the default container in the application configuration's "unity"
+        /// Registers every type of the container in the application configuration's "unity"
         /// section; a file without the section leaves the container empty.
         /// </summary>
         public static IUnityContainer LoadConfiguration(this IUnityContainer container)
@@ -133,7 +92,7 @@ namespace Microsoft.Practices.Unity.Configuration
             {
                 foreach (UnityConfigurationSection.Registration registration in section.Registrations)
                 {
-                    container.RegisterType(registration.From, registration.To, registration.Name, registration.Singleton ? new ContainerControlledLifetimeManager() : null);
+                    container.RegisterType(registration.From, registration.To, registration.Singleton ? new ContainerControlledLifetimeManager() : null);
                 }
             }
             return container;

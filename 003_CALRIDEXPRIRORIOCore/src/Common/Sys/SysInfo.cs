@@ -114,65 +114,17 @@ namespace CALRIDEX.PRIRORIO.Common.Sys
         }
 
         /// <summary>
-        /// Serial number of the volume holding the system: on Windows the volume serial, elsewhere
-        /// the serial of the disk mounted at "/", else its file-system UUID.
+        /// Serial number of the volume holding the system (Windows only; elsewhere empty, and the
+        /// callers that need a machine id use a network adapter's address instead).
         /// </summary>
         private static string GetSystemDiskSerial(string systemDirectory)
         {
-            if (string.IsNullOrEmpty(systemDirectory))
+            uint serial, maxLength, flags;
+            if (IsWindows && GetVolumeInformation(Path.GetPathRoot(systemDirectory), null, 0, out serial, out maxLength, out flags, null, 0))
             {
-                return string.Empty;
+                return serial.ToString("X8");
             }
-            return Try(() =>
-            {
-                string root = Path.GetPathRoot(systemDirectory);
-                if (IsWindows)
-                {
-                    uint serial, maxLength, flags;
-                    if (GetVolumeInformation(root, null, 0, out serial, out maxLength, out flags, null, 0))
-                    {
-                        return serial.ToString("X8");
-                    }
-                    return string.Empty;
-                }
-                string device = File.ReadAllLines("/proc/mounts")
-                    .Select(l => l.Split(' '))
-                    .Where(f => f.Length > 1 && f[1] == "/" && f[0].StartsWith("/dev/"))
-                    .Select(f => Path.GetFullPath(f[0]))
-                    .LastOrDefault();
-                if (device == null)
-                {
-                    return string.Empty;
-                }
-                // The disk's own serial (a partition's disk is the parent of its sysfs entry).
-                string disk = Path.GetFileName(device);
-                if (File.Exists("/sys/class/block/" + disk + "/partition"))
-                {
-                    disk = Path.GetFileName(Path.GetDirectoryName(ReadLink("/sys/class/block/" + disk)));
-                }
-                foreach (string file in new[] { "/sys/block/" + disk + "/serial", "/sys/block/" + disk + "/device/serial" })
-                {
-                    string serial = File.Exists(file) ? File.ReadAllText(file).Trim() : string.Empty;
-                    if (serial.Length > 0)
-                    {
-                        return serial;
-                    }
-                }
-                // Otherwise the file-system UUID.
-                if (!Directory.Exists("/dev/disk/by-uuid"))
-                {
-                    return string.Empty;
-                }
-                foreach (string link in Directory.GetFiles("/dev/disk/by-uuid"))
-                {
-                    string target = ReadLink(link);
-                    if (target != null && Path.GetFullPath(Path.Combine("/dev/disk/by-uuid", target)) == device)
-                    {
-                        return Path.GetFileName(link);
-                    }
-                }
-                return string.Empty;
-            }, string.Empty);
+            return string.Empty;
         }
 
         /// <summary>
@@ -249,13 +201,6 @@ namespace CALRIDEX.PRIRORIO.Common.Sys
             return status;
         }
 
-        private static string ReadLink(string path)
-        {
-            byte[] buffer = new byte[4096];
-            int length = readlink(path, buffer, buffer.Length);
-            return length > 0 ? Encoding.UTF8.GetString(buffer, 0, length) : null;
-        }
-
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool GetVolumeInformation(string rootPathName, StringBuilder volumeNameBuffer, int volumeNameSize,
             out uint volumeSerialNumber, out uint maximumComponentLength, out uint fileSystemFlags, StringBuilder fileSystemNameBuffer, int nFileSystemNameSize);
@@ -263,9 +208,6 @@ namespace CALRIDEX.PRIRORIO.Common.Sys
         [DllImport("kernel32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool GlobalMemoryStatusEx(ref MEMORYSTATUSEX buffer);
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int readlink(string path, byte[] buffer, int bufferSize);
 
         [StructLayout(LayoutKind.Sequential)]
         private struct MEMORYSTATUSEX

@@ -34,7 +34,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Customer
             DataRow dr = dt.Rows[0];
             foreach (PropertyInfo p in typeof(CustomerInfo).GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public))
             {
-                if (!p.CanWrite || !dt.Columns.Contains(p.Name) || dr[p.Name] == DBNull.Value)
+                if (!dt.Columns.Contains(p.Name) || dr[p.Name] == DBNull.Value)
                     continue;
                 string text = dr[p.Name].ToString();
                 Type type = Nullable.GetUnderlyingType(p.PropertyType);

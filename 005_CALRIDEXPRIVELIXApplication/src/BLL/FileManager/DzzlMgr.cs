@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Linq;
 using CALRIDEX.PRIRORIO.Core;
+using CALRIDEX.PRIRORIO.Core.DBHelper;
 using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Seedwork.Utility;
 
@@ -29,6 +29,11 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
         private const string SERVICEID_DOWNLOAD = "PRIVELIX_DZZL_03";
 
         private const string remSeparator = "/";
+
+        /// <summary>
+        /// 清单列 (JC is a number, the others text)
+        /// </summary>
+        private static readonly string[] listColumns = { "ID", "DIR", "PATH", "TYPE", "TIME", "JC", "FATHER", "QYBZ", "MD5" };
 
         #region 工作目录
 
@@ -66,14 +71,9 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
         public static DataTable GetLocalEmptyTable()
         {
             DataTable dt = new DataTable("DZZL");
-            foreach (string column in new[] { "ID", "DIR", "PATH", "TYPE", "TIME" })
+            foreach (string column in listColumns)
             {
-                dt.Columns.Add(column, typeof(string));
-            }
-            dt.Columns.Add("JC", typeof(int));
-            foreach (string column in new[] { "FATHER", "QYBZ", "MD5" })
-            {
-                dt.Columns.Add(column, typeof(string));
+                dt.Columns.Add(column, column == "JC" ? typeof(int) : typeof(string));
             }
             return dt;
         }
@@ -83,7 +83,13 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
         /// </summary>
         public static void SaveLocalNewZlqd(DataTable dt)
         {
-            InsertRows("insertLocalDzzl", dt.Rows.Cast<DataRow>());
+            InTransaction(helper =>
+            {
+                foreach (DataRow dr in dt.Rows)
+                {
+                    helper.Insert("insertLocalDzzl", ToArgs(dr));
+                }
+            });
         }
 
         /// <summary>
@@ -101,9 +107,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
         public static void SaveLocFileMd5(string localroot)
         {
             DataTable dt = GetLocalDzzl().Tables[0];
-            var helper = DB.DBHelper;
-            helper.BeginTransaction();
-            try
+            InTransaction(helper =>
             {
                 foreach (DataRow dr in dt.Rows)
                 {
@@ -113,13 +117,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
                         helper.Update("updateLocalDzzlMd5", new Hashtable { { "PATH", dr["PATH"].ToString() }, { "MD5", MD5Helper.GetMd5Hash(file) } });
                     }
                 }
-                helper.CommitTransaction();
-            }
-            catch
-            {
-                helper.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         /// <summary>
@@ -163,9 +161,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
             {
                 return;
             }
-            var helper = DB.DBHelper;
-            helper.BeginTransaction();
-            try
+            InTransaction(helper =>
             {
                 if (type == 0)
                 {
@@ -179,13 +175,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
                     }
                     helper.Insert("insertRemoteDzzl", ToArgs(dr));
                 }
-                helper.CommitTransaction();
-            }
-            catch
-            {
-                helper.RollbackTransaction();
-                throw;
-            }
+            });
         }
 
         /// <summary>
@@ -226,7 +216,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
             }
 
             DataTable dt = GetLocalEmptyTable();
-            dt.Columns.Add("IsSelected", typeof(bool));
+            dt.Columns.Add("IsSelected", typeof(bool)).DefaultValue = false;
             foreach (DataRow dr in source.Rows)
             {
                 if (type == 1 && dr["QYBZ"].ToString() == "N")
@@ -238,16 +228,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
                     || (dr["TYPE"].ToString() == "1" && !string.Equals(dr["MD5"].ToString(), match["MD5"].ToString(), StringComparison.OrdinalIgnoreCase));
                 if (differs)
                 {
-                    DataRow row = dt.NewRow();
-                    foreach (DataColumn column in source.Columns)
-                    {
-                        if (dt.Columns.Contains(column.ColumnName) && column.ColumnName != "IsSelected")
-                        {
-                            row[column.ColumnName] = dr[column];
-                        }
-                    }
-                    row["IsSelected"] = false;
-                    dt.Rows.Add(row);
+                    dt.ImportRow(dr);
                 }
             }
             DataSet ds = new DataSet();
@@ -324,16 +305,16 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
             };
         }
 
-        private static void InsertRows(string statement, IEnumerable<DataRow> rows)
+        /// <summary>
+        /// Runs the writes in one transaction of the project database.
+        /// </summary>
+        private static void InTransaction(Action<IDBHelper> writes)
         {
             var helper = DB.DBHelper;
             helper.BeginTransaction();
             try
             {
-                foreach (DataRow dr in rows)
-                {
-                    helper.Insert(statement, ToArgs(dr));
-                }
+                writes(helper);
                 helper.CommitTransaction();
             }
             catch
@@ -349,37 +330,23 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.FileManager
         private static Hashtable ToArgs(DataRow dr)
         {
             Hashtable args = new Hashtable();
-            foreach (DataColumn column in GetLocalEmptyTable().Columns)
+            foreach (string column in listColumns)
             {
-                args[column.ColumnName] = dr.Table.Columns.Contains(column.ColumnName) && dr[column.ColumnName] != DBNull.Value
-                    ? dr[column.ColumnName].ToString() : null;
+                args[column] = dr.Table.Columns.Contains(column) && dr[column] != DBNull.Value ? dr[column].ToString() : null;
             }
             return args;
         }
 
         /// <summary>
-        /// A list table with text ID/FATHER (so the ID→FATHER relation can be made) in a DataSet.
+        /// The rows in a list table, in a DataSet: the list's column types convert ID/FATHER to
+        /// text (so the ID→FATHER relation can be made) and JC to a number.
         /// </summary>
         private static DataSet ToDataSet(DataTable source)
         {
             DataTable dt = GetLocalEmptyTable();
-            foreach (DataColumn column in source.Columns)
-            {
-                if (!dt.Columns.Contains(column.ColumnName))
-                {
-                    dt.Columns.Add(column.ColumnName, column.DataType);
-                }
-            }
             foreach (DataRow dr in source.Rows)
             {
-                DataRow row = dt.NewRow();
-                foreach (DataColumn column in source.Columns)
-                {
-                    object value = dr[column];
-                    row[column.ColumnName] = value == DBNull.Value ? DBNull.Value
-                        : column.ColumnName == "JC" ? (object)Convert.ToInt32(value) : (dt.Columns[column.ColumnName].DataType == typeof(string) ? value.ToString() : value);
-                }
-                dt.Rows.Add(row);
+                dt.ImportRow(dr);
             }
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);

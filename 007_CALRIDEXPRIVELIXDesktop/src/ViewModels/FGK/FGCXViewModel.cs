@@ -101,7 +101,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FGK
             }
         }
         /// <summary>
-        /// PageSize is never set here and stays 0 unless the view binds it; it is sent to the query
+        /// PageSize is never set here; the view sets it when it is still 0. It is sent to the query
         /// as-is.
         /// </summary>
         private uint pageSize;

@@ -28,13 +28,13 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
         /// <summary>
         /// 项目级菜单的根编码：功能菜单中 FMLBM 为此值的行是项目窗口的根命令（工序）
         /// </summary>
-        public const string PROJECT_MENU_ROOT = "XM";
+        private const string PROJECT_MENU_ROOT = "XM";
 
         /// <summary>
         /// 表格视图；GNBM 为此值的菜单行以表格目录中 PARENT_BBZLDM 等于其 MLBM 的表种为子项，
         /// 没有子项时直接打开 MLBM 所指的表格
         /// </summary>
-        public const string HUABIAO_VIEW_ID = "HuaBiaoView";
+        private const string HUABIAO_VIEW_ID = "HuaBiaoView";
 
         // 根命令编码（MLBM） → 根命令；在加载菜单的后台线程中填写
         private Dictionary<string, MenuItemData> rootCodes = new Dictionary<string, MenuItemData>();
@@ -192,7 +192,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
                 }
                 RootCmds = roots;
                 SelectedRootCmd = roots.FirstOrDefault();
-                defaultWindows.ToList().ForEach(MenuClick);
+                defaultWindows.ForEach(MenuClick);
             };
             worker.RunWorkerAsync();
         }

@@ -27,11 +27,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.UnionModification
         /// <summary>
         /// 制表人列
         /// </summary>
-        public const int WRITER_COLUMN = 1;
+        private const int WRITER_COLUMN = 1;
         /// <summary>
         /// 复核人列
         /// </summary>
-        public const int CHECKER_COLUMN = 3;
+        private const int CHECKER_COLUMN = 3;
 
         private ObservableCollection<PaperPersonInfo> paperList = new ObservableCollection<PaperPersonInfo>();
         private List<PersonInfo> personList = new List<PersonInfo>();

@@ -32,11 +32,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.FGK
         /// </summary>
         void RunTagCommand(object sender, MouseButtonEventArgs e)
         {
-            var command = ((FrameworkElement)sender).Tag as ICommand;
-            if (command != null && command.CanExecute(null))
-            {
-                command.Execute(null);
-            }
+            ViewServices.TagCommand.Run(sender);
         }
 
         /// <summary>

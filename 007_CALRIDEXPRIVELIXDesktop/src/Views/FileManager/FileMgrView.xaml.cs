@@ -30,11 +30,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.FileManager
         /// </summary>
         void RunTagCommand(object sender, MouseButtonEventArgs e)
         {
-            var command = ((FrameworkElement)sender).Tag as ICommand;
-            if (command != null && command.CanExecute(null))
-            {
-                command.Execute(null);
-            }
+            ViewServices.TagCommand.Run(sender);
         }
     }
 }

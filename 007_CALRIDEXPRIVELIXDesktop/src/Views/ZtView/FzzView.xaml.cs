@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView;
@@ -31,11 +30,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         /// </summary>
         private void RunTagCommand(object sender, SelectionChangedEventArgs e)
         {
-            ICommand command = ((FrameworkElement)sender).Tag as ICommand;
-            if (command != null && command.CanExecute(null))
-            {
-                command.Execute(null);
-            }
+            ViewServices.TagCommand.Run(sender);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using CALRIDEX.PRIRORIO.WPF.Controls;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView;
@@ -37,17 +36,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         private void Page_Click(object sender, RoutedEventArgs e)
         {
             FzzViewModel2 vm = DataContext as FzzViewModel2;
-            if (vm == null)
+            uint page = vm == null ? 0 : ViewServices.PageButtons.Step(sender, vm.PageIndex, vm.PageSize, vm.TotalRecords);
+            if (page > 0)
             {
-                return;
+                vm.PageIndex = page;
+                vm.PageChangedCommand.Execute(vm.PageIndex);
             }
-            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
-            if (page < 1 || (page - 1) * vm.PageSize >= vm.TotalRecords)
-            {
-                return;
-            }
-            vm.PageIndex = (uint)page;
-            vm.PageChangedCommand.Execute(vm.PageIndex);
         }
 
         /// <summary>
@@ -56,11 +50,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         /// </summary>
         private void RunTagCommand(object sender, SelectionChangedEventArgs e)
         {
-            ICommand command = ((FrameworkElement)sender).Tag as ICommand;
-            if (command != null && command.CanExecute(null))
-            {
-                command.Execute(null);
-            }
+            ViewServices.TagCommand.Run(sender);
         }
     }
 }

@@ -52,17 +52,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         private void Page_Click(object sender, RoutedEventArgs e)
         {
             MxzViewModel vm = DataContext as MxzViewModel;
-            if (vm == null)
+            uint page = vm == null ? 0 : ViewServices.PageButtons.Step(sender, vm.PageIndex, vm.PageSize, vm.TotalRecords);
+            if (page > 0)
             {
-                return;
+                vm.PageIndex = page;
+                vm.PageChangedCommand.Execute(vm.PageIndex);
             }
-            long page = vm.PageIndex + int.Parse((string)((FrameworkElement)sender).Tag);
-            if (page < 1 || (page - 1) * vm.PageSize >= vm.TotalRecords)
-            {
-                return;
-            }
-            vm.PageIndex = (uint)page;
-            vm.PageChangedCommand.Execute(vm.PageIndex);
         }
     }
 }
