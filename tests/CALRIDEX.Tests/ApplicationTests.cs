@@ -66,12 +66,15 @@ namespace CALRIDEX.Tests
                 NetParamsMgr.NetParams = current;
             }
 
-            // No proxy when it is off; the browser's proxy when chosen.
+            // No proxy when it is off; the browser's proxy when chosen. Converting settings (as the
+            // settings window's test does) leaves the proxy in use alone.
+            WebProxyInfo inUse = NetParamsMgr.WebProxyInfo;
             Assert.Null(NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = false, ProxyType = "http代理" }));
             WebProxyInfo browser = NetParamsMgr.ToWebProxyInfo(new NetParams { Server = "http://127.0.0.1/", ProxyEnabled = true, ProxyType = "使用浏览器代理", ProxyServer = "http://127.0.0.1/" });
             Assert.Equal(ProxyType.BrowserSetting, browser.ProxyType);
             Assert.Null(browser.Address);
             Assert.Null(browser.Credentials);
+            Assert.Same(inUse, NetParamsMgr.WebProxyInfo);
         }
 
         [Fact]

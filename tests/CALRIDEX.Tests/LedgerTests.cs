@@ -188,6 +188,8 @@ namespace CALRIDEX.Tests
                 { "QYKM_MC", "工行" }, { "QYKMLB", "1" }, { "KMXZ", "J" }, { "COLOR", "Transparent" }, { "OPACITY", 1 } } }));
             Assert.Equal("1002", LedgerData.MappedTo("100201"));
             Assert.Equal("100201", KmdyMgr.GetXtkm(ht).Select("XTKM_DM='1002'")[0]["QYKM_DM"]);
+            // KmdyViewModel.MappingData stores the direction from the standard subject's 借/贷.
+            Assert.Equal(new[] { "借", "贷" }, KmdyMgr.GetXtkm(ht).Select("XTKM_DM IN ('1002', '2202')", "XTKM_DM").Select(r => r["KMXZ"].ToString()));
             Assert.True(KmdyMgr.DeleteDzjgByQykm(new Hashtable { { "ND", Nd }, { "QYKM_DM", "100201" } }));
             Assert.Equal(string.Empty, LedgerData.MappedTo("100201"));
             Assert.False(KmdyMgr.DeleteDzjgByQykm(new Hashtable { { "ND", Nd }, { "QYKM_DM", "100201" } }));
@@ -256,6 +258,7 @@ namespace CALRIDEX.Tests
             DataTable sum = TzshzbMgr.GetTzshzb(new Hashtable { { "ND", Nd }, { "KJZD_DM", "01" } });
             Assert.Equal(new[] { 300m, 0m }, new[] { "JFJE", "DFJE" }.Select(c => decimal.Parse(sum.Select("XTKM_DM='1002'")[0][c].ToString())));
             Assert.Equal(new[] { 300m, 300m }, new[] { "JFJE", "DFJE" }.Select(c => decimal.Parse(sum.Select("XTKM_DM='6001'")[0][c].ToString())));
+            Assert.Equal(new[] { "借", "贷" }, new[] { "1002", "6001" }.Select(k => sum.Select("XTKM_DM='" + k + "'")[0]["KMXZ"].ToString()));
         }
 
         private static void SubjectSummaryInfoCheck(CALRIDEX.PRIVELIX.Application.Entity.Zwtz.SubjectSummaryInfo info, double ending, double nonChecked)
@@ -366,6 +369,8 @@ namespace CALRIDEX.Tests
         [Fact]
         public void AVoucherCheckSampleFromTheJournalIsSavedAndReadBack()
         {
+            // PzjcViewModel.InitQykm: the subject tree, asked for with the fixed year the screen passes.
+            Assert.Contains(ZtViewMgr.GetDtQykm("2009", "006").Tables[0].Rows.Cast<DataRow>(), r => r["KM_DM"].ToString() == "100201");
             // PzjcViewModel: the journal lines picked as the sample become the paper's lines.
             DataRow picked = Journal("收款").First();
             var line = new Hashtable { { "XH", "" }, { "RQ", picked["PZFSRQ"] }, { "PZH", picked["PZZH"] }, { "ZY", picked["ZY"] }, { "KMXZ", picked["PZZL"] },

@@ -85,8 +85,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sys
                     return;
                 }
 
-                // Runs only after a successful read; ToWebProxyInfo also assigns the field itself,
-                // and returns null when the proxy is off.
+                // Runs only after a successful read; ToWebProxyInfo returns null when the proxy is off.
                 webProxyInfo = ToWebProxyInfo(netParams);
             }
         }
@@ -150,9 +149,9 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sys
                 return null;
             }
 
-            // Assigns the shared static field, not a local, so every call overwrites the current
-            // WebProxyInfo even when the caller passes other params.
-            webProxyInfo = new WebProxyInfo();
+            // A local: converting other params (the settings window's test) leaves the current
+            // WebProxyInfo alone.
+            WebProxyInfo webProxyInfo = new WebProxyInfo();
 
             webProxyInfo.EnableProxy = netParams.ProxyEnabled;
 
@@ -182,8 +181,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sys
                     }
                     catch (UriFormatException)
                     {
-                        // A malformed address discards the whole proxy, credentials included,
-                        // though the half-built object is already in the static field.
+                        // A malformed address discards the whole proxy, credentials included.
                         return null;
                     }
 

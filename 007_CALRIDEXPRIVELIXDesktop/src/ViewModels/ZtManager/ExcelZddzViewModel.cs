@@ -1302,7 +1302,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                     }
 
                     //最后一行，要保存
-                    if (rowNum == dt.Rows.Count - 1)
+                    if (rowNum == dt.Rows.Count + 1)
                     {
                         Dfkm dfkm = new Dfkm();
                         dfkm.Pzxx = pzxx.ToString();
@@ -1565,7 +1565,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                     }
 
                     //最后一行，要保存
-                    if (rowNum == dt.Rows.Count - 1)
+                    if (rowNum == dt.Rows.Count + 1)
                     {
                         Dfkm dfkm = new Dfkm();
                         dfkm.Pzxx = pzxx.ToString();

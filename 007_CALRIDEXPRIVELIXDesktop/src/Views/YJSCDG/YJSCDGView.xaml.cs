@@ -207,6 +207,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
                 declarationForm = DeclarationService.CreateDeclarationFormInstance(dr["BBDM"].ToString());
                 declarationForm.BbDm = dr["BBDM"].ToString();
                 declarationForm.BbzlDm = dr["BBZL_DM"].ToString();
+                declarationForm.ParentBbzldm = dr["PARENT_BBZLDM"] == DBNull.Value ? "" : dr["PARENT_BBZLDM"].ToString();
                 declarationForm.Title = dr["TITLE"].ToString();
                 // A null flag counts as false. Any other value must parse with bool.Parse.
                 declarationForm.CanAddRow = dr["DYN_ADD_ROW"] != DBNull.Value && bool.Parse(dr["DYN_ADD_ROW"].ToString());
