@@ -159,6 +159,9 @@ namespace CALRIDEX.Tests
             var ht = new Hashtable { { "ND", Nd }, { "KJZD_DM", "01" } };
             List<SubjectInfo> standard = KmdyMgr.LoadStandardSubjects(ht);
             List<SubjectInfo> enterprise = KmdyMgr.LoadEnterpriseSubjects(ht);
+            // Only the class rows (资产类 ...) hang under '0', which MappingData refuses; a level-1 subject sits under its class.
+            SubjectInfo assets = standard.Single(s => s.Number == standard.Single(c => c.Number == "1001").ParentNumber);
+            Assert.Equal(new object[] { "0", "资产类", 0 }, new object[] { assets.ParentNumber, assets.Name, assets.Level });
             List<SubjectInfo> rules = KmdyMgr.LoadRules(Path.Combine(LedgerData.Base, "Rules.txt"));
             Assert.Contains(rules, r => r.Number == "1122" && r.Color == "LightSkyBlue" && r.Opacity == 0.5);
             var parser = new Parser(rules);
