@@ -200,6 +200,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
         public override void Init()
         {
             base.Init();
+            // 打开时显示第一页
+            LoadTODList();
         }
 
         #endregion
