@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -251,8 +250,8 @@ namespace CALRIDEX.Server
                 {
                     string package = Package(version.V("LINK"));
                     var row = new Rec(version);
-                    row["MD5"] = Md5(package);
-                    row["SIZE"] = new FileInfo(package).Length.ToString();
+                    row["MD5"] = package == null ? "" : Md5(package);
+                    row["SIZE"] = package == null ? "0" : new FileInfo(package).Length.ToString();
                     items.Add(Row("ITEM", row, "CPBM", "CPMC", "BBH", "SM", "IS_UP", "LINK", "MD5", "SIZE"));
                 }
             }
@@ -266,24 +265,12 @@ namespace CALRIDEX.Server
         }
 
         /// <summary>
-        /// The package file of a version; a version published without one gets a package holding
-        /// its notes as setup.exe at the root.
+        /// The package file of a version in the data folder's packages/, or null when none was published.
         /// </summary>
         private string Package(string link)
         {
-            string dir = Path.Combine(store.DataDir, "packages");
-            string file = Path.Combine(dir, link + ".zip");
-            if (!File.Exists(file))
-            {
-                Directory.CreateDirectory(dir);
-                Rec version = store.Where("versions", "LINK", link).First();
-                using (ZipArchive zip = ZipFile.Open(file, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(zip.CreateEntry("setup.exe").Open(), Encoding.UTF8))
-                {
-                    writer.Write(version.V("CPMC") + " " + version.V("BBH") + Environment.NewLine + version.V("SM"));
-                }
-            }
-            return file;
+            string file = Path.Combine(store.DataDir, "packages", link + ".zip");
+            return File.Exists(file) ? file : null;
         }
 
         #endregion

@@ -113,19 +113,25 @@ namespace CALRIDEX.Tests
         public void Upgrade_OffersANewerVersionAndItsPackage()
         {
             fixture.Server.Store.Table("versions").Add(new Rec { { "CPBM", "CP02009" }, { "CPMC", "税务鉴证系统" }, { "BBH", "99.1.0" }, { "SM", "修正" }, { "IS_UP", "Y" }, { "LINK", "CP02009-99.1.0" } });
+            string zip = Path.Combine(fixture.DataDir, "client", "99.1.0.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            Assert.False(UpgradeMgr.Download(zip, "CP02009-99.1.0").Success);
+
+            string package = Path.Combine(fixture.DataDir, "packages", "CP02009-99.1.0.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(package));
+            using (ZipArchive archive = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("setup.exe");
+            }
             UpgradeInfo info = UpgradeMgr.GetNewVersionInfo().Data;
             Assert.Equal("99.1.0", info.BBH);
             Assert.Equal("Y", info.IS_UP);
-
-            string zip = Path.Combine(fixture.DataDir, "client", info.BBH + ".zip");
-            Directory.CreateDirectory(Path.GetDirectoryName(zip));
             Assert.True(UpgradeMgr.Download(zip, info.LINK).Success);
             Assert.True(MD5Helper.CompareFileMd5(zip, info.MD5));
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
                 Assert.Contains(archive.Entries, e => e.FullName == "setup.exe");
             }
-            Assert.False(UpgradeMgr.Download(zip, "CP02009-0.0.1").Success);
         }
 
         [Fact]

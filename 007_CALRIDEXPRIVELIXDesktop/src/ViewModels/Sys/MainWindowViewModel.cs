@@ -217,21 +217,25 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
                             return;
                         }
 
-                        // Restarts the running executable with the same startup arguments and then
-                        // shuts down with exit code 0, so the user sees a fresh login rather than
-                        // switching accounts in place.
+                        // Shuts down with exit code 0 and, once App_Exit has released the
+                        // single-instance mutex, restarts the running executable with the same
+                        // startup arguments, so the user sees a fresh login rather than switching
+                        // accounts in place.
                         var exePath = Assembly.GetExecutingAssembly().Location;
-                        if (Application.AppContext.StartupArgs == null)
+                        System.Windows.Application.Current.Exit += (s, e) =>
                         {
-                            System.Diagnostics.Process.Start(exePath);
-                        }
-                        else
-                        {
-                            // Arguments are joined with single spaces and without quoting, so an
-                            // argument that contains a space reaches the new process split into
-                            // several.
-                            System.Diagnostics.Process.Start(exePath, string.Join(" ", Application.AppContext.StartupArgs));
-                        }
+                            if (Application.AppContext.StartupArgs == null)
+                            {
+                                System.Diagnostics.Process.Start(exePath);
+                            }
+                            else
+                            {
+                                // Arguments are joined with single spaces and without quoting, so an
+                                // argument that contains a space reaches the new process split into
+                                // several.
+                                System.Diagnostics.Process.Start(exePath, string.Join(" ", Application.AppContext.StartupArgs));
+                            }
+                        };
 
                         System.Windows.Application.Current.Shutdown(0);
                     });
