@@ -23,7 +23,7 @@ namespace CALRIDEX.Server
             services["PRIVELIX_YYYJ_01"] = References;
             services["PRIVELIX_YYYJ_02"] = SaveReferences;
             services["PRIVELIX_YYYJ_03"] = r => Ok(Items(store.Where("yyyj", "XMBM", F(r, "XMBM")), "YYBM"));
-            services["PRIVELIX_YJQM_01"] = r => Ok(Items(store.Where("yjqm", "XMBM", F(r, "XMBM")), "BBZL_DM", "BZR", "BZRQ", "FHR", "FHRQ"));
+            services["PRIVELIX_YJQM_01"] = Signatures;
             services["PRIVELIX_YJQM_02"] = r => Ok(Items(store.Where("xmry", "XMBM", F(r, "XMBM")), "XMGWLX_DM", "CYXM"));
             services["PRIVELIX_YJQM_03"] = SaveSignatures;
         }
@@ -131,6 +131,18 @@ namespace CALRIDEX.Server
             store.Save("yyyjfg");
             store.Save("yyyjzl");
             return Ok();
+        }
+
+        /// <summary>
+        /// One row per working paper of the project (those it holds forms for or has chosen), with its stored signatures.
+        /// </summary>
+        private XElement Signatures(XElement request)
+        {
+            string xmbm = F(request, "XMBM");
+            var papers = store.Where("forms", "XMBM", xmbm).Select(f => f.V("BBZL_DM"))
+                .Concat(store.Where("xmbb", "XMBM", xmbm).Select(m => m.V("BBZL")))
+                .Concat(store.Where("yjqm", "XMBM", xmbm).Select(q => q.V("BBZL_DM"))).Distinct();
+            return Ok(Items(papers.Select(p => store.Where("yjqm", "XMBM", xmbm, "BBZL_DM", p).FirstOrDefault() ?? new Rec { { "BBZL_DM", p } }).ToList(), "BBZL_DM", "BZR", "BZRQ", "FHR", "FHRQ"));
         }
 
         private XElement SaveSignatures(XElement request)

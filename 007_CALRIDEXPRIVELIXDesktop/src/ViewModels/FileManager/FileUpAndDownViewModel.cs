@@ -492,8 +492,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
             this.Title = "文件" + BtnContent;
             ShowProgressBarRequest.Raise(null);
             var bgWorker = new BackgroundWorker();
-            // This runs on a worker thread while InitFileTree runs at once on the UI thread, so
-            // the tree is built before the server list has been read and saved.
+            // This runs on a worker thread; the tree is built once the server list has been read and saved.
             bgWorker.DoWork += (sender, e) =>
             {
                 DataTable dt_remote;
@@ -507,12 +506,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
             bgWorker.RunWorkerCompleted += (sender, e) =>
             {
                 CloseProgressBarRequest.Raise(null);
-
+                // 下载：读服务器列表    上传：读本地列表
+                InitFileTree();
             };
             bgWorker.RunWorkerAsync();
-
-            // 下载：读服务器列表    上传：读本地列表
-            InitFileTree();
 
 
         }

@@ -7,6 +7,7 @@ using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.BLL.Project;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
 using Microsoft.Practices.Prism.Commands;
+using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 
 namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
 {
@@ -96,6 +97,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
                                     // server message instead of the success text.
                                     if (result != null && result.Success)
                                     {
+                                        // 保存的项目信息并入当前项目信息，后续各功能读取新的期间
+                                        AppContext.CurrentProjectInfo = ProjectMainViewModel.MergeProjectInfo(projectInfo);
                                         ShowDialogRequest.Raise(new MessageBoxNotification
                                             {
                                                 Content = "保存成功",

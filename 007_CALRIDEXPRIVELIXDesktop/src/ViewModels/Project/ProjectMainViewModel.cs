@@ -214,7 +214,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
         /// 把服务器保存的项目信息并入当前项目信息（设置 CurrentTODO 时已由待办项目行填写）；
         /// 待办项目行没有日期时，当前日期取本机时间（本地数据库的当前时间），未封账按当前日期
         /// </summary>
-        private static ProjectInfo MergeProjectInfo(ProjectInfo loaded)
+        internal static ProjectInfo MergeProjectInfo(ProjectInfo loaded)
         {
             ProjectInfo pi = AppContext.CurrentProjectInfo ?? new ProjectInfo();
             if (!string.IsNullOrEmpty(loaded.XMBM))

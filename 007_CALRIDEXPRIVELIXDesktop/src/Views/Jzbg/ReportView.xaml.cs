@@ -28,6 +28,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Jzbg
             // base(vm) runs first; the elements declared in XAML exist only after
             // InitializeComponent returns.
             InitializeComponent();
+            // WebBrowser.Source is no dependency property: the page is opened once the view model's Init has set ReportUrl.
+            Loaded += (s, e) => browser.Navigate(vm.ReportUrl);
         }
 
         #endregion
