@@ -291,7 +291,9 @@ namespace CALRIDEX.PRIRORIO.Core.DBHelper.IBatisNet
                 try
                 {
                     IDataAdapter dAdapter = session.CreateDataAdapter(dbCommand);
-                    dAdapter.Fill(dataset);
+                    using (dbCommand)
+                    using ((IDisposable)dAdapter)
+                        dAdapter.Fill(dataset);
                 }
                 finally
                 {
@@ -322,7 +324,8 @@ namespace CALRIDEX.PRIRORIO.Core.DBHelper.IBatisNet
                 {
                     IDbCommand dbCommand = session.CreateCommand(CommandType.Text);
                     dbCommand.CommandText = sql;
-                    dbCommand.ExecuteNonQuery();
+                    using (dbCommand)
+                        dbCommand.ExecuteNonQuery();
                 }
                 finally
                 {

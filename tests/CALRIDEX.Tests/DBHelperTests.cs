@@ -48,7 +48,7 @@ namespace CALRIDEX.Tests
 
         public void Dispose()
         {
-            foreach (string suffix in new[] { "", "-wal", "-shm" })
+            foreach (string suffix in new[] { "", "-wal", "-shm", ".copy", ".copy-wal", ".copy-shm" })
                 File.Delete(this.dbFile + suffix);
         }
 
@@ -72,6 +72,12 @@ namespace CALRIDEX.Tests
 
             Assert.Equal(1, db.Delete("deleteKm", "1002"));
             Assert.Equal(1, db.QueryForObject<int>("countKm", null));
+
+            db.ExecuteSQL("UPDATE KM SET JE = 1");
+            // Every statement lets the file go: no log file is left beside it, and a copy of the file alone holds every row.
+            Assert.False(File.Exists(this.dbFile + "-wal"));
+            File.Copy(this.dbFile, this.dbFile + ".copy");
+            Assert.Single(new DBHelper(MapFile, "Data Source=" + this.dbFile + ".copy;Password=test-key;").QueryForDataTable("getKm", null).Rows);
 
             // The file is encrypted: no SQLite header, and another key cannot read it.
             byte[] header = new byte[16];
