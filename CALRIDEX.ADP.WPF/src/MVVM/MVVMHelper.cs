@@ -127,8 +127,9 @@ namespace CALRIDEX.PRIRORIO.WPF.MVVM
         }
 
         /// <summary>
-        /// Runs the view model's Init and gives the window its caption: the option's Title, else
-        /// the view model's.
+        /// Runs the view model's Init, then has the view read every property again (the view bound
+        /// them before Init), and gives the window its caption: the option's Title, else the view
+        /// model's.
         /// </summary>
         private static void InitView(IView view, WindowOption option, Window window)
         {
@@ -140,6 +141,7 @@ namespace CALRIDEX.PRIRORIO.WPF.MVVM
                     viewModel.Window = window;
                 }
                 viewModel.Init();
+                viewModel.RaiseAllPropertiesChanged();
             }
             if (window != null)
             {

@@ -87,6 +87,15 @@ namespace CALRIDEX.PRIRORIO.WPF.MVVM
         }
 
         /// <summary>
+        /// Tells the view that every property may have changed, so bindings made before Init read
+        /// what Init set.
+        /// </summary>
+        internal void RaiseAllPropertiesChanged()
+        {
+            RaisePropertyChanged(string.Empty);
+        }
+
+        /// <summary>
         /// 窗口关闭前: setting e.Cancel keeps the window open.
         /// </summary>
         public virtual void OnClosing(CancelEventArgs e)

@@ -258,11 +258,14 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                         if (k == 1)
                         {
                             // January opening comes from the earliest stored period of this
-                            // account; with none it stays 0.
+                            // account; with none it stays 0. It is read as the ledger statements
+                            // read it (the amount on the side QCJDBZ names, a backup's credits being
+                            // negative) and turned to the account's own side, as the sums below are.
                             DataRow[] drs = dt_kmye.Select("KM_DM='" + km_dm + "'", "PZQJ");
                             if (drs.Where(t => t != null).Count() > 0)
                             {
-                                dtKmye_Row["QCJE"] = drs[0]["QCJE"];
+                                bool credit = drs[0]["QCJDBZ"].ToString() == "D" || drs[0]["QCJDBZ"].ToString() == "贷";
+                                dtKmye_Row["QCJE"] = Math.Abs(Convert.ToDecimal(drs[0]["QCJE"])) * (credit == (dt_qykm.Rows[i]["KMXZ"].ToString() == "J") ? -1 : 1);
                             }
                         }
                         else

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
@@ -99,7 +100,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             ObservableCollection<string> ztls = new ObservableCollection<string>();
 
             // 读取Excel文档  
-            using (FileStream fs = new FileStream("F:\\DC\\self\\用友T3网络版-凭证-2012.xls", System.IO.FileMode.Open, System.IO.FileAccess.Read))
+            using (FileStream fs = new FileStream(ParamsData.ToString(), System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 IWorkbook wk = new HSSFWorkbook(fs);
                 ISheet sheet = wk.GetSheetAt(0);
@@ -124,9 +125,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
 
 
 
-            string strfile = "F:\\DC\\self\\用友T3网络版-凭证-2012.xls";
+            string strfile = ParamsData.ToString();
 
-            // Each sheet row is mapped through the stored JDFX expression into a new voucher row.
+            // Each sheet row is mapped through the stored expressions into a new voucher row, dated
+            // as the journal import dates its rows, and the rows are saved in one transaction.
             DataTable dt = new ExcelHelper(strfile).ExportExcelToDataTable();
 
             var t = DB.ZtDBHelper.QueryForDictionary<string, string>("getDRDZXX", "JZ_PZXX", "TCOLUMN", "FZBDS");
@@ -135,12 +137,17 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             for (int i = 0; i < dt.Rows.Count; i++)
             {
 
-                // The new row is never added to _pzxx, so nothing is kept after the loop.
                 DataRow _dr = _pzxx.NewRow();
 
-                _dr["JDFX"] = AnalyzeHelper.FormatFzbds(t["JDFX"], dt, i);
-
+                foreach (var dz in t)
+                    _dr[dz.Key] = AnalyzeHelper.FormatFzbds(dz.Value, dt, i);
+                DateTime pzrq = Convert.ToDateTime(_dr["PZFSRQ"]);
+                _dr["ND"] = pzrq.Year;
+                _dr["PZQJ"] = pzrq.Month;
+                _dr["PZFSRQ"] = pzrq.ToString("yyyy-MM-dd");
+                _pzxx.Rows.Add(_dr);
             }
+            ZtMgr.SavePZXXDT(_pzxx);
 
         }
     }

@@ -431,7 +431,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 }
                 else
                 {
-                    WindowOption wo = new WindowOption() { ID = "ZtExcelDzView", IsModalWindow = true, ParentWindow = this.Window, };
+                    WindowOption wo = new WindowOption() { ID = "ZtExcelDzView", IsModalWindow = true, ParentWindow = this.Window, Content = ztxx.FilePath };
                     this.ShowWindowRequest.Raise(wo);
                 }
             }

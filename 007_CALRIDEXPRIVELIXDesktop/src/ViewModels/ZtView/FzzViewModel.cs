@@ -461,13 +461,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             string pzxh = drv.Row["PZXH"].ToString();
             string pzzh = drv.Row["PZZH"].ToString();
             string pzfsrq = drv.Row["PZFSRQ"].ToString();
-            if (!string.IsNullOrEmpty(pzzh))
-            {
-                // The first character of the voucher word-number is removed before the voucher is
-                // opened; an empty value means no single voucher is chosen.
-                pzzh = pzzh.Substring(1);
-            }
-            else
+            // An empty voucher word-number means no single voucher is chosen.
+            if (string.IsNullOrEmpty(pzzh))
             {
                 ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "请选择具体凭证", ParentWindow = this.Window });
                 return;

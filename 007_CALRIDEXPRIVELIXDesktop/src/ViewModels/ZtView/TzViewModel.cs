@@ -331,8 +331,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
         /// </summary>
         public void CzClick()
         {
-
-
+            SelectZCFL = null;
+            ZCMC = string.Empty;
+            JE = 0;
+            CxCommand.Execute(null);
         }
 
         /// <summary>
