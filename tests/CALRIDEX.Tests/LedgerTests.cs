@@ -299,15 +299,17 @@ namespace CALRIDEX.Tests
             return ZtViewMgr.GetXszJcxx(keys).Rows.Cast<DataRow>().ToArray();
         }
 
-        private static decimal YezDebit(string kmdm)
+        /// <summary>Closing balances (debit positive) of the balance sheet for these subjects.</summary>
+        private static decimal[] Closing(params string[] kmdms)
         {
-            var keys = LedgerData.Query(kmdm, 1, 12);
+            var keys = LedgerData.Query(null, 1, 12);
             keys.Add("xswfs", true);
-            return Convert.ToDecimal(ZtViewMgr.GetYezJcxx(keys).Rows[0]["JFJE"]);
+            DataTable yez = ZtViewMgr.GetYezJcxx(keys);
+            return kmdms.Select(k => yez.Select("KM_DM='" + k + "'").Sum(r => Convert.ToDecimal(r["QMJF"]) - Convert.ToDecimal(r["QMDF"]))).ToArray();
         }
 
         [Fact]
-        public void ASupplementaryVoucherSavedReachesTheLedgerAndLeavesItWhenDeleted()
+        public void SupplementaryVouchersSavedReachTheLedgerAndADeletedOneLeavesIt()
         {
             var bcpz = new List<Bcpz>
             {
@@ -315,17 +317,23 @@ namespace CALRIDEX.Tests
                 new Bcpz { Pzfsrq = Nd + "-03-31", Pzz = "记", Pzh = "9", KmDm = "6001", Kmmc = "主营业务收入", Zy = "补记收入", Pzzl = "D", Je = 12m }
             };
             Assert.True(PzbcMgr.SaveBcpz(bcpz, Nd).Success);
+            bcpz = new List<Bcpz>
+            {
+                new Bcpz { Pzfsrq = Nd + "-03-31", Pzz = "记", Pzh = "10", KmDm = "100201", Kmmc = "工行", Zy = "存现", Pzzl = "J", Je = 30m },
+                new Bcpz { Pzfsrq = Nd + "-03-31", Pzz = "记", Pzh = "10", KmDm = "1001", Kmmc = "现金", Zy = "存现", Pzzl = "D", Je = 30m }
+            };
+            Assert.True(PzbcMgr.SaveBcpz(bcpz, Nd).Success);
             ZtMgr.GetBcPzxx();
             DataRow[] lines = Journal("补记收入");
             Assert.Equal(new[] { "记-9", "记-9" }, lines.Select(r => r["PZZH"].ToString()));
             Assert.Equal("主营业务收入", lines[0]["DFKM"]);
-            Assert.Equal(512m, YezDebit("1001"));
+            Assert.Equal(new[] { 1482m, 9530m, 9530m }, Closing("1001", "1002", "100201"));
 
             DataTable saved = PzbcMgr.GetBcpzData(new Hashtable { { "XMBM", Xmbm }, { "ND", Nd } }).Data;
-            Assert.True(PzbcMgr.DeleteBcpzData(saved.Rows.Cast<DataRow>().Select(r => new Bcpz { Id = r["XH"].ToString() }).ToList(), Nd).Success);
+            Assert.True(PzbcMgr.DeleteBcpzData(saved.Select("PZH='9'").Select(r => new Bcpz { Id = r["XH"].ToString() }).ToList(), Nd).Success);
             ZtMgr.GetBcPzxx();
             Assert.Empty(Journal("补记收入"));
-            Assert.Equal(500m, YezDebit("1001"));
+            Assert.Equal(new[] { 1470m, 9530m, 9530m, -2000m }, Closing("1001", "1002", "100201", "6001"));
         }
 
         [Fact]

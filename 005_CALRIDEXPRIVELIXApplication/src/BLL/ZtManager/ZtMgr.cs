@@ -1597,13 +1597,13 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
             StringBuilder sql = new StringBuilder();
             Hashtable param = new Hashtable();
             Hashtable param1 = new Hashtable();
-            DataTable dtKmyebcpz = ZtDBHelper.QueryForDataTable("getNMKMYE", null);
             try
             {
 
                 ztDBHelper.BeginTransaction();
                 foreach (DataRowView drv in dt_PZLC.AsDataView())
                 {
+                    DataTable dtKmyebcpz = ztDBHelper.QueryForDataTable("getNMKMYE", null);
                     kmdm = drv["KM_DM"].ToString();
                     jdfx = drv["JDFX"].ToString();
                     if ("I".Equals(drv["TYPE"]))
@@ -1757,7 +1757,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["JFJE"]);
+                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["JFJE"]);
                                         if (qmje > 0)
                                         {
                                             sql.Append(", qmje=" + qmje);
@@ -1791,7 +1791,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["DFJE"]);
+                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["DFJE"]);
                                         if (qmje > 0)
                                         {
                                             sql.Append(", qmje=" + qmje);
