@@ -834,6 +834,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
             string preXh = string.Empty;//上一个序号
             decimal borrow = 0;
             decimal debit = 0;
+            List<Pztz> items = new List<Pztz>();
             foreach (DataRow dr in dtPztz.Rows)
             {
                 bool jyp = true;
@@ -903,6 +904,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                 // Only rows that passed every check are added to the debit and credit totals.
                 if (jyp)
                 {
+                    items.Add(item);
                     // Lines of one voucher must be next to each other in the sheet. When the
                     // voucher number changes, the previous group's totals are checked and then
                     // restarted with this row.
@@ -956,6 +958,24 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                 }
                 lineNum++;
             }
+            if (error.Length > 0)
+            {
+                this.ShowDialogRequest.Raise(new MessageBoxNotification()
+                {
+                    Content = error.ToString(),
+                    ParentWindow = this.Window
+                });
+                return;
+            }
+            // Runs on the import's worker: the lines are added on the screen's thread, as AddPztz does.
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                YyyjBm = "";
+                foreach (Pztz item in items)
+                {
+                    PztzList.Add(item);
+                }
+            }));
         }
     }
 }
