@@ -7,6 +7,8 @@ using System.Linq;
 using System.Text;
 using CALRIDEX.PRIRORIO.Core.DBHelper;
 using CALRIDEX.PRIVELIX.Application.Common;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 
 namespace MakeDb
@@ -14,7 +16,8 @@ namespace MakeDb
     /// <summary>
     /// Makes the encrypted SQLite files the program ships from the SQL text beside its project: each
     /// script line is one statement. The files are written through the program's own DB class, so the
-    /// key is known to DB alone. Usage: MakeDb &lt;source folder&gt; &lt;output folder&gt;.
+    /// key is known to DB alone. It also makes the program's Excel templates from their text.
+    /// Usage: MakeDb &lt;source folder&gt; &lt;output folder&gt;.
     /// </summary>
     internal static class Program
     {
@@ -32,6 +35,9 @@ namespace MakeDb
 
         /// <summary>Files the program reads as text; a line "--Include:&lt;script&gt;" stands for that script's lines.</summary>
         private static readonly string[] Copies = { "data/projects/updateSql.sql" };
+
+        /// <summary>Excel templates (name.xls) made from name.txt: one line per sheet row, its cells separated by tabs.</summary>
+        private static readonly string[] Sheets = { "excel/PZJCTemplate" };
 
         private static int Main(string[] args)
         {
@@ -63,6 +69,8 @@ namespace MakeDb
                     File.WriteAllLines(target, Expand(source, copy), new UTF8Encoding(false));
                     Publish(output, copy);
                 }
+                foreach (string sheet in Sheets)
+                    MakeSheet(Path.Combine(source, sheet + ".txt"), Path.Combine(output, sheet + ".xls"));
                 return 0;
             }
             catch (Exception e)
@@ -86,6 +94,31 @@ namespace MakeDb
                     yield return line;
                 }
             }
+        }
+
+        /// <summary>
+        /// Writes a workbook of one sheet; every row has a cell in each column up to the widest line, so the
+        /// n-th cell of a row is its n-th column.
+        /// </summary>
+        private static void MakeSheet(string text, string target)
+        {
+            string[][] lines = File.ReadAllLines(text, Encoding.UTF8).Select(l => l.Split('\t')).ToArray();
+            int width = lines.Max(l => l.Length);
+            var book = new HSSFWorkbook();
+            ISheet sheet = book.CreateSheet(Path.GetFileNameWithoutExtension(target));
+            for (int i = 0; i < lines.Length; i++)
+            {
+                IRow row = sheet.CreateRow(i);
+                for (int j = 0; j < width; j++)
+                {
+                    ICell cell = row.CreateCell(j);
+                    if (j < lines[i].Length && lines[i][j].Length > 0)
+                        cell.SetCellValue(lines[i][j]);
+                }
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            using (FileStream file = File.Create(target))
+                book.Write(file);
         }
 
         private static bool IsUpToDate(string target, string[] scripts, DateTime tool)
