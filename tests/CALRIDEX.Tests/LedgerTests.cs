@@ -184,7 +184,7 @@ namespace CALRIDEX.Tests
             Assert.Equal("1122", LedgerData.MappedTo("1122"));
             Assert.Equal(string.Empty, LedgerData.MappedTo("1002"));
             DataRow row = KmdyMgr.GetQykmDzjg(new Hashtable { { "QYKM_MC", "应收款项" }, { "QYKM_DM", "1122" }, { "ND", Nd }, { "KJZD_DM", "01" } }).Rows[0];
-            Assert.Equal("应收账款", row["XTKM_MC"]);
+            Assert.Equal(new object[] { "应收账款", "借" }, new[] { row["XTKM_MC"], row["KMXZ"] });
 
             // Manual mapping (KmdyViewModel.Mapping), then clearing it restores the subject.
             Assert.True(KmdyMgr.Mapping(new List<Hashtable> { new Hashtable { { "ND", Nd }, { "XMBM", xmbm }, { "QYBM", "" }, { "XTKM_DM", "1002" }, { "QYKM_DM", "100201" },

@@ -26,8 +26,12 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Sjzl
         /// </summary>
         public string QykmMc { get; set; }
         /// <summary>
-        /// 借贷方向
+        /// 取消对应（操作文字）
         /// </summary>
         public string Qxdy { get; set; }
+        /// <summary>
+        /// 借贷方向（借/贷）
+        /// </summary>
+        public string Kmxz { get; set; }
     }
 }

@@ -127,6 +127,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
                     kmdy.XtkmMc = dr["XTKM_MC"].ToString();
                     // Every row gets the same fixed action text.
                     kmdy.Qxdy = "删除对应关系";
+                    kmdy.Kmxz = dr["KMXZ"].ToString();
                     KmdyjgList.Add(kmdy);
                 }
             }
