@@ -105,7 +105,7 @@ namespace CALRIDEX.PRIRORIO.CELL
         }
 
         /// <summary>
-        /// 打开报表：读入报表公式，插入数据需要的动态行，填入 cellDatas
+        /// 打开报表：读入报表公式，插入数据需要的动态行，填入 cellDatas，自动计算时计算公式
         /// </summary>
         public void OpenReport(string repCode)
         {
@@ -129,6 +129,10 @@ namespace CALRIDEX.PRIRORIO.CELL
             if (cellDatas != null)
             {
                 PlaceData(cellDatas.OrderBy(t => t.IRow).ThenBy(t => t.ICol).ToArray());
+            }
+            if (!CalcManaually)
+            {
+                CalculateAll();
             }
             if (extracted)
             {

@@ -136,6 +136,13 @@ namespace CALRIDEX.Tests
         }
 
         [Fact]
+        public void AFormWithNothingSavedOpensWithItsFormulaValues()
+        {
+            ValidCell cell = Open(Info("090101"));
+            Assert.Equal("示例机械制造有限公司", cell.GetCellString(1, 1, 0));
+        }
+
+        [Fact]
         public void AReplyWithoutFormDataGivesNoCells()
         {
             // YJSCDGView reads the query reply even when it was "10" (no data): the form then opens empty.
