@@ -207,6 +207,7 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
                 Hashtable hb = new Hashtable();
                 hb.Add("ND", nd);
                 hb.Add("XTKM_DM", XTKM_DM);
+                hb.Add("KJZD_DM", CALRIDEX.PRIVELIX.Application.AppContext.CurrentProjectInfo.SydKjzz);
                 object obj = ZtDBHelper.QueryForObject("getWss", hb);
                 if (obj != null)
                 {
@@ -394,6 +395,7 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
                 Hashtable hb = new Hashtable();
                 hb.Add("ND", nd);
                 hb.Add("XTKM_DM", XTKM_DM);
+                hb.Add("KJZD_DM", CALRIDEX.PRIVELIX.Application.AppContext.CurrentProjectInfo.SydKjzz);
                 object obj = ZtDBHelper.QueryForObject("getQcye", hb);
                 if (obj != null)
                 {
@@ -432,6 +434,7 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
                 Hashtable hb = new Hashtable();
                 hb.Add("ND", nd);
                 hb.Add("XTKM_DM", XTKM_DM);
+                hb.Add("KJZD_DM", CALRIDEX.PRIVELIX.Application.AppContext.CurrentProjectInfo.SydKjzz);
                 object obj = ZtDBHelper.QueryForObject("getBqjf", hb);
                 if (obj != null)
                 {
@@ -470,6 +473,7 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
                 Hashtable hb = new Hashtable();
                 hb.Add("ND", nd);
                 hb.Add("XTKM_DM", XTKM_DM);
+                hb.Add("KJZD_DM", CALRIDEX.PRIVELIX.Application.AppContext.CurrentProjectInfo.SydKjzz);
                 object obj = ZtDBHelper.QueryForObject("getBqdf", hb);
                 if (obj != null)
                 {
@@ -508,6 +512,7 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
                 Hashtable hb = new Hashtable();
                 hb.Add("ND", nd);
                 hb.Add("XTKM_DM", XTKM_DM);
+                hb.Add("KJZD_DM", CALRIDEX.PRIVELIX.Application.AppContext.CurrentProjectInfo.SydKjzz);
                 object obj = ZtDBHelper.QueryForObject("getQmye", hb);
                 if (obj != null)
                 {

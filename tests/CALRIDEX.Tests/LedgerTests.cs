@@ -222,6 +222,10 @@ namespace CALRIDEX.Tests
             Assert.Equal(2000m, CellAssicatFunc.GetWss("6001"));
             Assert.Equal(11000m, CellAssicatFunc.GetQmye("1"));   // a prefix sums the mapped subjects under it
             Assert.Equal(0m, CellAssicatFunc.GetTzs("1002"));
+            // A credit subject of the project's chart 01 that chart 02 has as a debit one.
+            DB.ZtDBHelper.Insert("InsertKMYE", new Hashtable { { "ND", Nd }, { "PZQJ", 1 }, { "KM_DM", "4001" }, { "QMJDBZ", "D" }, { "QMJE", -75000m } });
+            DB.ZtDBHelper.Insert("insertKmdyJg", new Hashtable { { "ND", Nd }, { "XTKM_DM", "4001" }, { "QYKM_DM", "4001" } });
+            Assert.Equal(75000m, CellAssicatFunc.GetWss("4001"));
 
             // An adjustment synchronised from the server (SjtbMgr.SavePztz writes it with InsertPztz).
             DB.ZtDBHelper.Insert("InsertPztz", new Hashtable { { "XH", "1" }, { "PZFSRQ", Nd + "-12-31" }, { "PZH", "1" }, { "KM_DM", "1002" }, { "ZY", "调整" }, { "KMXZ", "J" }, { "JE", "300" } });
