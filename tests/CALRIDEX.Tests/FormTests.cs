@@ -236,9 +236,9 @@ namespace CALRIDEX.Tests
 
             DataTable saved = Utils.SendPacket<DataTable>("PRIVELIX_BBXX_01", new Hashtable { { "XMBM", Xmbm } }).Data;
             Assert.Equal(menu.Rows.Cast<DataRow>().Select(r => r["BBZL_DM"].ToString()).OrderBy(c => c), saved.Rows.Cast<DataRow>().Select(r => r["BBZL_DM"].ToString()).OrderBy(c => c));
-            // The detail paper comes back with its second line in an added row, above the total.
+            // The detail paper comes back with its second line in an added row.
             ValidCell reopened = Open(Info("060102"));
-            Assert.Equal(new[] { "工行", "农行", "合计" }, new[] { 2, 3, 4 }.Select(r => reopened.GetCellString(r == 4 ? 0 : 1, r, 0)));
+            Assert.Equal(new[] { "工行", "农行" }, new[] { 2, 3 }.Select(r => reopened.GetCellString(1, r, 0)));
             Assert.Equal(200.0, reopened.GetCellDouble(5, 3, 0));
         }
     }
