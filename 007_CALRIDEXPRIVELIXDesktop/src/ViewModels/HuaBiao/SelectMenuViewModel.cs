@@ -8,6 +8,7 @@ using System.Windows.Input;
 using CALRIDEX.PRIRORIO.Core;
 using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.BLL.HuaBiao;
+using CALRIDEX.PRIVELIX.Application.Common;
 using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
 using Microsoft.Practices.Prism.Commands;
 using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
@@ -99,6 +100,13 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.HuaBiao
             var pi = AppContext.CurrentProjectInfo;
             DataTable dt = HbMgr.GetHuabiaoMenu(new Hashtable { { "FQRQ", pi.FQRQ }, { "CURRENT_DATE", pi.CURRENTDATE } });
             Menus = BuildMenus(dt);
+            // 项目已保存的选择（PRIVELIX_MENUS_02 保存的本菜单类型的表格）勾选上
+            string type = ParamsData == null ? string.Empty : ParamsData.ToString();
+            var saved = Utils.SendPacket<DataTable>("PRIVELIX_MENUS_01", new Hashtable { { "XMBM", AppContext.CurrentTODO["XMBM"] } });
+            if (saved.Data != null)
+            {
+                SetSaved(menus, saved.Data.Rows.Cast<DataRow>().Where(r => r["TYPE"].ToString() == type).Select(r => r["BBZL"].ToString()).ToList());
+            }
         }
 
         /// <summary>
@@ -188,6 +196,15 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.HuaBiao
                     checkedList.Add(menu);
                 }
                 CollectChecked(menu.Items, checkedList);
+            }
+        }
+
+        private static void SetSaved(IEnumerable<HuaBiaoMenu> list, List<string> saved)
+        {
+            foreach (var menu in list)
+            {
+                menu.IsChecked = saved.Contains(menu.BBZL_DM);
+                SetSaved(menu.Items, saved);
             }
         }
 
