@@ -12,7 +12,10 @@ using CALRIDEX.PRIRORIO.WPF.MVVM;
 using CALRIDEX.PRIVELIX.Application.BLL.HuaBiao;
 using CALRIDEX.PRIVELIX.Application.BLL.Project;
 using CALRIDEX.PRIVELIX.Application.BLL.Sys;
+using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
+using CALRIDEX.PRIVELIX.Desktop.ViewModels.HuaBiao;
+using CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG;
 using Microsoft.Practices.Prism.Commands;
 using AppContext = CALRIDEX.PRIVELIX.Application.AppContext;
 
@@ -275,6 +278,16 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Project
                 case ViewType.ModalWindow:
                     var mvvmWindow = view as CALRIDEX.PRIRORIO.WPF.Controls.MVVMWindow;
                     mvvmWindow.Owner = Window;
+                    // 打印设置确定后，在选定的打印机上打印勾选的表格
+                    mvvmWindow.Closed += (sender, e) =>
+                    {
+                        var printing = view.ViewModel as SelectPrinterViewModel;
+                        var chosen = printing == null ? null : printing.Result as Hashtable;
+                        if (chosen != null)
+                        {
+                            YJSCDGView.PrintPapers((string)chosen["PRINTER"], (List<HuaBiaoMenu>)chosen["MENUS"]);
+                        }
+                    };
                     MVVMHelper.ShowWindow(mvvmWindow, item.IsModalWindow);
                     break;
                 case ViewType.NormalView:

@@ -192,7 +192,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
         /// 获取报表信息
         /// </summary>
         /// <returns></returns>
-        private DeclarationForm GetFormInfo(string bbzlDm)
+        private static DeclarationForm GetFormInfo(string bbzlDm)
         {
             DeclarationForm declarationForm = null;
             DataTable dt = HbMgr.GetHuaBiaoInfo(new Hashtable() { 
@@ -232,13 +232,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
             ValidCell cell = e.cell;
             string xml = "";
             string bbmbDm = currentBbInfo.BbDm;
-            int jznd = 0;
-            if (AppContext.CurrentProjectInfo != null && AppContext.CurrentProjectInfo.QSRQ_Q != null)
-            {
-                // The year is the first four characters of the start date, or 0 when there is no
-                // project start date.
-                jznd = int.Parse(AppContext.CurrentProjectInfo.QSRQ_Q.ToString().Substring(0, 4));
-            }
+            int jznd = PaperYear();
             bgw = new BackgroundWorker();
             bgw.WorkerReportsProgress = true;
             bgw.WorkerSupportsCancellation = true;
@@ -254,51 +248,20 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
                 {
                     e1.Cancel = true;
                 }
-                var hs = new Hashtable();
-                var hsPacket = new Hashtable();
-                hsPacket.Add("USERBM", AppContext.CurrentUser.UserID);
-                hsPacket.Add("XMBM", AppContext.CurrentTODO["XMBM"]);
-                hsPacket.Add("BBZL_DM", currentBbInfo.BbzlDm);
-                var rvQuery = Utils.SendPacket<Hashtable>(currentBbInfo.QueryServicesId, hsPacket);
-                if (!rvQuery.Success)
-                {
-                    // Message code "10" is not treated as a load failure. The form is then opened
-                    // with no prior data.
-                    if (rvQuery.MessageCode != "10")
-                    {
-                        hs.Add("ERROR", "数据加载失败，请稍后再试！");
-                    }
-                }
-                else
-                {
-                    xml = rvQuery.Data["XML"].ToString();
-                    // Prior data saved under a different template code is dropped so the form
-                    // opens empty. An empty BBMBBM is accepted as matching.
-                    if (!string.IsNullOrEmpty(rvQuery.Data["BBMBBM"].ToString()) && bbmbDm != rvQuery.Data["BBMBBM"].ToString())
-                    {
-                        xml = "";
-                    }
-                }
-                //加载表样
-                var report = DB.Default.QueryForList<FtbUsModalReport>("getReportInfoByReportCode", bbmbDm).FirstOrDefault();
                 // Without a template this paper is skipped silently. DoWork ends normally, so the
                 // run moves on to the next paper and nothing is saved for this one.
-                if (report == null)
+                FtbUsModalReport report;
+                if (!LoadPaper(cell, currentBbInfo, jznd, out xml))
                 {
                     return;
                 }
-                report.Jznd = jznd;
-                cell.ReadFromBuffer(report.CReportBlob);
-                cell.report = report;
-                cell.cellDatas = PacketToData.getPacketDataFromXml(bbmbDm, xml);
-                cell.OpenReport(bbmbDm);
                 //提取调整
                 ReturnValue<Hashtable> rv;
                 // Exactly one source fills the form: extracted adjustments, then account-detail
                 // balances, otherwise a plain recalculation of the form with its prior data.
                 if (!string.IsNullOrEmpty(currentBbInfo.TiQuServicesId))
                 {
-                    rv = Utils.SendPacket<Hashtable>(currentBbInfo.TiQuServicesId, hsPacket);
+                    rv = Utils.SendPacket<Hashtable>(currentBbInfo.TiQuServicesId, PaperKeys(currentBbInfo));
                     if (rv.Success)
                     {
                         xml = rv.Data["XML"].ToString();
@@ -412,6 +375,99 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
                 return;
             };
             bgw.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// 加载底稿：查询服务取服务器保存的数据 (xml)，读入表样，填入数据后打开报表；没有表样时返回 false
+        /// </summary>
+        private static bool LoadPaper(ValidCell cell, DeclarationForm info, int jznd, out string xml)
+        {
+            xml = "";
+            var hs = new Hashtable();
+            var rvQuery = Utils.SendPacket<Hashtable>(info.QueryServicesId, PaperKeys(info));
+            if (!rvQuery.Success)
+            {
+                // Message code "10" is not treated as a load failure. The form is then opened
+                // with no prior data.
+                if (rvQuery.MessageCode != "10")
+                {
+                    hs.Add("ERROR", "数据加载失败，请稍后再试！");
+                }
+            }
+            else
+            {
+                xml = rvQuery.Data["XML"].ToString();
+                // Prior data saved under a different template code is dropped so the form
+                // opens empty. An empty BBMBBM is accepted as matching.
+                if (!string.IsNullOrEmpty(rvQuery.Data["BBMBBM"].ToString()) && info.BbDm != rvQuery.Data["BBMBBM"].ToString())
+                {
+                    xml = "";
+                }
+            }
+            //加载表样
+            var report = DB.Default.QueryForList<FtbUsModalReport>("getReportInfoByReportCode", info.BbDm).FirstOrDefault();
+            if (report == null)
+            {
+                return false;
+            }
+            report.Jznd = jznd;
+            cell.ReadFromBuffer(report.CReportBlob);
+            cell.report = report;
+            cell.cellDatas = PacketToData.getPacketDataFromXml(info.BbDm, xml);
+            cell.OpenReport(info.BbDm);
+            return true;
+        }
+
+        /// <summary>
+        /// 打印：每张勾选的表格像一键生成那样加载后，在选定的打印机上打印
+        /// </summary>
+        internal static void PrintPapers(string printerName, List<HuaBiaoMenu> menus)
+        {
+            foreach (HuaBiaoMenu menu in menus)
+            {
+                DeclarationForm info = GetFormInfo(menu.BBZL_DM);
+                bool loaded = false;
+                using (var control = new CellControl(DB.Default))
+                {
+                    control.OnOpenForm += (sender, e) =>
+                    {
+                        string xml;
+                        loaded = LoadPaper(e.cell, info, PaperYear(), out xml);
+                    };
+                    control.InitForm(info);
+                    if (loaded)
+                    {
+                        control.PrintReport(printerName);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 底稿查询与提取服务的参数
+        /// </summary>
+        private static Hashtable PaperKeys(DeclarationForm info)
+        {
+            var hsPacket = new Hashtable();
+            hsPacket.Add("USERBM", AppContext.CurrentUser.UserID);
+            hsPacket.Add("XMBM", AppContext.CurrentTODO["XMBM"]);
+            hsPacket.Add("BBZL_DM", info.BbzlDm);
+            return hsPacket;
+        }
+
+        /// <summary>
+        /// 表样的会计年度
+        /// </summary>
+        private static int PaperYear()
+        {
+            int jznd = 0;
+            if (AppContext.CurrentProjectInfo != null && AppContext.CurrentProjectInfo.QSRQ_Q != null)
+            {
+                // The year is the first four characters of the start date, or 0 when there is no
+                // project start date.
+                jznd = int.Parse(AppContext.CurrentProjectInfo.QSRQ_Q.ToString().Substring(0, 4));
+            }
+            return jznd;
         }
 
         /// <summary>
