@@ -338,6 +338,31 @@ namespace CALRIDEX.Tests
             ZtMgr.GetBcPzxx();
             Assert.Empty(Journal("补记收入"));
             Assert.Equal(new[] { 1470m, 9530m, 9530m, -2000m }, Closing("1001", "1002", "100201", "6001"));
+
+            // 2202's credit balance is stored signed, as JgKMYE keeps it; 记-12 takes 1001 across zero.
+            Action<string, string, string> save = (pzh, debit, credit) =>
+            {
+                Assert.True(PzbcMgr.SaveBcpz(new List<Bcpz>
+                {
+                    new Bcpz { Pzfsrq = Nd + "-12-31", Pzz = "记", Pzh = pzh, KmDm = debit, Zy = "补记", Pzzl = "J", Je = pzh == "11" ? 500m : 2000m },
+                    new Bcpz { Pzfsrq = Nd + "-12-31", Pzz = "记", Pzh = pzh, KmDm = credit, Zy = "补记", Pzzl = "D", Je = pzh == "11" ? 500m : 2000m }
+                }, Nd).Success);
+                ZtMgr.GetBcPzxx();
+            };
+            Action<string> delete = pzh =>
+            {
+                DataTable kept = PzbcMgr.GetBcpzData(new Hashtable { { "XMBM", Xmbm }, { "ND", Nd } }).Data;
+                Assert.True(PzbcMgr.DeleteBcpzData(kept.Select("PZH='" + pzh + "'").Select(r => new Bcpz { Id = r["XH"].ToString() }).ToList(), Nd).Success);
+                ZtMgr.GetBcPzxx();
+            };
+            save("11", "1001", "2202");
+            Assert.Equal(new[] { 1970m, -4500m }, Closing("1001", "2202"));
+            save("12", "1122", "1001");
+            Assert.Equal(new[] { -30m, 3000m }, Closing("1001", "1122"));
+            delete("12");
+            Assert.Equal(new[] { 1970m, 1000m }, Closing("1001", "1122"));
+            delete("11");
+            Assert.Equal(new[] { 1470m, -4000m }, Closing("1001", "2202"));
         }
 
         [Fact]

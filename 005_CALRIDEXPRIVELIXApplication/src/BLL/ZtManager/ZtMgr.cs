@@ -1648,7 +1648,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     sql.Append(" jfje=jfje+" + Convert.ToDecimal(drv["JFJE"]));
                                     if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        sql.Append(", qmje=qmje+" + Convert.ToDecimal(drv["JFJE"]));
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["JFJE"]), "D"));
                                     }
                                     else if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
@@ -1696,7 +1696,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     sql.Append(" dfje=dfje+" + Convert.ToDecimal(drv["DFJE"]));
                                     if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        sql.Append(", qmje=qmje+" + Convert.ToDecimal(drv["DFJE"]));
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["DFJE"]), "J"));
                                     }
                                     else if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
@@ -1753,7 +1753,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     sql.Append(" jfje=jfje-" + Convert.ToDecimal(drv["JFJE"]));
                                     if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        sql.Append(", qmje=qmje-" + Convert.ToDecimal(drv["JFJE"]));
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["JFJE"]), "D"));
                                     }
                                     else if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
@@ -1787,7 +1787,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     sql.Append(" dfje=dfje-" + Convert.ToDecimal(drv["DFJE"]));
                                     if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        sql.Append(", qmje=qmje-" + Convert.ToDecimal(drv["DFJE"]));
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["DFJE"]), "J"));
                                     }
                                     else if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
@@ -1828,6 +1828,18 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                 throw;
             }
             #endregion
+        }
+
+        /// <summary>
+        /// 期末金额的更新：为正时方向不变，为负时取绝对值并转为 turned 方向，为零时方向为 P
+        /// </summary>
+        private static string QmjeSet(decimal qmje, string turned)
+        {
+            if (qmje > 0)
+            {
+                return ", qmje=" + qmje;
+            }
+            return qmje < 0 ? ", qmje=" + Math.Abs(qmje) + ",QMJDBZ='" + turned + "'" : ", qmje=0,QMJDBZ='P'";
         }
 
         private static string SqlEscape(object value)
