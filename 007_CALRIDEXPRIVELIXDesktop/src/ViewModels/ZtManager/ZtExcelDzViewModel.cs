@@ -128,8 +128,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             string strfile = ParamsData.ToString();
 
             // Each sheet row is mapped through the stored expressions into a new voucher row, dated
-            // as the journal import dates its rows, and the rows are saved in one transaction.
-            DataTable dt = new ExcelHelper(strfile).ExportExcelToDataTable();
+            // as the journal import dates its rows, and the rows are saved in one transaction. The header
+            // is the first sheet row, as GetExcelHeader lists it.
+            DataTable dt = new ExcelHelper(strfile).GetDataTableFromExcel(1);
 
             var t = DB.ZtDBHelper.QueryForDictionary<string, string>("getDRDZXX", "JZ_PZXX", "TCOLUMN", "FZBDS");
 

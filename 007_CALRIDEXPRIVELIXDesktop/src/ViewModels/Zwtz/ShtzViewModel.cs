@@ -808,13 +808,21 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                     catch (Exception ex)
                     {
                         // Exceptions are stored in e.Result instead of escaping the worker. The
-                        // completed handler only closes the progress bar.
+                        // completed handler closes the progress bar and shows their message.
                         e.Result = ex;
                     }
                 };
                 bw.RunWorkerCompleted += (sender, e) =>
                 {
                     this.CloseProgressBarRequest.Raise(null);
+                    if (e.Result is Exception)
+                    {
+                        this.ShowDialogRequest.Raise(new MessageBoxNotification()
+                        {
+                            Content = ((Exception)e.Result).Message,
+                            ParentWindow = this.Window
+                        });
+                    }
                 };
                 bw.RunWorkerAsync();
             }
@@ -843,7 +851,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                 if (string.IsNullOrEmpty(dr["凭证号"].ToString()))
                 {
                     jyp = false;
-                    error.Append("第" + lineNum + "行，" + "凭证号不能为空。/n");
+                    error.Append("第" + lineNum + "行，" + "凭证号不能为空。\n");
                 }
                 else
                 {
@@ -856,7 +864,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                     catch (FormatException)
                     {
                         jyp = false;
-                        error.Append("第" + lineNum + "行，" + "凭证号应为数字格式。/n");
+                        error.Append("第" + lineNum + "行，" + "凭证号应为数字格式。\n");
                     }
                 }
                 item.Pzfsrq = pzfsrq + "-12-31";
@@ -880,12 +888,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                 catch (FormatException)
                 {
                     jyp = false;
-                    error.Append("第" + lineNum + "行，" + "金额应为数字格式。/n");
+                    error.Append("第" + lineNum + "行，" + "金额应为数字格式。\n");
                 }
                 if (string.IsNullOrEmpty(dr["科目名称"].ToString()))
                 {
                     jyp = false;
-                    error.Append("第" + lineNum + "行，" + "科目名称不能为空。/n");
+                    error.Append("第" + lineNum + "行，" + "科目名称不能为空。\n");
                 }
                 else
                 {
@@ -895,7 +903,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                 if (string.IsNullOrEmpty(dr["科目编码"].ToString()))
                 {
                     jyp = false;
-                    error.Append("第" + lineNum + "行，" + "科目编码不能为空。/n");
+                    error.Append("第" + lineNum + "行，" + "科目编码不能为空。\n");
                 }
                 else
                 {
@@ -914,7 +922,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                         {
                             if (borrow != debit)
                             {
-                                error.Append("凭证号为 " + preXh + "的凭证借贷金额不平衡。/n");
+                                error.Append("凭证号为 " + preXh + "的凭证借贷金额不平衡。\n");
                             }
                         }
                         preXh = item.Pzh;
@@ -940,23 +948,13 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
                             debit += item.Je;
                         }
                     }
-                    if (lineNum == dtPztz.Rows.Count - 1)
-                    {
-                        if (item.Kmxz == "J")
-                        {
-                            borrow += item.Je;
-                        }
-                        else
-                        {
-                            debit += item.Je;
-                        }
-                        if (borrow != debit)
-                        {
-                            error.Append("凭证号为 " + preXh + "的凭证借贷金额不平衡。/n");
-                        }
-                    }
                 }
                 lineNum++;
+            }
+            // 最后一张凭证在其末行之后检查
+            if (!string.IsNullOrEmpty(preXh) && borrow != debit)
+            {
+                error.Append("凭证号为 " + preXh + "的凭证借贷金额不平衡。\n");
             }
             if (error.Length > 0)
             {
