@@ -85,6 +85,8 @@ namespace CALRIDEX.Examples.CellControlExample
             cell.ReadFromBuffer(report.CReportBlob);
             cell.report = report;
             cell.cellDatas = ReadSaved();
+            // No project is open here, and the cell functions read the open project: formulas are not calculated.
+            control.EnableFormulaCalc(false);
             cell.OpenReport(reportCode);
         }
 
