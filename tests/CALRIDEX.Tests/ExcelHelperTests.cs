@@ -55,7 +55,7 @@ namespace CALRIDEX.Tests
             Func<int, int, string> cell = (r, c) => sheet.GetRow(r).GetCell(c).StringCellValue;
             Assert.Equal(new[] { "货币资金——凭证检查表", "甲公司", "2024-01-01至2024-12-31", "李四", "2025-03-02" }, new[] { cell(0, 0), cell(1, 2), cell(2, 2), cell(3, 7), cell(3, 15) });
             Assert.Equal(new[] { "2024-01-05", "√", "", "应收款项", "√", "已核" }, new[] { cell(6, 0), cell(6, 8), cell(7, 8), cell(7, 2), cell(7, 14), cell(7, 15) });
-            Assert.Equal(new[] { "核对内容说明", "说明", "审核结论", "结论", "对不符事项的处理", "处理" }, new[] { cell(8, 0), cell(8, 2), cell(11, 0), cell(11, 2), cell(14, 0), cell(14, 2) });
+            Assert.Equal(new[] { "说明", "核对内容说明", "结论", "审核结论", "处理", "对不符事项的处理" }, new[] { cell(8, 2), cell(9, 0), cell(11, 2), cell(12, 0), cell(14, 2), cell(15, 0) });
         }
     }
 }
