@@ -134,14 +134,16 @@ namespace CALRIDEX.Server
         }
 
         /// <summary>
-        /// One row per working paper of the project (those it holds forms for or has chosen), with its stored signatures.
+        /// One row per working paper of the project (those it holds forms for or has chosen), in code order, with its
+        /// stored signatures. A chosen group, whose code heads other chosen codes, is no paper.
         /// </summary>
         private XElement Signatures(XElement request)
         {
             string xmbm = F(request, "XMBM");
-            var papers = store.Where("forms", "XMBM", xmbm).Select(f => f.V("BBZL_DM"))
+            var codes = store.Where("forms", "XMBM", xmbm).Select(f => f.V("BBZL_DM"))
                 .Concat(store.Where("xmbb", "XMBM", xmbm).Select(m => m.V("BBZL")))
-                .Concat(store.Where("yjqm", "XMBM", xmbm).Select(q => q.V("BBZL_DM"))).Distinct();
+                .Concat(store.Where("yjqm", "XMBM", xmbm).Select(q => q.V("BBZL_DM"))).Distinct().ToList();
+            var papers = codes.Where(c => !codes.Any(o => o.Length > c.Length && o.StartsWith(c, StringComparison.Ordinal))).OrderBy(c => c, StringComparer.Ordinal);
             return Ok(Items(papers.Select(p => store.Where("yjqm", "XMBM", xmbm, "BBZL_DM", p).FirstOrDefault() ?? new Rec { { "BBZL_DM", p } }).ToList(), "BBZL_DM", "BZR", "BZRQ", "FHR", "FHRQ"));
         }
 

@@ -14,6 +14,7 @@ using CALRIDEX.PRIVELIX.Application.BLL.UnionModification;
 using CALRIDEX.PRIVELIX.Application.BLL.Yyyj;
 using CALRIDEX.PRIVELIX.Application.BLL.ZtManager;
 using CALRIDEX.PRIVELIX.Application.BLL.Zwtz;
+using CALRIDEX.PRIVELIX.Application.Entity.HuaBiao;
 using CALRIDEX.PRIVELIX.Application.Entity.Project;
 using CALRIDEX.PRIVELIX.Application.Entity.Sys;
 using CALRIDEX.PRIVELIX.Application.Entity.UnionModification;
@@ -202,6 +203,9 @@ namespace CALRIDEX.Tests
             Assert.True(UnionModifyMgr.SavePaperPersons(new List<PaperPersonInfo> { person }).Success);
             PaperPersonInfo read = UnionModifyMgr.GetPaperPersions().Single(p => p.TypeID == "060101");
             Assert.Equal("王五", read.Checker);
+            // 选择底稿 saves a ticked group with its forms; only the forms are papers to sign.
+            Assert.True(HbMgr.Save(new List<HuaBiaoMenu> { new HuaBiaoMenu { BBZL_DM = "0601" }, new HuaBiaoMenu { BBZL_DM = "060102" } }, string.Empty).Success);
+            Assert.Equal(new[] { "060101", "060102" }, UnionModifyMgr.GetPaperPersions().Select(p => p.TypeID).Where(c => c.StartsWith("06")));
             Assert.Contains(UnionModifyMgr.GetPersions(), p => p != null);
         }
 
