@@ -1652,19 +1652,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["JFJE"]);
-                                        if (qmje > 0)
-                                        {
-                                            sql.Append(", qmje=" + qmje);
-                                        }
-                                        else if (qmje < 0)
-                                        {
-                                            sql.Append(", qmje=" + Math.Abs(qmje) + ",QMJDBZ='J'");
-                                        }
-                                        else
-                                        {
-                                            sql.Append(", qmje=" + qmje + ",QMJDBZ='P'");
-                                        }
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["JFJE"]), "J"));
                                     }
                                     else
                                     {
@@ -1700,19 +1688,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["DFJE"]);
-                                        if (qmje > 0)
-                                        {
-                                            sql.Append(", qmje=" + qmje);
-                                        }
-                                        else if (qmje < 0)
-                                        {
-                                            sql.Append(", qmje=" + Math.Abs(qmje) + ",QMJDBZ='D'");
-                                        }
-                                        else
-                                        {
-                                            sql.Append(", qmje=" + qmje + ",QMJDBZ='P'");
-                                        }
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) - Convert.ToDecimal(drv["DFJE"]), "D"));
                                     }
                                     else
                                     {
@@ -1757,19 +1733,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("D".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["JFJE"]);
-                                        if (qmje > 0)
-                                        {
-                                            sql.Append(", qmje=" + qmje);
-                                        }
-                                        else if (qmje < 0)
-                                        {
-                                            sql.Append(", qmje=" + Math.Abs(qmje) + ",QMJDBZ='J'");
-                                        }
-                                        else
-                                        {
-                                            sql.Append(", qmje=" + qmje + ",QMJDBZ='P'");
-                                        }
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["JFJE"]), "J"));
                                     }
                                     else
                                     {
@@ -1791,19 +1755,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                                     }
                                     else if ("J".Equals(drYe[0]["QMJDBZ"].ToString()))
                                     {
-                                        decimal qmje = Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["DFJE"]);
-                                        if (qmje > 0)
-                                        {
-                                            sql.Append(", qmje=" + qmje);
-                                        }
-                                        else if (qmje < 0)
-                                        {
-                                            sql.Append(", qmje=" + Math.Abs(qmje) + ",QMJDBZ='D'");
-                                        }
-                                        else
-                                        {
-                                            sql.Append(", qmje=" + qmje + ",QMJDBZ='P'");
-                                        }
+                                        sql.Append(QmjeSet(Convert.ToDecimal(drYe[0]["QMJE"]) + Convert.ToDecimal(drv["DFJE"]), "D"));
                                     }
                                     else
                                     {
@@ -1839,7 +1791,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
             {
                 return ", qmje=" + qmje;
             }
-            return qmje < 0 ? ", qmje=" + Math.Abs(qmje) + ",QMJDBZ='" + turned + "'" : ", qmje=0,QMJDBZ='P'";
+            return qmje < 0 ? ", qmje=" + Math.Abs(qmje) + ",QMJDBZ='" + turned + "'" : ", qmje=" + qmje + ",QMJDBZ='P'";
         }
 
         private static string SqlEscape(object value)
