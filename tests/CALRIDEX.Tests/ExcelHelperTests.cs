@@ -42,20 +42,29 @@ namespace CALRIDEX.Tests
         [Fact]
         public void TheVoucherCheckPaperIsFilledIntoTheShippedTemplate()
         {
-            // As PzjcViewModel.PrintForm exports it: the template beside the program, data from row 7.
-            HSSFWorkbook book = ExcelHelper.NPOIOpenExcel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "excel", "PZJCTemplate.xls"));
-            HSSFSheet sheet = (HSSFSheet)book.GetSheetAt(book.ActiveSheetIndex);
             DataTable lines = LedgerData.Table("RQ,PZH,KMMC,DFKM,JFJE,DFJE,SSJE,NSTZJE,HDNR_1,HDNR_2,HDNR_3,HDNR_4,HDNR_5,HDNR_6,HDNR_7,BZ",
                 new object[] { "2024-01-05", "记-1", "现金", "银行存款", "500", "0", "500", "0", "True", "False", "False", "False", "False", "False", "False", "" },
                 new object[] { "2024-02-10", "记-1", "应收款项", "主营业务收入", "2000", "0", "2000", "0", "False", "False", "False", "False", "False", "False", "True", "已核" });
             var header = new Hashtable { { "BSHDWMC", "甲公司" }, { "SSSQ", "2024-01-01至2024-12-31" }, { "BZR", "张三" }, { "BZRQ", "2025-03-01" },
                 { "FHR", "李四" }, { "FHRQ", "2025-03-02" }, { "HDNRSM", "说明" }, { "SHJL", "结论" }, { "DBFSXCL", "处理" }, { "DGMC", "货币资金" } };
-            ExcelHelper.MyInsertRow(sheet, 7, lines.Rows.Count - 1, (HSSFRow)sheet.GetRow(6), lines, header);
+            // As PzjcViewModel.PrintForm exports it: the template beside the program, data from row 7.
+            Func<DataTable, Func<int, int, string>> export = table =>
+            {
+                HSSFWorkbook book = ExcelHelper.NPOIOpenExcel(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "excel", "PZJCTemplate.xls"));
+                HSSFSheet sheet = (HSSFSheet)book.GetSheetAt(book.ActiveSheetIndex);
+                ExcelHelper.MyInsertRow(sheet, 7, table.Rows.Count - 1, (HSSFRow)sheet.GetRow(6), table, header);
+                return (r, c) => sheet.GetRow(r).GetCell(c).StringCellValue;
+            };
 
-            Func<int, int, string> cell = (r, c) => sheet.GetRow(r).GetCell(c).StringCellValue;
+            Func<int, int, string> cell = export(lines);
             Assert.Equal(new[] { "货币资金——凭证检查表", "甲公司", "2024-01-01至2024-12-31", "李四", "2025-03-02" }, new[] { cell(0, 0), cell(1, 2), cell(2, 2), cell(3, 7), cell(3, 15) });
             Assert.Equal(new[] { "2024-01-05", "√", "", "应收款项", "√", "已核" }, new[] { cell(6, 0), cell(6, 8), cell(7, 8), cell(7, 2), cell(7, 14), cell(7, 15) });
-            Assert.Equal(new[] { "说明", "核对内容说明", "结论", "审核结论", "处理", "对不符事项的处理" }, new[] { cell(8, 2), cell(9, 0), cell(11, 2), cell(12, 0), cell(14, 2), cell(15, 0) });
+            Assert.Equal(new[] { "核对内容说明", "说明", "审核结论", "结论", "对不符事项的处理", "处理" }, new[] { cell(8, 0), cell(8, 2), cell(11, 0), cell(11, 2), cell(14, 0), cell(14, 2) });
+
+            // One voucher inserts no row: the row under it keeps its label.
+            lines.Rows.RemoveAt(1);
+            cell = export(lines);
+            Assert.Equal(new[] { "2024-01-05", "核对内容说明", "说明", "审核结论", "结论", "对不符事项的处理", "处理" }, new[] { cell(6, 0), cell(7, 0), cell(7, 2), cell(10, 0), cell(10, 2), cell(13, 0), cell(13, 2) });
         }
     }
 }

@@ -705,7 +705,8 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
             HSSFRow endpage = (HSSFRow)sheet.GetRow(InsertRowIndex);
             HSSFCell sdestCell = null;
             HSSFCell dendpage = null;
-            for (int j = SourceStyleRow.FirstCellNum; j < SourceStyleRow.LastCellNum; j++)
+            // Only when rows were inserted: with none, row InsertRowIndex is still the template's next label row.
+            for (int j = SourceStyleRow.FirstCellNum; InsertRowCount > 0 && j < SourceStyleRow.LastCellNum; j++)
             {
                 sdestCell = (HSSFCell)SourceStyleRow.GetCell(j);
                 if (sdestCell != null)
