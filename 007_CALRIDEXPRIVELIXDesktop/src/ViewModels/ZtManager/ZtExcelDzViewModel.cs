@@ -104,11 +104,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             {
                 IWorkbook wk = new HSSFWorkbook(fs);
                 ISheet sheet = wk.GetSheetAt(0);
-                IRow row1 = sheet.GetRow(0);
+                IRow row1 = sheet.GetRow(1);
                 ICell cell1 = row1.GetCell(0);
 
-                // Header texts from the first row of the first sheet become the column choices;
-                // empty cells missing from the row are not listed.
+                // Header texts from the second row of the first sheet, the header row that ImpZt reads,
+                // become the column choices; empty cells missing from the row are not listed.
                 foreach (ICell cell in row1.Cells)
                 {
                     ztls.Add(cell.ToString());
@@ -129,8 +129,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
 
             // Each sheet row is mapped through the stored expressions into a new voucher row, dated
             // as the journal import dates its rows, and the rows are saved in one transaction. The header
-            // is the first sheet row, as GetExcelHeader lists it.
-            DataTable dt = new ExcelHelper(strfile).GetDataTableFromExcel(1);
+            // is the second sheet row, as GetExcelHeader lists it.
+            DataTable dt = new ExcelHelper(strfile).ExportExcelToDataTable();
 
             var t = DB.ZtDBHelper.QueryForDictionary<string, string>("getDRDZXX", "JZ_PZXX", "TCOLUMN", "FZBDS");
 
