@@ -60,7 +60,7 @@ namespace CALRIDEX.PRIRORIO.Core
                     // these branches runs.
                     if (dvData != null)
                     {
-                        xml = GetXmlString(dvData, encoding, itemsElementName, itemElementName, root);
+                        xml = GetXmlString(dvData, encoding, excludedColumns, itemsElementName, itemElementName, root);
                     }
 
                     if (objData != null)
