@@ -143,14 +143,14 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
             {
                 throw new ArgumentNullException("科目自动对照参数为空");
             }
-            // Existing mappings are replaced only if this query returns rows; otherwise nothing is
+            // Existing mappings are replaced only if the supplied list has entries; otherwise nothing is
             // deleted or inserted, and the method still returns true.
             var mappingData = ZtDBHelper.QueryForDataTable("getKmdy_AutoMapping", hs);
             var Idb = ZtDBHelper;
             try
             {
                 Idb.BeginTransaction();
-                if (mappingData != null && mappingData.Rows.Count > 0)
+                if (list != null && list.Count > 0)
                 {
                     // The delete uses hs, so it covers the same year as the query before it.
                     Idb.Delete("deleteAllDyjg", hs);
