@@ -27,9 +27,9 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
         /// <returns></returns>
         public List<SubjectInfo> GetMappingSubjects()
         {
-            // Sorting by code length puts parents before children, so FilterList meets a parent
-            // before its descendants and can drop it once a child is found.
-            List<SubjectInfo> values = resultList.OrderBy(x => x.Number.Length).ToList();
+            // Sorting by code length puts children before parents, so FilterList keeps a child
+            // first and then drops its parent as having a mapped descendant.
+            List<SubjectInfo> values = resultList.OrderByDescending(x => x.Number.Length).ToList();
             List<SubjectInfo> results = FilterList(values);
             return results;
         }
@@ -56,11 +56,11 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
             {
                 foreach (SubjectInfo item in list)
                 {
-                    // Trimmed and upper-cased before parsing, so the prefixes 1S, 2C and 2E and
-                    // the skip marker E are matched without regard to case.
-                    string line = item.Rule.Trim().ToUpperInvariant();
+                    // Trimmed before parsing; the prefixes 1S, 2C and 2E and the skip marker E
+                    // are matched without regard to case.
+                    string line = item.Rule.Trim();
                     if (string.IsNullOrWhiteSpace(line)
-                        || line.Equals("E"))
+                        || line.Equals("E", StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
@@ -105,7 +105,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
                 //remove [ and ],split = 
                 if (keyValue != null && keyValue.Length == 2)
                 {
-                    string type = keyValue[0];
+                    string type = keyValue[0].ToUpperInvariant();
                     //split |,&
                     string[] valuesArr = keyValue[1].Split(new char[] { '|',
                         '&'}, StringSplitOptions.RemoveEmptyEntries);
@@ -201,7 +201,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
             //存在父和子，保留子
             List<SubjectInfo> results = entrepriseList
                 .Where(x => WhereFun(x, isAndExpression, patterns))
-                .OrderBy(x => x.Number.Length)
+                .OrderByDescending(x => x.Number.Length)
                 .ToList();
             // FilterList reads the IsMapping and IsTempMapping flags over all of entrepriseList,
             // so an earlier rule's IsTempMapping marks are cleared here by the reset inside
@@ -263,8 +263,8 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
         }
         /// <summary>
         /// Keeps items that have no mapped ancestor or descendant. Each item kept is marked
-        /// IsTempMapping, so with the list sorted shortest code first, a parent is kept until one
-        /// of its children is processed.
+        /// IsTempMapping, so with the list sorted longest code first, a child is kept and its
+        /// parent, processed later, is dropped.
         /// </summary>
         private List<SubjectInfo> FilterList(List<SubjectInfo> list)
         {
@@ -282,8 +282,8 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
                 //递归判断，存在下级映射
                 IsDownMapping(item);
                 bool isMapping = isUpMapping || _tempDownMapping;
-                // Set before later items are checked, so descendants that come later see this item
-                // as a mapped ancestor and are dropped.
+                // Set before later items are checked, so ancestors that come later see this item
+                // as a mapped descendant and are dropped.
                 item.IsTempMapping = !isMapping;
                 item.IsMappingParent = isMapping;
                 if (!item.IsMappingParent)
