@@ -163,13 +163,12 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
             {
                 if (ht["KMXZ"].ToString() == "J")
                 {
-                    // Substring throws when the opposite side has no lines, because the string is
-                    // then empty and its length minus one is -1.
-                    ht.Add("DFKM", dfkm.Substring(0, dfkm.Length - 1));
+                    // When the opposite side has no lines, the string is empty and is passed as is.
+                    ht.Add("DFKM", dfkm.Length > 0 ? dfkm.Substring(0, dfkm.Length - 1) : dfkm);
                 }
                 else
                 {
-                    ht.Add("DFKM", jfkm.Substring(0, jfkm.Length - 1));
+                    ht.Add("DFKM", jfkm.Length > 0 ? jfkm.Substring(0, jfkm.Length - 1) : jfkm);
                 }
             }
             htArgs.Add("PZS", args);
