@@ -278,17 +278,18 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                 DataRow[] drs = dt_yeb.Select("KM_DM='" + km + "'");
                 if (drs != null && drs.Length > 0)
                 {
+                    string kmmc = id_km.ContainsKey(km) ? id_km[km] : string.Empty;
                     result = Convert.ToDecimal(dt_xsz.Rows[i]["JFJEHJ"]) - Convert.ToDecimal(drs[0]["JFJEHJ"]);
                     if (result != 0M)
                     {
-                        // id_km[km] throws if the code has no name, unlike the missing-row branch,
-                        // which checks first.
-                        errors.Append("科目=" + km + id_km[km] + "\r\n 序时账本期借方发生额合计=" + Convert.ToDecimal(dt_xsz.Rows[i]["JFJEHJ"]) + "\r\n 余额表本期借方发生额合计=" + Convert.ToDecimal(drs[0]["JFJEHJ"]) + "\r\n 序时账与余额表本期借方发生额差额=" + result + "\r\n");
+                        // The name is added only if the code has one, as in the missing-row
+                        // branch.
+                        errors.Append("科目=" + km + kmmc + "\r\n 序时账本期借方发生额合计=" + Convert.ToDecimal(dt_xsz.Rows[i]["JFJEHJ"]) + "\r\n 余额表本期借方发生额合计=" + Convert.ToDecimal(drs[0]["JFJEHJ"]) + "\r\n 序时账与余额表本期借方发生额差额=" + result + "\r\n");
                     }
                     result = Convert.ToDecimal(dt_xsz.Rows[i]["DFJEHJ"]) - Convert.ToDecimal(drs[0]["DFJEHJ"]);
                     if (result != 0M)
                     {
-                        errors.Append("科目=" + km + id_km[km] + "\r\n 序时账本期贷方发生额合计=" + Convert.ToDecimal(dt_xsz.Rows[i]["DFJEHJ"]) + "\r\n 余额表本期贷方发生额合计=" + Convert.ToDecimal(drs[0]["DFJEHJ"]) + "\r\n 序时账与余额表本期贷方发生额差额=" + result + "\r\n");
+                        errors.Append("科目=" + km + kmmc + "\r\n 序时账本期贷方发生额合计=" + Convert.ToDecimal(dt_xsz.Rows[i]["DFJEHJ"]) + "\r\n 余额表本期贷方发生额合计=" + Convert.ToDecimal(drs[0]["DFJEHJ"]) + "\r\n 序时账与余额表本期贷方发生额差额=" + result + "\r\n");
                     }
                 }
                 else
