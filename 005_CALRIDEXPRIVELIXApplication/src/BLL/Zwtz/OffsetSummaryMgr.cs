@@ -135,9 +135,8 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Zwtz
             List<SubjectSummaryInfo> result = new List<SubjectSummaryInfo>();
             int year = 0;
             if (AppContext.CurrentProjectInfo == null || !AppContext.CurrentProjectInfo.QSRQ_Q.HasValue) return result;
-            // The year is the first four characters of the start date's text form, so it depends
-            // on the current culture's date format putting the year first.
-            year = int.Parse(AppContext.CurrentProjectInfo.QSRQ_Q.ToString().Substring(0, 4));
+            // The year is taken from the start date.
+            year = AppContext.CurrentProjectInfo.QSRQ_Q.Value.Year;
             IDBHelper helper = null;
             // A blank project number uses the current ledger connection; otherwise a helper for
             // that project is looked up, and if none is found the result is empty.
