@@ -339,7 +339,7 @@ namespace CALRIDEX.PRIVELIX.Application.Entity.Zwtz
 
                     #region  验证（判断输入值是否符合设定的规则）
                     double out1;
-                    if (!double.TryParse(amountOffsetDebtorStr, out out1))
+                    if (!string.IsNullOrWhiteSpace(amountOffsetDebtorStr) && !double.TryParse(amountOffsetDebtorStr, out out1))
                     {
                         result.AddError("不能为字符类型！");
                     }
