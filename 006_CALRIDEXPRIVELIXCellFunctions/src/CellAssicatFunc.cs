@@ -248,16 +248,27 @@ namespace CALRIDEX.PRIVELIX.CellFunctions
             hb.Add("PZQJ", PZQJ);
             decimal wss = 0.00M;
             // When XMLXFL is "01", only period "12" returns a figure, read from the yearly WSS
-            // column. Every other period returns 0 and no query runs. This branch also assumes
-            // FormulaDataSources is not null.
+            // column. Every other period returns 0 and no query runs. When FormulaDataSources is
+            // not loaded, the stored query is used instead.
             if (CALRIDEX.PRIVELIX.Application.AppContext.CurrentTODO["XMLXFL"].ToString() == "01")
             {
                 if (PZQJ == "12")
                 {
-                    DataTable dt = CALRIDEX.PRIVELIX.Application.AppContext.FormulaDataSources;
-                    object obj1 = dt.Compute("Sum(WSS)", "xtkm_dm like '" + XTKM_DM.Replace("'", "''") + "%'");
-                    if (obj1 != DBNull.Value)
-                    { wss = decimal.Parse(obj1.ToString()); }
+                    if (CALRIDEX.PRIVELIX.Application.AppContext.FormulaDataSources != null)
+                    {
+                        DataTable dt = CALRIDEX.PRIVELIX.Application.AppContext.FormulaDataSources;
+                        object obj1 = dt.Compute("Sum(WSS)", "xtkm_dm like '" + XTKM_DM.Replace("'", "''") + "%'");
+                        if (obj1 != DBNull.Value)
+                        { wss = decimal.Parse(obj1.ToString()); }
+                    }
+                    else
+                    {
+                        object obj = ZtDBHelper.QueryForObject("getWss", hb);
+                        if (obj != null)
+                        {
+                            wss = decimal.Parse(obj.ToString());
+                        }
+                    }
                 }
             }
             else
