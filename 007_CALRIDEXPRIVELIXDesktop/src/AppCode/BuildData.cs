@@ -169,7 +169,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.AppCode
             {
                 throw new FileNotFoundException("未找到报文模板" + formInfo.BbDm + ".xml");
             }
-            using (FileStream fsr = new FileStream(tmlepath, FileMode.Open))
+            using (FileStream fsr = new FileStream(tmlepath, FileMode.Open, FileAccess.Read))
             {
                 StreamReader reader = new StreamReader(fsr);
                 velocity_.Evaluate(cntext, writer, null, reader);
