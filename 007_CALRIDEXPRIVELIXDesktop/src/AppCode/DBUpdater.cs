@@ -75,10 +75,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.AppCode
         {
             List<string> results = new List<string>();
             //比较版本高低
-            int intDbVer = 0;
-            // Versions are compared as dot-stripped integers, e.g. "1.2.10" gives 1210 against
-            // "1.3.0" giving 130. Differing segment widths can misorder them.
-            if (!int.TryParse(dbVer.Replace(".", string.Empty), out intDbVer)) return results;
+            System.Version dbVersion;
+            // Versions are compared segment by segment as integers, e.g. "1.2.10" is older than
+            // "1.3.0".
+            if (!System.Version.TryParse(dbVer, out dbVersion)) return results;
 
             using (StreamReader reader = File.OpenText(sqlFileName))
             {
@@ -92,8 +92,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.AppCode
                     // before parsing.
                     if (line.StartsWith("--Version:", System.StringComparison.OrdinalIgnoreCase))
                     {
-                        int intFileVer;
-                        if (canBreak == false && line.Length > 10 && int.TryParse(line.Substring(10).Replace(".", string.Empty), out intFileVer) && intFileVer > intDbVer)
+                        System.Version fileVersion;
+                        if (canBreak == false && line.Length > 10 && System.Version.TryParse(line.Substring(10), out fileVersion) && fileVersion > dbVersion)
                         {
                             // Once the first newer header is found, every later non-header line is
                             // collected, including lines under older headers. Each trimmed line is
