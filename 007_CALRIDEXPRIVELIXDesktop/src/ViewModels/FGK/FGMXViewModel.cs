@@ -93,9 +93,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FGK
                     sb.Append(row["WH"]);
                     sb.Append("</div>");
                     sb.Append("<div><span class=\"red\">【发文日期】</span>");
-                    // Convert.ToDateTime throws when FWRQ is DBNull or not a date.
-                    DateTime fwrq = Convert.ToDateTime(row["FWRQ"]);
-                    sb.Append(fwrq.ToString("yyyy-MM-dd"));
+                    // The date is left blank when FWRQ is DBNull or not a date.
+                    DateTime fwrq;
+                    if (DateTime.TryParse(row["FWRQ"].ToString(), out fwrq))
+                        sb.Append(fwrq.ToString("yyyy-MM-dd"));
                     sb.Append("</div>");
                     sb.Append("<div><span class=\"red\">【颁布单位】</span>");
                     sb.Append(row["FWDW"]);
