@@ -229,7 +229,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
             parm.Add("PATH", localroot);
 
             // The first row of dt_workpath decides between update and insert. dt_workpath is
-            // loaded only in Init, so after an insert it still reports no row.
+            // reloaded after each write, so it always reflects the saved path.
             if (dt_workpath != null && dt_workpath.Rows.Count > 0)
             {
                 // The stored listing holds paths relative to the old root, so it is cleared when
@@ -242,6 +242,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
             }
             else
                 DzzlMgr.InsertWorkPath(parm);
+            dt_workpath = DzzlMgr.GetWorkPath();
 
             Flush();
             ClickDIR(TxtDirectory);
@@ -320,12 +321,26 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
 
         /// <summary>
         /// Walks the folder tree depth first and appends one row per file (TYPE "1") and per folder
-        /// (TYPE "0") into dt. An unreadable folder throws out of GetFiles or GetDirectories and
-        /// aborts the whole scan.
+        /// (TYPE "0") into dt. An unreadable or missing folder is skipped along with its
+        /// contents.
         /// </summary>
         private void AddItem(DirectoryInfo dd, DataTable dt, ref int itemID)
         {
-            FileInfo[] fileinfos = dd.GetFiles("*.*");
+            FileInfo[] fileinfos;
+            DirectoryInfo[] subdd;
+            try
+            {
+                fileinfos = dd.GetFiles("*.*");
+                subdd = dd.GetDirectories();
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return;
+            }
+            catch (IOException)
+            {
+                return;
+            }
             DataRow dr;
             int fatherid = itemID;
             foreach (FileInfo info in fileinfos)
@@ -352,7 +367,6 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
                 dr["ID"] = itemID += 1;
                 dt.Rows.Add(dr);
             }
-            DirectoryInfo[] subdd = dd.GetDirectories();
             foreach (DirectoryInfo info in subdd)
             {
                 dr = dt.NewRow();
