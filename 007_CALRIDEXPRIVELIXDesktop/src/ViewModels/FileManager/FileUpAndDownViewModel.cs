@@ -324,8 +324,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
                                     if (r1.Success)
                                     {
                                         // ImportRow is called from several worker tasks on the
-                                        // same shared DataTable.
-                                        dt_temp.ImportRow(dtcy.Rows[stateInt]);
+                                        // same shared DataTable, so each call holds its lock.
+                                        lock (dt_temp)
+                                        {
+                                            dt_temp.ImportRow(dtcy.Rows[stateInt]);
+                                        }
                                         result.Message = "远程目录创建成功："+remotefilepath;
                                     }
                                     else
@@ -351,8 +354,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.FileManager
                                 if (r2.Success)
                                 {
                                     //更新MD5值, 同步会有相同文件名但不同内容的文件存在
-                                    dtcy.Rows[stateInt]["MD5"] = r2.Data.Tables["AttachMsg"].Rows[0]["MD5"].ToString();
-                                    dt_temp.ImportRow(dtcy.Rows[stateInt]);
+                                    lock (dt_temp)
+                                    {
+                                        dtcy.Rows[stateInt]["MD5"] = r2.Data.Tables["AttachMsg"].Rows[0]["MD5"].ToString();
+                                        dt_temp.ImportRow(dtcy.Rows[stateInt]);
+                                    }
                                     result.Message = "文件上传成功：" + localpathx;
                                 }
                                 else
