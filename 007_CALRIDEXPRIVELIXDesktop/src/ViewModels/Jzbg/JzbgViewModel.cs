@@ -75,7 +75,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Jzbg
         /// <summary>
         /// 生成数据
         /// </summary>
-        private void CalculateData(bool showMessage)
+        private void CalculateData(bool showMessage, Action onCalculated = null)
         {
             // The progress bar opened here is closed on every completion path below, including the
             // error path, so it never stays open.
@@ -129,6 +129,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Jzbg
                             ParentWindow = Window,
                             Icon = MessageBoxImage.Information
                         });
+                    if (onCalculated != null)
+                        onCalculated();
                 };
             worker.RunWorkerAsync();
         }
@@ -166,26 +168,27 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Jzbg
                              + "/work/privelix/jzbg/index.jsp?xmbm="
                              + AppContext.CurrentProjectInfo.XMBM;
 
-                var viewModel = ReportViewModel.Self;
+                // Regenerates the structured data silently, and shows the report once it succeeded.
+                CalculateData(false, () =>
+                {
+                    var viewModel = ReportViewModel.Self;
 
-                // Regenerates the structured data silently before the report is shown.
-                CalculateData(false);
-
-                // Only one report window is kept. If one is already open, it is brought forward
-                // instead of opening a second.
-                if (viewModel == null)
-                    ShowWindowRequest.Raise(new WindowOption
-                    {
-                        ID = "ReportView"
-                        ,
-                        Title = "鉴证报告"
-                        ,
-                        Content = url
-                        ,
-                        ParentWindow = Window
-                    });
-                else
-                    viewModel.Refresh();
+                    // Only one report window is kept. If one is already open, it is brought forward
+                    // instead of opening a second.
+                    if (viewModel == null)
+                        ShowWindowRequest.Raise(new WindowOption
+                        {
+                            ID = "ReportView"
+                            ,
+                            Title = "鉴证报告"
+                            ,
+                            Content = url
+                            ,
+                            ParentWindow = Window
+                        });
+                    else
+                        viewModel.Refresh();
+                });
             }
         }
     }
