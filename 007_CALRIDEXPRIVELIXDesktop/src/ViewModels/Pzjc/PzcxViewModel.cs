@@ -610,7 +610,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc
         /// </summary>
         public void Click(object parm)
         {
-            string result = parm.ToString();
+            string result = parm?.ToString();
             // The value "-1" is the sentinel for a row with no voucher to open.
             if (result == null || result.Equals("-1")) return;
             // The parameter is joined unquoted into the filter expression, so it must be a numeric
