@@ -1122,8 +1122,17 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Pzjc
 
                     bw.RunWorkerCompleted += (sender, e) => 
                     {
-                        // A worker exception leaves e.Result null, and ret.Success would then
-                        // throw.
+                        // A worker exception is reported before the result is read.
+                        if (e.Error != null)
+                        {
+                            CloseProgressBarRequest.Raise(null);
+                            ShowDialogRequest.Raise(new MessageBoxNotification()
+                            {
+                                Content = e.Error.Message,
+                                ParentWindow = this.Window
+                            });
+                            return;
+                        }
                         ReturnValue ret = e.Result as ReturnValue;
                         if (ret.Success)
                         {
