@@ -267,6 +267,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
                     // on each side.
                     InitQykmList();
                     InitXtkmList();
+                    QykmSelectedItemList.Clear();
                 }
             }
         }
@@ -1084,9 +1085,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sjzl
                     kmModel.CZ = subRow["CZ"].ToString();
                     kmModel.Parent = parent;
                     parent.Items.Add(kmModel);
-                    // The child lookup uses DisplayXtkmDm as the parent code, while the filter
-                    // above matches on XtkmDm.
-                    var subDv = dv.Table.Select("SJ_XTKM_DM='" + kmModel.DisplayXtkmDm + "'");
+                    // The child lookup uses XtkmDm as the parent code, matching the filter
+                    // above.
+                    var subDv = dv.Table.Select("SJ_XTKM_DM='" + kmModel.XtkmDm + "'");
                     if (subDv.Length > 0)
                     {
                         BuildXtkmData(kmModel, dv);
