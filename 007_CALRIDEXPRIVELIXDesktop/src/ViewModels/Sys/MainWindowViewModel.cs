@@ -407,8 +407,19 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
             };
             worker.RunWorkerCompleted += (sender, e) =>
             {
-                // When DoWork throws, rtv can still be null here and the exception is never read
-                // from e.Error.
+                // When DoWork throws, rtv can still be null here, so the exception in e.Error is
+                // reported first.
+                if (e.Error != null)
+                {
+                    CloseProgressBarRequest.Raise(null);
+                    ShowDialogRequest.Raise(new MessageBoxNotification
+                    {
+                        Content = e.Error.Message,
+                        ParentWindow = Window
+                    });
+                    return;
+                }
+
                 if (rtv.Success)
                 {
                     if (menus != null)
