@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Data;
+using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using CALRIDEX.PRIRORIO.Core;
@@ -32,6 +33,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
         private uint pageIndex;
         private uint totalPage;
         private uint totalRecords;
+        private readonly ManualResetEvent khxxLoaded = new ManualResetEvent(true);
 
         #endregion
 
@@ -394,6 +396,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
                 var worker = new BackgroundWorker();
                 worker.DoWork += (sender1, e1) =>
                 {
+                    // Wait until the customer lookup has finished updating AppContext.
+                    khxxLoaded.WaitOne();
                     // The second database is generated only if the first succeeded. The reported
                     // result is the first failure, or the second call's result when both run.
                     var result = DB.GenProjectDB();
@@ -443,6 +447,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
         /// <param name="khbm"></param>
         private void GetKHXXByKHBM(string khbm)
         {
+            khxxLoaded.Reset();
             ShowProgressBarRequest.Raise(null);
             var worker = new BackgroundWorker();
             worker.DoWork += (sender, e) =>
@@ -460,6 +465,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
                 if (e.Error != null)
                 {
                     CloseProgressBarRequest.Raise(null);
+                    khxxLoaded.Set();
                     throw e.Error;
                 }
                 var result = e.Result as ReturnValue<DataSet>;
@@ -473,11 +479,13 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Sys
                         CurrentKHXX = dt.DefaultView[0];
                         AppContext.CurrentKHXX = currentKHXX;
                     }
+                    khxxLoaded.Set();
                     CloseProgressBarRequest.Raise(null);
                 }
                 else
                 {
                     CloseProgressBarRequest.Raise(null);
+                    khxxLoaded.Set();
                     ShowDialogRequest.Raise(new MessageBoxNotification()
                     {
                         Content = result.Message,
