@@ -712,6 +712,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Yyyj
         private void FGDoubleClick()
         {
             DataRowView drv = selectedItem;
+            if (drv == null) return;
 
             var rv = FGKCXMgr.GetFGMX(new Hashtable() { { "USERBM", AppContext.CurrentUser.UserID }, { "FGBM", drv["FGBM"].ToString() } });
             if (rv.Success)
