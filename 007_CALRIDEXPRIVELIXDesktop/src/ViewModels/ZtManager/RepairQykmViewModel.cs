@@ -165,9 +165,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             {
                 CloseProgressBarRequest.Raise(null);
 
-                if (e.Result is Exception)
+                if (e.Error != null || e.Result is Exception)
                 {
-                    Exception a = e.Result as Exception;
+                    Exception a = e.Error ?? e.Result as Exception;
                     ShowDialogRequest.Raise(new MessageBoxNotification
                     {
                         Content = a.Message,
