@@ -116,7 +116,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         {
             // Rows are picked by the IsCheck column read as the text True; exactly one checked row
             // is required, and none or several give the same prompt.
-            var rows = Dt_ztxx.Select("IsCheck='True'");
+            var rows = Dt_ztxx == null ? null : Dt_ztxx.Select("IsCheck='True'");
             if (rows == null || rows.Count() != 1)
             {
                 ShowDialogRequest.Raise(new MessageBoxNotification
@@ -174,9 +174,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 worker.RunWorkerCompleted += (sender, e) =>
                 {
                     // The result is cast straight to bool, so DelNdZtxx must return a bool; an
-                    // exception in DoWork makes reading e.Result throw here, and the progress bar
-                    // then stays open.
-                    if ((bool)e.Result)
+                    // exception in DoWork is treated as a failed delete.
+                    if (e.Error == null && (bool)e.Result)
                     {
                         Dt_ztxx = ZtMgr.GetZtxx(1);
                         this.CloseProgressBarRequest.Raise(null);
