@@ -198,8 +198,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             }
             // The hash is taken before the copy, so comparing the copy against it shows whether
             // the exported file matches the local database byte for byte.
-            string err = MD5Helper.GetMd5Hash(@"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
-            File.Copy(@"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
+            string err = MD5Helper.GetMd5Hash(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
+            File.Copy(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
             if (MD5Helper.CompareFileMd5(filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", err))
             {
                 this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "数据导出成功：" + AppContext.CurrentTODO["XMBM"] + "ZT.db", ParentWindow = this.Window });
@@ -239,8 +239,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                     // The source is hashed before it overwrites the local database; if the copy's
                     // hash differs, the copy is deleted, which leaves no local ledger file at all.
                     string err = MD5Helper.GetMd5Hash(filepath);
-                    File.Copy(filepath, @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
-                    if (MD5Helper.CompareFileMd5(@"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", err))
+                    File.Copy(filepath, AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
+                    if (MD5Helper.CompareFileMd5(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", err))
                     {
                         this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "账套导入成功", ParentWindow = this.Window });
                         // The schema update runs only after a verified import.
@@ -248,7 +248,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                     }
                     else
                     {
-                        File.Delete(@"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
+                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
                         this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "账套导入失败，请再试一次", Icon=MessageBoxImage.Hand, ParentWindow = this.Window });
                     }
                     // The list is reloaded on both outcomes so that it reflects what is now on
