@@ -630,7 +630,15 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             }
             // The filter is applied to the default view of the current ledger table, so it
             // replaces any earlier filter; an empty builder clears the filter and shows every row.
-            dt_ztbase.DefaultView.RowFilter = strB.ToString();
+            try
+            {
+                dt_ztbase.DefaultView.RowFilter = strB.ToString();
+            }
+            catch (Exception)
+            {
+                ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "查询条件格式不正确", ParentWindow = this.Window });
+                return;
+            }
             Dv_fzz = dt_ztbase.DefaultView;
         }
     }
