@@ -560,9 +560,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
         {
             DataRowView drv = this.Drv;
             
-            string pzxh = drv.Row["PZXH"].ToString();
-            string pzzh = drv.Row["PZZH"].ToString();
-            string pzfsrq = drv.Row["PZFSRQ"].ToString();
+            string pzxh = drv == null ? string.Empty : drv.Row["PZXH"].ToString();
+            string pzzh = drv == null ? string.Empty : drv.Row["PZZH"].ToString();
+            string pzfsrq = drv == null ? string.Empty : drv.Row["PZFSRQ"].ToString();
             if (string.IsNullOrEmpty(pzzh))
             {
                 ShowDialogRequest.Raise(new MessageBoxNotification()
@@ -692,7 +692,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             {
                 sb.Append("select a.KM_DM as KM_DM,b.KM_MC as KM_MC,a.PZQJ as PZQJ");
                 sb.Append("," + selectFZFL.Row["NM"].ToString() + " as FZDM1,c.FZXX_MC as FZMC1");
-                sb.Append("," + selectFZFL2.Row["NM"].ToString() + " as FZDM2,c.FZXX_MC as FZDM2");
+                sb.Append("," + selectFZFL2.Row["NM"].ToString() + " as FZDM2,d.FZXX_MC as FZMC2");
                 sb.Append(",CASE a.QCJDBZ WHEN 'J' THEN '借' WHEN 'D' THEN '贷' ELSE '平' END AS QCJDBZ,QCJE");
                 sb.Append(",JFJE,DFJE");
                 sb.Append(",CASE a.QMJDBZ WHEN 'J' THEN '借' WHEN 'D' THEN '贷' ELSE '平' END AS QMJDBZ,QMJE");
@@ -715,6 +715,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
                             Content = "未找到二级核算名称对应辅助项目",
                             ParentWindow = Window
                         });
+                        sb.Append("(select * from JZ_FZZ where " + selectFZFL2.Row["NM"].ToString() + " !='') a");
                     }
                 }
                 else
@@ -959,8 +960,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
                         DataTable subdt = this.dt_ztbase.Clone();
                         decimal jfje = 0;
                         decimal dfje = 0;
-                        for (int i = 0; i < dt_ztbase.Rows.Count; )
+                        for (int i = 0; i < dt_ztbase.Rows.Count; i++)
                         {
+                            if (subdt.Select("FZDM1='" + dt_ztbase.Rows[i]["FZDM1"] + "' and KM_DM='" + dt_ztbase.Rows[i]["KM_DM"] + "'").Length > 0)
+                                continue;
                             DataRow[] dr = this.dt_ztbase.Select("FZDM1='" + dt_ztbase.Rows[i]["FZDM1"] + "' and KM_DM='" + dt_ztbase.Rows[i]["KM_DM"] + "'");
                             DataRow dr_fdrow = dr[0];
                             for (int j = 0; j < dr.Length; j++)
@@ -976,13 +979,23 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
                             subdt.ImportRow(dr_fdrow);
 
                             jfje = 0; dfje = 0;
-                            i += dr.Length;
                         }
 
                         this.Dv_fzz = subdt.DefaultView;
                     }
                 };
-                backgroundWorker.RunWorkerCompleted += (sender, e) => { this.CloseProgressBarRequest.Raise(null); };
+                backgroundWorker.RunWorkerCompleted += (sender, e) =>
+                {
+                    this.CloseProgressBarRequest.Raise(null);
+                    if (e.Error != null)
+                    {
+                        this.ShowDialogRequest.Raise(new MessageBoxNotification()
+                        {
+                            Content = "查询失败：" + e.Error.Message,
+                            ParentWindow = this.Window
+                        });
+                    }
+                };
                 backgroundWorker.RunWorkerAsync();
             }
         }
