@@ -341,8 +341,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
             {
                 paraHa.Add("kmdm", kmdm);
             }
-            // selectKJND is set only when years exist, so with no imported data this throws.
-            if (!string.IsNullOrEmpty(selectKJND.Row["ND"].ToString()))
+            // selectKJND is set only when years exist, so with no imported data no year is sent.
+            if (selectKJND != null && !string.IsNullOrEmpty(selectKJND.Row["ND"].ToString()))
             {
                 paraHa.Add("kjnd", selectKJND.Row["ND"].ToString());
             }
@@ -411,7 +411,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
         public void CxClick()
         {
             Hashtable paraHa = new Hashtable();
-            if (!string.IsNullOrEmpty(selectKJND.Row["ND"].ToString()))
+            if (selectKJND != null && !string.IsNullOrEmpty(selectKJND.Row["ND"].ToString()))
             {
                 paraHa.Add("kjnd", selectKJND.Row["ND"].ToString());
             }
