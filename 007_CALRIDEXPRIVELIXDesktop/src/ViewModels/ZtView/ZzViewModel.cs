@@ -687,6 +687,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
                 delegate(object sender, RunWorkerCompletedEventArgs e)
                 {
                   
+                    if (e.Error != null)
+                    {
+                        this.CloseProgressBarRequest.Raise(null);
+                        throw e.Error;
+                    }
                     Dt_Zzxx = e.Result as DataTable;
                     Dt_ZzxxAll = e.Result as DataTable;
 
@@ -838,9 +843,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtView
                 MxzviewVisibility = "Collapsed";
                 return;
             }
-            // Pages from dt_Zzxx, which at this point may already hold only one page from an
-            // earlier call, not the full result in dt_ZzxxAll.
-            Dt_Zzxx = DataTablePageHelper.GetPagedTable(dt_Zzxx, (int)pageIndex, (int)PageSize);
+            // Pages from the full result in dt_ZzxxAll, since dt_Zzxx may already hold only one
+            // page from an earlier call.
+            Dt_Zzxx = DataTablePageHelper.GetPagedTable(dt_ZzxxAll, (int)pageIndex, (int)PageSize);
         }
         private string oldkmdm="A0";
         public ZzViewModel()
