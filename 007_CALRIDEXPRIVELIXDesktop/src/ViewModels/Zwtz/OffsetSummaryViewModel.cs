@@ -272,6 +272,18 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
 
             backgroundWorker.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                {
+                    CloseProgressBarRequest.Raise(null);
+
+                    ShowDialogRequest.Raise(new MessageBoxNotification()
+                    {
+                        Content = e.Error.Message,
+                        ParentWindow = Window,
+                    });
+                    return;
+                }
+
                 ReturnValue ret = e.Result as ReturnValue;
 
                 if (ret.Success == true)
