@@ -150,6 +150,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
 
             ShowProgressBarRequest.Raise(null);
 
+            var project = AppContext.CurrentProjectInfo;
 
             // Both lists are cleared on the UI thread because the view is bound to TzshzbList.
             list.Clear();
@@ -162,7 +163,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
 
                 Hashtable ht = new Hashtable();
                 ht.Add("ND", nd);
-                ht.Add("KJZD_DM", AppContext.CurrentProjectInfo.SydKjzz);
+                if (project != null)
+                {
+                    ht.Add("KJZD_DM", project.SydKjzz);
+                }
                 DataTable dt = TzshzbMgr.GetTzshzb(ht);
 
                 DataView dv = dt.DefaultView;
