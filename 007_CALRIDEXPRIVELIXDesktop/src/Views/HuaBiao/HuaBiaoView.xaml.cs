@@ -177,8 +177,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                         IsChange = isChange
                     });
                 }
+                else
+                {
+                    return false;
+                }
             }
-            // Returns true on every path, whatever the sends report.
+            // Returns true unless the send to the save service fails.
             return true;
         }
         #endregion
@@ -1173,9 +1177,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                     Number = currentBbInfo.BbzlDm,
                     IsChange = isChange
                 });
+                // The change flag is cleared only when the server reports success.
+                Changed = false;
             }
-            // The change flag is cleared whatever the server returned.
-            Changed = false;
         }
 
         /// <summary>
@@ -1300,12 +1304,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                             if (dr["KMXZ"].ToString() == "J")
                             {
                                 z.QCYE = decimal.Parse(dtFse3.Rows[0]["QCJFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["QCDFJE"].ToString());
-                                z.QMYE = decimal.Parse(dtFse3.Rows[0]["QCJFJE"].ToString()) + decimal.Parse(dtFse3.Rows[0]["JFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["DFJE"].ToString());
+                                z.QMYE = z.QCYE + decimal.Parse(dtFse3.Rows[0]["JFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["DFJE"].ToString());
                             }
                             else
                             {
                                 z.QCYE = decimal.Parse(dtFse3.Rows[0]["QCDFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["QCJFJE"].ToString());
-                                z.QMYE = decimal.Parse(dtFse3.Rows[0]["QCDFJE"].ToString()) + decimal.Parse(dtFse3.Rows[0]["DFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["JFJE"].ToString());
+                                z.QMYE = z.QCYE + decimal.Parse(dtFse3.Rows[0]["DFJE"].ToString()) - decimal.Parse(dtFse3.Rows[0]["JFJE"].ToString());
                             }
                             z.TZS = 0;
                             z.SDS = z.QMYE;
@@ -1359,8 +1363,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
             {
                 // Passes the view as sender together with the control's current cell arguments.
                 cell_OnBaoCunShuJu(this, cellControl.GetCell());
-                Changed = false;
             }
+            (sender as ValidCell).CtrlSClick += cell_CtrlSClick;
         }
         #endregion
     }
