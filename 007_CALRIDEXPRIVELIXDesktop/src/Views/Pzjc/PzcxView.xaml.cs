@@ -31,14 +31,14 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
         void MVVMUserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Both casts assume a ContentControl parent and grandparent; any other parent chain
-            // makes them throw. Below 266 wide the result is negative, which WPF rejects as a
-            // width.
-            this.dg1.Width = (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266;
+            // makes them throw. Below 266 wide the result is held at zero, since WPF rejects a
+            // negative width.
+            this.dg1.Width = System.Math.Max(0, (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266);
 
-            this.treeview.Height = (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
+            this.treeview.Height = System.Math.Max(0, (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
             // Derived from the tree view height, so this must stay after it: at 1280×800 the grid
             // is 1014 by 705 and the tree 760 high.
-            this.dg1.Height = this.treeview.Height - 55;
+            this.dg1.Height = System.Math.Max(0, this.treeview.Height - 55);
         }
 
         /// <summary>
