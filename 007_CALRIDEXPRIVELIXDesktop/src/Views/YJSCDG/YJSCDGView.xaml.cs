@@ -619,17 +619,16 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.YJSCDG
                             info2.XM = dr["QYKM_MC"].ToString();
                             info2.JFJE = decimal.Parse(dt3.Rows[0]["JFJE"].ToString());
                             info2.DFJE = decimal.Parse(dt3.Rows[0]["DFJE"].ToString());
-                            // Same balance rule as for detail accounts, written with the opening
-                            // balances added directly.
+                            // Same balance rule as for detail accounts.
                             if (dr["KMXZ"].ToString() == "J")
                             {
                                 info2.QCYE = decimal.Parse(dt3.Rows[0]["QCJFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["QCDFJE"].ToString());
-                                info2.QMYE = decimal.Parse(dt3.Rows[0]["QCJFJE"].ToString()) + decimal.Parse(dt3.Rows[0]["JFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["DFJE"].ToString());
+                                info2.QMYE = info2.QCYE + decimal.Parse(dt3.Rows[0]["JFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["DFJE"].ToString());
                             }
                             else
                             {
                                 info2.QCYE = decimal.Parse(dt3.Rows[0]["QCDFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["QCJFJE"].ToString());
-                                info2.QMYE = decimal.Parse(dt3.Rows[0]["QCDFJE"].ToString()) + decimal.Parse(dt3.Rows[0]["DFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["JFJE"].ToString());
+                                info2.QMYE = info2.QCYE + decimal.Parse(dt3.Rows[0]["DFJE"].ToString()) - decimal.Parse(dt3.Rows[0]["JFJE"].ToString());
                             }
                             info2.TZS = 0;
                             info2.SDS = info2.QMYE;
