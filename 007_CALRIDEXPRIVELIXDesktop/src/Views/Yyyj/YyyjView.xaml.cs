@@ -199,8 +199,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
             string str = tr.htmlText;
             if (!string.IsNullOrWhiteSpace(tr.text))
             {
-                string firstStr = tr.text.Substring(0, 10).TrimStart();
-                string lastStr = tr.text.Substring(tr.text.Length - 10, 10).TrimEnd();
+                string firstStr = tr.text.Substring(0, Math.Min(10, tr.text.Length)).TrimStart();
+                string lastStr = tr.text.Substring(Math.Max(0, tr.text.Length - 10)).TrimEnd();
                 if (firstStr.StartsWith(rn))
                 {
                     firstStr = firstStr.Remove(0, 2);
@@ -213,7 +213,15 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
                 int end = str.LastIndexOf(lastStr);
                 // The close offset adds tagBefore.Length (38) because inserting the opening tag
                 // shifts later text, e.g. end 40 and lastStr length 6 put the close tag at 84.
-                str = str.Insert(start, tagBefore).Insert((end + tagBefore.Length + lastStr.Length), tagAfter);
+                // When either anchor is not found in the HTML, the whole selection is wrapped.
+                if (start < 0 || end < start)
+                {
+                    str = tagBefore + str + tagAfter;
+                }
+                else
+                {
+                    str = str.Insert(start, tagBefore).Insert((end + tagBefore.Length + lastStr.Length), tagAfter);
+                }
                 tr.pasteHTML(str);
                 tr.collapse(false);
             }
@@ -323,16 +331,17 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
                     {
                         string docStr = doc.body.innerHTML;
                         // Looks back 80 characters for an opening tag just before the selection;
-                        // if the selection is not found, IndexOf gives -1 and the scan starts at
-                        // 0.
-                        int index = docStr.IndexOf(selectText) - 80;
+                        // if the selection is not found, nothing is taken.
+                        int found = docStr.IndexOf(selectText);
+                        int index = found - 80;
                         if (index < 0)
                         {
                             index = 0;
                         }
-                        // selectText becomes the whole rest of the body, so the replacement below
-                        // strips every mark from that point to the end.
-                        selectText = (docStr).Substring(index);
+                        // selectText runs from that point through the first closing tag after the
+                        // selection, so marks after it are left in place.
+                        int stop = found < 0 ? -1 : docStr.IndexOf(tagAfter, found);
+                        selectText = stop < 0 ? string.Empty : docStr.Substring(index, stop + tagAfter.Length - index);
                         if (selectText.Contains(tagBefore) && selectText.Contains(tagAfter))
                         {
                             //包含<INS></INS>标签
@@ -424,12 +433,14 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
                 else
                 {
                     string docStr = doc.body.innerHTML;
-                    int index = docStr.IndexOf(selectText) - 80;
+                    int found = docStr.IndexOf(selectText);
+                    int index = found - 80;
                     if (index < 0)
                     {
                         index = 0;
                     }
-                    selectText = (docStr).Substring(index);
+                    int stop = found < 0 ? -1 : docStr.IndexOf(tagAfter, found);
+                    selectText = stop < 0 ? string.Empty : docStr.Substring(index, stop + tagAfter.Length - index);
                     if (selectText.Contains(tagBefore) && selectText.Contains(tagAfter))
                     {
                         //包含<INS></INS>标签
@@ -510,14 +521,20 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
             // The anchor is subStr up to its last ideograph; if baseStr lacks it, the first "<INS"
             // is used instead.
             string str = getJzzhzwStr(subStr);
-            int start = baseStr.IndexOf(str);
+            int start = str == null ? -1 : baseStr.IndexOf(str);
             if (start < 0)
             {
                 start = baseStr.IndexOf("<INS");
             }
             // For example, an anchor at 10 with length 5 and the next </INS> at 30 give end 36, so
             // 26 characters are returned.
-            int end = baseStr.IndexOf("</INS>", start + str.Length) + 6;//6为“</INS>”的长度
+            int from = start < 0 ? -1 : Math.Min(baseStr.Length, start + (str == null ? 0 : str.Length));
+            int end = from < 0 ? -1 : baseStr.IndexOf("</INS>", from);
+            if (end < 0)
+            {
+                return subStr;
+            }
+            end += 6;//6为“</INS>”的长度
             return baseStr.Substring(start, end - start);
         }
         /// <summary>
