@@ -214,9 +214,8 @@ namespace CALRIDEX.PRIRORIO.Core.Packet
                         controlType control = Array.Find(controlPlugs, c => c.type == tiripPackage.contentControl[i].type);
                         if (control != null)
                         {
-                            // Type.GetType with only the type name resolves from the calling
-                            // assembly or mscorlib, not the configured assembly.
-                            Type encodeType = Type.GetType(control.implclass.Split(':')[1]);
+                            // The type is resolved from the configured assembly.
+                            Type encodeType = LoadAsem(control.implclass.Split(':')[0]).GetType(control.implclass.Split(':')[1]);
                             IParsEncode encoder = (IParsEncode)Activator.CreateInstance(encodeType);
                             content = encoder.Decode(content);
                             if (encoder is IGetState)
