@@ -102,15 +102,15 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
             {
                 try
                 {
-                   // Cells[j] indexes the row's list of cells that actually exist, not the column
-                   // number. Gaps in the header row shift which cell is read.
-                   dt.Columns.Add(headerRow.Cells[j].StringCellValue);//把列头添加到DataTable的列头上
+                   // GetCell(j) looks up the cell by column number. A missing header cell gets a
+                   // generated name built from the column number.
+                   dt.Columns.Add(headerRow.GetCell(j) == null ? "无列头" + j : headerRow.GetCell(j).StringCellValue);//把列头添加到DataTable的列头上
                 }
                 catch (DuplicateNameException)
                 {
                     // A repeated header text makes DataTable reject the column. The message names
                     // the duplicated header.
-                    throw new Exception(headerRow.Cells[j].StringCellValue + "在Excel文件中列名称重复");
+                    throw new Exception(headerRow.GetCell(j).StringCellValue + "在Excel文件中列名称重复");
                 }
             }
             for (int i = sheet.FirstRowNum + 2, k = sheet.LastRowNum + 1; i < k; i++)//循环读取Excel文件中的每一行（不包含列头行）
@@ -118,6 +118,9 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                 try
                 {
                     IRow row = sheet.GetRow(i);//获取当前要读取的行
+                    // Rows that are entirely absent are skipped instead of failing.
+                    if (row == null)
+                        continue;
                     
                     DataRow dataRow = dt.NewRow();//创建DataTable行
                     emptyRow = true;//设置当前行为空行
@@ -130,8 +133,7 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                 // the last header cell are ignored.
                 for (int j = headerRow.FirstCellNum, m = headerRow.LastCellNum; j < m; j++, cellindex++)//循环读取每行的单元格
                 {
-                   // A missing row gives null here, and the exception is rewrapped below with the
-                   // row number.
+                   // Missing rows are skipped above, so row is not null here.
                    ICell cell = row.GetCell(j);
                     if (cell != null)
                     {
@@ -221,11 +223,12 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
             {
                 T entity = new T();
                 IRow row = sheet.GetRow(i);
+                if (row == null) { continue; }
                 for (int j = 0, m = fields.Length; j < m; j++)
                 {
-                    // Rows or cells that do not exist are not checked for null here. Every row in
-                    // range and every column listed in fields must be present.
-                    ICell cell = row.GetCell(j);
+                    // Rows that do not exist are skipped, and cells that do not exist are read as
+                    // blank.
+                    ICell cell = row.GetCell(j, MissingCellPolicy.CREATE_NULL_AS_BLANK);
                     object value = null;
                     switch (cell.CellType)
                     {
@@ -233,9 +236,8 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                             value = cell.StringCellValue;
                             break;
                         case CellType.Numeric:
-                            // Numbers are converted to Int32 with rounding, e.g. 2.5 becomes 2 and
-                            // 3.5 becomes 4. The target property must accept an int.
-                            value = Convert.ToInt32(cell.NumericCellValue);
+                            // Numbers are converted below to the target property's type.
+                            value = cell.NumericCellValue;
                             break;
                         case CellType.Boolean:
                             value = cell.BooleanCellValue;
@@ -251,7 +253,9 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                     }
                     // GetProperty returns null for a name that is not a public property of T. The
                     // value's runtime type must be assignable to the property.
-                    typeof(T).GetProperty(fields[j]).SetValue(entity, value, null);
+                    PropertyInfo property = typeof(T).GetProperty(fields[j]);
+                    if (value is double) { value = Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType); }
+                    property.SetValue(entity, value, null);
                 }
                 list.Add(entity);
             }
@@ -410,9 +414,7 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                 }
                 catch (DuplicateNameException)
                 {
-                    // This lookup uses Cells[j], the list of existing cells, while the column name
-                    // above came from GetCell(j). The two can differ when the header has gaps.
-                    throw new Exception(headerRow.Cells[j].StringCellValue + "在Excel文件中列重复");
+                    throw new Exception(headerRow.GetCell(j).StringCellValue + "在Excel文件中列重复");
                 }
             }
             for (int i = sheet.FirstRowNum + 1, k = sheet.LastRowNum + 1; i < k; i++)//循环读取Excel文件中的每一行（不包含列头行）
@@ -996,16 +998,14 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                     str.Append("|");
                     line = sr.ReadLine();
                 }
-                // Every line was followed by "|", so the last element is empty. W[i][0] then
-                // throws, the catch keeps the current flag, and a match already found still
-                // returns true.
+                // Every line was followed by "|", so the last element is empty and is skipped.
                 string[] W = str.ToString().Split('|');
                 for (int i = 0; i < W.Length; i++)
                 {
                     // This relies on Unix-style listings where a directory line starts with 'd'.
                     // The name is taken after the last space, so names containing spaces never
                     // match.
-                    if (W[i][0] == 'd')
+                    if (W[i].Length > 0 && W[i][0] == 'd')
                     {
                         string tt = W[i].Substring(W[i].LastIndexOf(" ") + 1).Trim();
                         if (tt == dirName)
@@ -1074,6 +1074,7 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
                 System.Net.FtpWebResponse responseFileDelete = (System.Net.FtpWebResponse)requestFileDelete.GetResponse();
 
                 string deleteStatusDescription = responseFileDelete.StatusDescription;
+                responseFileDelete.Close();
             }
             catch (Exception ex)
             {
