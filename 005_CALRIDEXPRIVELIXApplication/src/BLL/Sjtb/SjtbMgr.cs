@@ -249,9 +249,8 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjtb
         }
 
         /// <summary>
-        /// Returns the first four characters of QSRQ_Q's text, or an empty string when there is no
-        /// project or no start date. For example, a value whose text starts with "2023-01-01" gives
-        /// "2023".
+        /// Returns the year of QSRQ_Q, or an empty string when there is no project or no start date.
+        /// For example, 2023-01-01 gives "2023".
         /// </summary>
         private static string GetJznd()
         {
@@ -260,7 +259,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjtb
             {
                 if (AppContext.CurrentProjectInfo.QSRQ_Q != null)
                 {
-                    jzrq = AppContext.CurrentProjectInfo.QSRQ_Q.ToString().Substring(0, 4);
+                    jzrq = AppContext.CurrentProjectInfo.QSRQ_Q.Value.Year.ToString();
                 }
 
             }
