@@ -66,5 +66,39 @@ namespace CALRIDEX.Tests
             cell = export(lines);
             Assert.Equal(new[] { "2024-01-05", "核对内容说明", "说明", "审核结论", "结论", "对不符事项的处理", "处理" }, new[] { cell(6, 0), cell(7, 0), cell(7, 2), cell(10, 0), cell(10, 2), cell(13, 0), cell(13, 2) });
         }
+
+        [Fact]
+        public void ALedgerSheetWithAnEmptyLineAndAnUntitledColumnIsRead()
+        {
+            // As ZtExcelDzViewModel.ImpZt reads another format's ledger: a title, the header in the
+            // second row (its third column untitled), an empty line between the vouchers.
+            var book = new HSSFWorkbook();
+            var sheet = book.CreateSheet("序时账");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("序时账");
+            var headerRow = sheet.CreateRow(1);
+            foreach (var title in new[] { Tuple.Create(0, "日期"), Tuple.Create(1, "凭证号"), Tuple.Create(3, "借方") })
+                headerRow.CreateCell(title.Item1).SetCellValue(title.Item2);
+            foreach (int r in new[] { 2, 4 })
+            {
+                var row = sheet.CreateRow(r);
+                row.CreateCell(0).SetCellValue("2024-01-0" + r);
+                row.CreateCell(1).SetCellValue("记-" + r);
+                row.CreateCell(2).SetCellValue("说明");
+                row.CreateCell(3).SetCellValue(100 * r);
+            }
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+            try
+            {
+                using (var stream = File.Create(file)) book.Write(stream);
+                DataTable imported = new ExcelHelper(file).ExportExcelToDataTable();
+
+                Assert.Equal(new[] { "日期", "凭证号", "无列头2", "借方" }, imported.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new[] { "记-2|200", "记-4|400" }, imported.Rows.Cast<DataRow>().Select(r => r["凭证号"] + "|" + r["借方"]));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

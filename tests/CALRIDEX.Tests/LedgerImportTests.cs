@@ -276,8 +276,11 @@ namespace CALRIDEX.Tests
                 new object[] { Nd + "-03-01", "记", "7", "收款", "1001", "100", "借" },
                 new object[] { Nd + "-03-01", "记", "7", "收款", "1122", "100", "贷" },
                 new object[] { Nd + "-03-02", "记", "8", "付款", "2202", "100", "借" },
-                new object[] { Nd + "-03-02", "记", "8", "付款", "1001", "60", "贷" }), Nd);
-            foreach (object[] row in new[] { new object[] { "1001", 100m, 60m }, new object[] { "1122", 0m, 100m }, new object[] { "2202", 90m, 0m } })
+                new object[] { Nd + "-03-02", "记", "8", "付款", "1001", "60", "贷" },
+                new object[] { Nd + "-03-03", "记", "9", "转账", "1403", "50", "借" },
+                new object[] { Nd + "-03-03", "记", "9", "转账", "1403", "50", "贷" }), Nd);
+            // 1403 is not in the chart: its mismatch is reported without a name.
+            foreach (object[] row in new[] { new object[] { "1001", 100m, 60m }, new object[] { "1122", 0m, 100m }, new object[] { "2202", 90m, 0m }, new object[] { "1403", 40m, 50m } })
                 DB.ZtDBHelper.Insert("InsertKMYE", new Hashtable { { "ND", Nd }, { "PZQJ", 3 }, { "KM_DM", row[0] }, { "JFJE", row[1] }, { "DFJE", row[2] } });
 
             DataTable items = DataCheck.GetCheckXm();
@@ -289,6 +292,7 @@ namespace CALRIDEX.Tests
             Assert.Contains("凭证号=8对应凭证金额合计不平", saved[0]["JCRZ"].ToString());
             Assert.DoesNotContain("凭证号=7", saved[0]["JCRZ"].ToString());
             Assert.Contains("科目=2202应付账款", saved[1]["JCRZ"].ToString());
+            Assert.Contains("科目=1403\r\n 序时账本期借方发生额合计=50", saved[1]["JCRZ"].ToString());
             Assert.DoesNotContain("科目=1122", saved[1]["JCRZ"].ToString());
         }
 

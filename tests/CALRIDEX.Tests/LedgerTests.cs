@@ -185,6 +185,15 @@ namespace CALRIDEX.Tests
             Assert.Equal(string.Empty, LedgerData.MappedTo("1002"));
             DataRow row = KmdyMgr.GetQykmDzjg(new Hashtable { { "QYKM_MC", "应收款项" }, { "QYKM_DM", "1122" }, { "ND", Nd }, { "KJZD_DM", "01" } }).Rows[0];
             Assert.Equal(new object[] { "应收账款", "借" }, new[] { row["XTKM_MC"], row["KMXZ"] });
+            // A code rule that meets a parent and its children keeps the children; a name rule
+            // matches the name as written.
+            enterprise.Add(new SubjectInfo { Number = "100202", ParentNumber = "1002", Name = "中行usd" });
+            var bank = new Parser(new List<SubjectInfo> { new SubjectInfo { Number = "1002", Rule = "[1S=1002]" } });
+            Assert.True(bank.Analyze(standard.Single(s => s.Number == "1002"), enterprise));
+            Assert.Equal(new[] { "100201", "100202" }, bank.GetMappingSubjects().Select(s => s.Number).OrderBy(n => n));
+            var dollar = new Parser(new List<SubjectInfo> { new SubjectInfo { Number = "1002", Rule = "[2c=usd]" } });
+            Assert.True(dollar.Analyze(standard.Single(s => s.Number == "1002"), enterprise));
+            Assert.Equal("100202", dollar.GetMappingSubjects().Single().Number);
 
             // Manual mapping (KmdyViewModel.Mapping), then clearing it restores the subject.
             Assert.True(KmdyMgr.Mapping(new List<Hashtable> { new Hashtable { { "ND", Nd }, { "XMBM", xmbm }, { "QYBM", "" }, { "XTKM_DM", "1002" }, { "QYKM_DM", "100201" },
@@ -218,6 +227,9 @@ namespace CALRIDEX.Tests
             Assert.Equal(1500m, CellAssicatFunc.GetBqdf("1002"));
             Assert.Equal(9500m, CellAssicatFunc.GetQmye("1002"));
             Assert.Equal(9500m, CellAssicatFunc.GetWss("1002"));
+            // A project of type 01 takes its December figure from the ledger when no sources are loaded.
+            LedgerData.SetTodo("XMBM,QSRQ_Q,BJZR_SYDKJDM,XMLXFL", xmbm, Nd + "-01-01", "01", "01");
+            Assert.Equal(9500m, CellAssicatFunc.GetFYWss("1002", "12"));
             Assert.Equal(4000m, CellAssicatFunc.GetQmye("2202"));
             Assert.Equal(2000m, CellAssicatFunc.GetWss("6001"));
             Assert.Equal(11000m, CellAssicatFunc.GetQmye("1"));   // a prefix sums the mapped subjects under it
@@ -363,6 +375,16 @@ namespace CALRIDEX.Tests
             Assert.Equal(new[] { 1970m, 1000m }, Closing("1001", "1122"));
             delete("11");
             Assert.Equal(new[] { 1470m, -4000m }, Closing("1001", "2202"));
+
+            // A red-ink correction has debit lines only, and no opposite subject.
+            Assert.True(PzbcMgr.SaveBcpz(new List<Bcpz>
+            {
+                new Bcpz { Pzfsrq = Nd + "-12-31", Pzz = "记", Pzh = "13", KmDm = "1001", Zy = "更正", Pzzl = "J", Je = 50m },
+                new Bcpz { Pzfsrq = Nd + "-12-31", Pzz = "记", Pzh = "13", KmDm = "1001", Zy = "更正", Pzzl = "J", Je = -50m }
+            }, Nd).Success);
+            ZtMgr.GetBcPzxx();
+            Assert.Equal(new[] { "记-13", "记-13" }, Journal("更正").Select(r => r["PZZH"].ToString()));
+            Assert.Equal(new[] { 1470m }, Closing("1001"));
         }
 
         [Fact]
