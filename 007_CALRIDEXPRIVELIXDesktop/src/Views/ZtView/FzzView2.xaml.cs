@@ -25,8 +25,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         /// </summary>
         private void MVVMUserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            dg1.Width = ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 15;
-            dg1.Height = ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
+            dg1.Width = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 15);
+            dg1.Height = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
         }
 
         /// <summary>

@@ -27,9 +27,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         /// </summary>
         private void MVVMUserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            dg1.Width = ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266;
-            treeview.Height = ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
-            dg1.Height = treeview.Height - 25;
+            dg1.Width = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266);
+            treeview.Height = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
+            dg1.Height = System.Math.Max(0, treeview.Height - 25);
         }
 
         /// <summary>

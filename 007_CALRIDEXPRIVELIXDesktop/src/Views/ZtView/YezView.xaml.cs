@@ -25,9 +25,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         /// </summary>
         private void MVVMUserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            dg1.Width = ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266;
+            dg1.Width = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266);
             dg2.Width = dg1.Width;
-            treeview.Height = ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40;
+            treeview.Height = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
             dg1.Height = treeview.Height;
             dg2.Height = treeview.Height;
         }

@@ -25,18 +25,18 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.ZtView
         {
             // Needs this control inside a ContentControl that is itself inside a ContentControl,
             // or the casts throw. A host 1000 wide gives grids 734; a host narrower than 266
-            // yields a negative Width, which WPF rejects.
-            dg1.Width = ((((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth) - 266);
+            // gives zero, since WPF rejects a negative Width.
+            dg1.Width = System.Math.Max(0, (((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth) - 266);
             dg2.Width = dg1.Width;
             // Leaves 40 for the text above the tree.
-            treeview.Height = (((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
+            treeview.Height = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
             dg1.Height = treeview.Height;
             dg2.Height = treeview.Height;
         }
 
         private void NSDataGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            dg1.Width = this.ActualWidth - 250;
+            dg1.Width = System.Math.Max(0, this.ActualWidth - 250);
         }
 
         /// <summary>
