@@ -529,12 +529,12 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
             // For example, an anchor at 10 with length 5 and the next </INS> at 30 give end 36, so
             // 26 characters are returned.
             int from = start < 0 ? -1 : Math.Min(baseStr.Length, start + (str == null ? 0 : str.Length));
-            int end = from < 0 ? -1 : baseStr.IndexOf("</INS>", from);
+            int end = from < 0 ? -1 : baseStr.IndexOf(tagAfter, from);
             if (end < 0)
             {
                 return subStr;
             }
-            end += 6;//6为“</INS>”的长度
+            end += tagAfter.Length;
             return baseStr.Substring(start, end - start);
         }
         /// <summary>
@@ -547,7 +547,6 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Yyyj
             // True when \r\n remains after removing the text up to the last ideograph, usually a
             // break after it.
             string rightStr = getJzzhzwStr(str);
-            string rn = "\r\n";
             if (string.IsNullOrEmpty(rightStr))
             {
                 return false;
