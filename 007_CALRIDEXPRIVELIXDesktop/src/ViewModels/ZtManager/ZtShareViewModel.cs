@@ -198,9 +198,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             }
             // The hash is taken before the copy, so comparing the copy against it shows whether
             // the exported file matches the local database byte for byte.
-            string err = MD5Helper.GetMd5Hash(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
+            string md5 = MD5Helper.GetMd5Hash(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db");
             File.Copy(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
-            if (MD5Helper.CompareFileMd5(filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", err))
+            if (MD5Helper.CompareFileMd5(filepath + @"\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", md5))
             {
                 this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "数据导出成功：" + AppContext.CurrentTODO["XMBM"] + "ZT.db", ParentWindow = this.Window });
             }
@@ -238,9 +238,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 {
                     // The source is hashed before it overwrites the local database; if the copy's
                     // hash differs, the copy is deleted, which leaves no local ledger file at all.
-                    string err = MD5Helper.GetMd5Hash(filepath);
+                    string md5 = MD5Helper.GetMd5Hash(filepath);
                     File.Copy(filepath, AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", true);
-                    if (MD5Helper.CompareFileMd5(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", err))
+                    if (MD5Helper.CompareFileMd5(AppDomain.CurrentDomain.BaseDirectory + @"data\projects\" + AppContext.CurrentTODO["XMBM"] + "ZT.db", md5))
                     {
                         this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "账套导入成功", ParentWindow = this.Window });
                         // The schema update runs only after a verified import.
