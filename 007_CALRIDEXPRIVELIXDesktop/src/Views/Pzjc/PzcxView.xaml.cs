@@ -33,9 +33,9 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.Pzjc
             // Both casts assume a ContentControl parent and grandparent; any other parent chain
             // makes them throw. Below 266 wide the result is held at zero, since WPF rejects a
             // negative width.
-            this.dg1.Width = System.Math.Max(0, (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266);
+            this.dg1.Width = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualWidth - 266);
 
-            this.treeview.Height = System.Math.Max(0, (double)((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
+            this.treeview.Height = System.Math.Max(0, ((ContentControl)((ContentControl)this.Parent).Parent).ActualHeight - 40);
             // Derived from the tree view height, so this must stay after it: at 1280×800 the grid
             // is 1014 by 705 and the tree 760 high.
             this.dg1.Height = System.Math.Max(0, this.treeview.Height - 55);
