@@ -20,8 +20,8 @@ using static CALRIDEX.Tests.LedgerData;
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// Network settings, project databases, customer details and electronic files through the 005
-    /// managers, against the server stand-in.
+    /// Network settings, project databases, customer details and electronic files through the
+    /// application managers, against the server stand-in.
     /// </summary>
     [Collection("Server")]
     public class ApplicationTests

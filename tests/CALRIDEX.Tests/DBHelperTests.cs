@@ -20,7 +20,7 @@ namespace CALRIDEX.Tests
     }
 
     /// <summary>
-    /// The data layer as the program uses it: 004 DBHelper over the SqlMap in TestMaps/, on an
+    /// The data layer as the program uses it: the IBatisNet DBHelper over the SqlMap in TestMaps/, on an
     /// encrypted SQLite file with the connection string form of DB.cs (the program's statements are
     /// run by the ledger and server tests).
     /// </summary>

@@ -26,11 +26,11 @@ namespace CALRIDEX.Tests
         public void ProgramConfig_RegistersBothFactoriesTheStartupResolves()
         {
             var dir = new DirectoryInfo(Base);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "007_CALRIDEXPRIVELIXDesktop")))
+            while (!Directory.Exists(Path.Combine(dir.FullName, "CALRIDEX.PRIVELIX.Desktop")))
             {
                 dir = dir.Parent;
             }
-            string configFile = Path.Combine(dir.FullName, "007_CALRIDEXPRIVELIXDesktop", "App.config");
+            string configFile = Path.Combine(dir.FullName, "CALRIDEX.PRIVELIX.Desktop", "App.config");
             var config = new XmlDocument();
             config.Load(configFile);
             var appSettings = config.SelectNodes("/configuration/appSettings/add").Cast<XmlElement>().ToDictionary(e => e.GetAttribute("key"), e => e.GetAttribute("value"));

@@ -28,7 +28,7 @@ using Utils = CALRIDEX.PRIVELIX.Application.Common.Utils;
 namespace CALRIDEX.Tests
 {
     /// <summary>
-    /// The business services through the 005 managers, against the server stand-in.
+    /// The business services through the application managers, against the server stand-in.
     /// </summary>
     [Collection("Server")]
     public class ServerTests
