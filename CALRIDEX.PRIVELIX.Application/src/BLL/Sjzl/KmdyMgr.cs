@@ -145,14 +145,13 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Sjzl
             }
             // Existing mappings are replaced only if the supplied list has entries; otherwise nothing is
             // deleted or inserted, and the method still returns true.
-            var mappingData = ZtDBHelper.QueryForDataTable("getKmdy_AutoMapping", hs);
             var Idb = ZtDBHelper;
             try
             {
                 Idb.BeginTransaction();
                 if (list != null && list.Count > 0)
                 {
-                    // The delete uses hs, so it covers the same year as the query before it.
+                    // The delete uses hs, so it covers the same year as the rows inserted below.
                     Idb.Delete("deleteAllDyjg", hs);
                     foreach (SubjectInfo info in list)
                     {
