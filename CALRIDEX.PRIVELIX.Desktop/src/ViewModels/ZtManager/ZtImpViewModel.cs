@@ -237,8 +237,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 if (!MD5Helper.CompareFileMd5(newFile, mmd5))
                 {
 
-                    this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "账套数据导入失败,请再试一次", ParentWindow = this.Window });
-                    return;
+                    throw new IOException("账套数据导入失败,请再试一次");
                 }
                 // The table is created before its rows are inserted from the embedded script.
                 ZtMgr.CreateDM_XTKM();
@@ -311,6 +310,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
             {
                 //隐藏等待进度框
                 this.CloseProgressBarRequest.Raise(null);
+                if (e.Error != null)
+                {
+                    throw e.Error;
+                }
                 //提示导入完成
                 this.ShowDialogRequest.Raise(new MessageBoxNotification() { Content = "账套数据导入成功", ParentWindow = this.Window });
                 // The operation log records the project code and the user's enterprise ID.
@@ -416,6 +419,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                             throw e.Error;
                         }
                         var result = e.Result as ReturnValue;
+                        drbz = result.Success;
                         if (result.Success)
                         {
 
@@ -427,7 +431,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                         }
                     };
                     worker.RunWorkerAsync();
-                    drbz = true;
+                    drbz = false;
                 }
                 else
                 {
@@ -1000,7 +1004,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 worker.DoWork += (sender, e) =>
                 {
                     // This DoWork has no try block, so exceptions reach e.Error rather than
-                    // e.Result. The check below reads only e.Result.
+                    // e.Result; the check below reads both.
                     ExcelHelper excel = new ExcelHelper(YeFile);
 
                     int sheetNum = excel.GetSheetsNum();
@@ -1019,7 +1023,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 {
                     this.CloseProgressBarRequest.Raise(null);
 
-                    Exception ex = e.Result as Exception;
+                    Exception ex = e.Error ?? e.Result as Exception;
                     if (ex != null)
                     {
                         yedrzt = false;
