@@ -801,27 +801,6 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 {
                     return;
                 }
-
-                if (SelectedZdlx == "YUEBIAO_HANJIEDAIFANGYUE")
-                {
-                    DB.ZtDBHelper.Delete("delKMYE", Excelztnd);
-                }
-                else if (SelectedZdlx == "YUEBIAO_HANJIEDAIFANGXIANG")
-                {
-                    DB.ZtDBHelper.Delete("delKMYE", Excelztnd);
-                }
-                else if (SelectedZdlx == "XUSHIZHANG_HANJIEDAIFANGJINE")
-                {
-                    DB.ZtDBHelper.Delete("delPZXX", Excelztnd);
-                }
-                else if (SelectedZdlx == "XUSHIZHANG_HANFANGXIANG")
-                {
-                    DB.ZtDBHelper.Delete("delPZXX", Excelztnd);
-                }
-                else if (SelectedZdlx == "QIYEKEMU")
-                {
-                    DB.ZtDBHelper.Delete("delDMQYKM", Excelztnd);
-                }
             }
             // Filled by the journal savers in the worker and read by JgDfkm after the worker
             // finishes; only journal imports add to it.
@@ -837,11 +816,35 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
                 returnValue.Success = true;
                 IDBHelper dbHelper = DB.ZtDBHelper;
 
-                // All sheets are written in one transaction: any validation error on any sheet
-                // rolls the whole import back, and only a run with no errors commits.
+                // The old data is deleted and all sheets are written in one transaction: any
+                // validation error on any sheet rolls the whole import back, and only a run with
+                // no errors commits.
                 try
                 {
                     dbHelper.BeginTransaction();
+                    if (existFlag)
+                    {
+                        if (SelectedZdlx == "YUEBIAO_HANJIEDAIFANGYUE")
+                        {
+                            dbHelper.Delete("delKMYE", Excelztnd);
+                        }
+                        else if (SelectedZdlx == "YUEBIAO_HANJIEDAIFANGXIANG")
+                        {
+                            dbHelper.Delete("delKMYE", Excelztnd);
+                        }
+                        else if (SelectedZdlx == "XUSHIZHANG_HANJIEDAIFANGJINE")
+                        {
+                            dbHelper.Delete("delPZXX", Excelztnd);
+                        }
+                        else if (SelectedZdlx == "XUSHIZHANG_HANFANGXIANG")
+                        {
+                            dbHelper.Delete("delPZXX", Excelztnd);
+                        }
+                        else if (SelectedZdlx == "QIYEKEMU")
+                        {
+                            dbHelper.Delete("delDMQYKM", Excelztnd);
+                        }
+                    }
 
                     List<ErrorMsg> errorList = new List<ErrorMsg>();
 
