@@ -32,15 +32,15 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.ZtManager
         {
             if (value != null && parameter !=null)
             {
-                // Throws if the target sends anything but a bool; unchecked yields null, which
-                // leaves the source with no selected option.
+                // Throws if the target sends anything but a bool; unchecked leaves the source as
+                // it is, so the button unchecked by the group does not overwrite the new choice.
                 bool s = (bool)value;
 
                 if (s)
                     return parameter.ToString();
 
                 else
-                    return null;
+                    return Binding.DoNothing;
             }
 
             return null;
