@@ -643,6 +643,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.ViewModels.Zwtz
             };
             bw.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                {
+                    this.CloseProgressBarRequest.Raise(null);
+                    throw e.Error;
+                }
                 var result = e.Result as ReturnValue;
                 if (result.Success)
                 {
