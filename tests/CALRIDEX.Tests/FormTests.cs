@@ -133,6 +133,12 @@ namespace CALRIDEX.Tests
             reopened.MoveToCell(1, 3);
             reopened.DeleteCurrentRow();
             Assert.Equal(3, reopened.GetRows(0));
+
+            // A save that the server's rule check refuses comes back with the server's message,
+            // which the save button shows instead of sending the form.
+            var refused = HbMgr.SaveHBData(new[] { new FtclCellData { IRow = -1, ICol = 2, CValue = "1" } }, form.BbDm);
+            Assert.False(refused.Success);
+            Assert.Contains("业务规则校验未通过", refused.Message);
         }
 
         [Fact]

@@ -189,6 +189,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.HuaBiao
                 result.Success = false;
                 // Data is assigned even on failure, so callers must check Success before using it.
                 result.MessageCode = ret.MessageCode;
+                result.Message = ret.Message;
             }
             result.Data = ret.Data;
             return result;

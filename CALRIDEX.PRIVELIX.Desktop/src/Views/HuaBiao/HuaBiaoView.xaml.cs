@@ -144,8 +144,8 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                 ValidCell cell = cellControl.GetCell().cell;
                 cell.SaveEdit();
                 bool isChange;
-                // The local cell table is written only after HbMgr's validation and save succeed.
-                // The send to SaveServicesId below happens either way.
+                // The local cell table is written and the form sent to SaveServicesId only after
+                // HbMgr's validation and save succeed.
                 if (currentBbInfo.NeedSaveToDB)  // 保存到数据库
                 {
                     //业务规则校验 并 保存至数据库
@@ -159,6 +159,10 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                         {
                             HbMgr.UpdateTbsj(returnValue.Data.Tables["AttachMsg"].Rows[0]["TBSJ"].ToString(), currentBbInfo.BbDm);
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
 
@@ -182,7 +186,7 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                     return false;
                 }
             }
-            // Returns true unless the send to the save service fails.
+            // Returns true unless the validation or the send to the save service fails.
             return true;
         }
         #endregion
@@ -1142,6 +1146,11 @@ namespace CALRIDEX.PRIVELIX.Desktop.Views.HuaBiao
                     {
                         HbMgr.UpdateTbsj(returnValue.Data.Tables["AttachMsg"].Rows[0]["TBSJ"].ToString(), currentBbInfo.BbDm);
                     }
+                }
+                else
+                {
+                    MessageDialog.Show("保存失败：" + returnValue.Message, "提示信息", MessageBoxButton.OK, MessageBoxImage.Error, Window.GetWindow(this));
+                    return;
                 }
             }
 
