@@ -1121,7 +1121,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
 
                             if (drFDetail[0]["F3"] != null && !string.IsNullOrEmpty(drFDetail[0]["F3"].ToString()))
                             {
-                                dr["GYSDM"] = drFDetail[0]["F3"];
+                                dr["GRDM"] = drFDetail[0]["F3"];
                             }
 
                             if (drFDetail[0]["F807"] != null && !string.IsNullOrEmpty(drFDetail[0]["F807"].ToString()))
@@ -1277,7 +1277,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
 
                             if (drFDetail[0]["F3"] != null && !string.IsNullOrEmpty(drFDetail[0]["F3"].ToString()))
                             {
-                                dr["GYSDM"] = drFDetail[0]["F3"];
+                                dr["GRDM"] = drFDetail[0]["F3"];
                             }
 
                             if (drFDetail[0]["F807"] != null && !string.IsNullOrEmpty(drFDetail[0]["F807"].ToString()))
@@ -1333,7 +1333,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.ZtManager
                     dr["QMJDBZ"] = "平";
                 }
 
-                dr["QMJE"] = 0;
+                dr["QMJE"] = qmye;
                 dr["QMSL"] = 0;
                 dr["ZL"] = 1;
 
