@@ -895,6 +895,8 @@ namespace CALRIDEX.PRIVELIX.Seedwork.Utility
             }
             catch (Exception)
             {
+                // The caller is told of the failure and must not use the local file.
+                throw;
             }
         }
         /// <summary>
