@@ -18,7 +18,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Pzjc
         /// </summary>
         DataSet ds;
         /// <summary>
-        /// Request code PRIVELIX_DZZL_01 must match the code used to decode the reply in BizProc.
+        /// Request code PRIVELIX_PZJCB_01 must match the code used to decode the reply in BizProc.
         /// </summary>
         public override subPackageType[] BDBox(object param)
         {
@@ -27,11 +27,11 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Pzjc
             {
                 throw new ArgumentNullException("param");
             }
-            return PacketHelper.GenPacket("PRIVELIX_DZZL_01", ht).ToArray();
+            return PacketHelper.GenPacket("PRIVELIX_PZJCB_01", ht).ToArray();
         }
         public override void BizProc(object bizdata, object param)
         {
-            var ret = PacketHelper.ProcessReturnPacket("PRIVELIX_DZZL_01", (byte[])bizdata);
+            var ret = PacketHelper.ProcessReturnPacket("PRIVELIX_PZJCB_01", (byte[])bizdata);
             if (!ret.Success)
             {
                 this.errcode = ret.MessageCode;
