@@ -12,7 +12,7 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Yyyj
     public class YyyjBCPO : DefaultSubPackBO
     {
         /// <summary>
-        /// Saves feedback under PRIVELIX_YYYJ_01. A param that is not a Hashtable throws.
+        /// Saves feedback under PRIVELIX_YYYJ_02. A param that is not a Hashtable throws.
         /// </summary>
         public override subPackageType[] BDBox(object param)
         {
@@ -21,13 +21,13 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Yyyj
             {
                 throw new ArgumentNullException("param");
             }
-            return PacketHelper.GenPacket("PRIVELIX_YYYJ_01", ht).ToArray();
+            return PacketHelper.GenPacket("PRIVELIX_YYYJ_02", ht).ToArray();
         }
 
         public override void BizProc(object bizdata, object param)
         {
             // A failure records the error code and message. No reply data is kept.
-            var ret = PacketHelper.ProcessReturnPacket("PRIVELIX_YYYJ_01", (byte[])bizdata);
+            var ret = PacketHelper.ProcessReturnPacket("PRIVELIX_YYYJ_02", (byte[])bizdata);
             if (!ret.Success)
             {
                 this.errcode = ret.MessageCode;

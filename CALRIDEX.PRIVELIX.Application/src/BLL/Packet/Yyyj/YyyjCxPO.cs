@@ -24,8 +24,8 @@ namespace CALRIDEX.PRIVELIX.Application.BLL.Packet.Yyyj
             {
                 throw new ArgumentNullException("param");
             }
-            // This uses the same code, PRIVELIX_YYYJ_01, as YyyjBCPO, and the reply is decoded under
-            // that code too.
+            // The request and the reply are both named PRIVELIX_YYYJ_01, the service that packet.config
+            // gives this class.
             return PacketHelper.GenPacket("PRIVELIX_YYYJ_01", ht).ToArray();
         }
 
